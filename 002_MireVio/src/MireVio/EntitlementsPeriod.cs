@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace MireVio
+{
+	[System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "13.20.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v13.0.0.0))")]
+	public enum EntitlementsPeriod
+	{
+
+        [EnumMember(Value = @"MONTH")]
+		MONTH = 0,
+
+        [EnumMember(Value = @"YEAR")]
+		YEAR = 1,
+
+	}
+}
