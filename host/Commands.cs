@@ -1,0 +1,154 @@
+// The host's commands, one a line: click PATH, type PATH TEXT, key KEYCODE, wait SECONDS,
+// show [PATH], quit. PATH is the object path from the scene root.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Commands
+    {
+        /// <summary>Runs one command line between frames; returns what it printed.</summary>
+        public static string Run(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return "";
+            int space = line.IndexOf(' ');
+            string verb = space < 0 ? line : line.Substring(0, space);
+            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            string output = "";
+            Engine.OnMain(() => output = Execute(verb, rest));
+            if (output.Length > 0) Console.WriteLine(output);
+            return output;
+        }
+
+        static string Execute(string verb, string rest)
+        {
+            switch (verb)
+            {
+                case "wait":
+                    Engine.RunFor(double.Parse(rest, CultureInfo.InvariantCulture));
+                    return "";
+                case "quit":
+                    Application.Quit();
+                    Engine.RunUntil(() => Engine.HasQuit, 5);
+                    return "";
+                case "key":
+                    Keys.Press(Enum.Parse<KeyCode>(rest, true));
+                    return "";
+                case "show":
+                    return Show(rest);
+                case "click":
+                    return Click(rest);
+                case "type":
+                    return Type(rest);
+                default:
+                    return "host: unknown command " + verb;
+            }
+        }
+
+        /// <summary>Finds an object by its path from a scene root (inactive ones too).</summary>
+        public static GameObject Find(string path)
+        {
+            path = path.Trim().Trim('"');
+            var roots = Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
+                .Concat(Object.FindObjectsOfType<Transform>(true).Select(t => t.root.gameObject)).Distinct().ToArray();
+            foreach (var root in roots)
+            {
+                if (path == root.name) return root;
+                if (path.StartsWith(root.name + "/"))
+                {
+                    var t = root.transform.Find(path.Substring(root.name.Length + 1));
+                    if (t != null) return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Splits "PATH ARG" where PATH may hold spaces: the longest prefix that names an object.</summary>
+        static (GameObject target, string argument) Split(string rest)
+        {
+            for (int i = rest.Length; i > 0; i = rest.LastIndexOf(' ', i - 1))
+            {
+                var go = Find(rest.Substring(0, i));
+                if (go != null) return (go, i < rest.Length ? rest.Substring(i + 1) : "");
+                if (i == 0) break;
+            }
+            return (null, rest);
+        }
+
+        static string Click(string path)
+        {
+            var go = Find(path);
+            if (go == null) return "host: no object at " + path;
+            if (!go.activeInHierarchy) return "host: " + path + " is not active";
+            bool clicked = false;
+            foreach (var c in go.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case Button b when b.isActiveAndEnabled:
+                        if (!b.interactable) return "host: " + path + " is not interactable";
+                        b.onClick.Invoke(); clicked = true; break;
+                    case IPointerClickHandler h when !(c is Behaviour be) || be.enabled:
+                        h.OnPointerClick(new PointerEventData(EventSystem.current)); clicked = true; break;
+                }
+            }
+            return clicked ? "" : "host: nothing to click at " + path;
+        }
+
+        static string Type(string rest)
+        {
+            var (go, text) = Split(rest);
+            var field = go != null ? go.GetComponent<TMP_InputField>() : null;
+            if (field == null) return "host: no input field at " + rest;
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+            return "";
+        }
+
+        /// <summary>The screen: active objects under PATH with their texts and interactable controls.</summary>
+        static string Show(string path)
+        {
+            var sb = new StringBuilder();
+            if (path.Length > 0)
+            {
+                var go = Find(path);
+                if (go == null) return "host: no object at " + path;
+                Describe(go, 0, sb);
+            }
+            else
+            {
+                for (int i = 0; i < SceneManager.sceneCount; i++)
+                    foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects()) Describe(root, 0, sb);
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        static void Describe(GameObject go, int depth, StringBuilder sb)
+        {
+            if (!go.activeInHierarchy) return;
+            sb.Append(' ', depth * 2).Append(go.name);
+            foreach (var c in go.GetComponents<Component>())
+            {
+                if (c is Behaviour be && !be.enabled) continue;
+                switch (c)
+                {
+                    case TMP_Text t when t.text.Length > 0: sb.Append(" \"").Append(t.text.Replace("\n", "\\n")).Append('"'); break;
+                    case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
+                    case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
+                }
+            }
+            sb.AppendLine();
+            foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using Host;
+using StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Each test gets its own working folder and persistentDataPath, then boots the host's scenes.</summary>
+    public abstract class HostTest : IDisposable
+    {
+        protected readonly string Folder = Directory.CreateTempSubdirectory("program-test-").FullName;
+        readonly string previousDirectory = Environment.CurrentDirectory;
+
+        protected HostTest()
+        {
+            Settings.PersistentDataPath = Path.Combine(Folder, "data");
+            Settings.Version = "1.0.0";
+            Environment.CurrentDirectory = Folder;
+        }
+
+        protected void Start(string role = "2d") => Boot.Start(role);
+
+        protected static string Run(string command) => Commands.Run(command);
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Environment.CurrentDirectory = previousDirectory;
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
