@@ -65,9 +65,9 @@ public class GiftManager : MonoBehaviour
 
     private void Update()
     {
-        // The gift is eaten only once the loop returns to IdleListen, so the munching line waits
+        // The gift is eaten only once the loop returns to Listening, so the munching line waits
         // until the current reply has finished speaking.
-        if (GameManager.loopState == LoopState.IdleListen && eatSnackOnFinishSpeaking)
+        if (GameManager.loopState == LoopState.Listening && eatSnackOnFinishSpeaking)
         {
             eatSnackOnFinishSpeaking = false;
             if(currentGift != null)

@@ -76,7 +76,7 @@ public class RabbitAnimancer : MonoBehaviour
     }
     public void IdleDefault()
     {
-        if(GameManager.loopState == LoopState.IdleListen)
+        if(GameManager.loopState == LoopState.Listening)
         {
             animancer.Play(idleDefault);
         }
@@ -109,10 +109,10 @@ public class RabbitAnimancer : MonoBehaviour
             takingDication = true;
         }
 
-        if(GameManager.loopState == LoopState.IdleListen)
+        if(GameManager.loopState == LoopState.Listening)
         {
             // The first alternate idle plays after idleDelay seconds, and after that every frame
-            // while in IdleListen, because the timer stops once idle is set.
+            // while in Listening, because the timer stops once idle is set.
             if(idleTimer > idleDelay)
             {
                 idleTimer = 0;

@@ -24,7 +24,7 @@ public class SugarCubeBehavior : BaseCharacterBehavior
         while (true)
         {
             yield return new WaitForSeconds(talkSizeUpdateRate);
-            if (GameManager.loopState == LoopState.TalkToCharacter)
+            if (GameManager.loopState == LoopState.Speaking)
             {
                 // root mean square of the current output samples
                 float[] data = new float[512];
@@ -45,7 +45,7 @@ public class SugarCubeBehavior : BaseCharacterBehavior
             }
             else
             {
-                // Outside TalkToCharacter the model returns to unit scale.
+                // Outside Speaking the model returns to unit scale.
                 modelTransform.localScale = Vector3.one;
             }
         }

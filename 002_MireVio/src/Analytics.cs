@@ -101,7 +101,7 @@ public class Analytics : MonoBehaviour
 
     public static void CharacterSelected(string characterName, bool isCustom, string deviceType)
     {
-        var customEvent = (int)AnalyticsEvent.lkgCharacterSelected;
+        var customEvent = (int)AnalyticsEvent.characterStarted;
         var eventParams = new Dictionary<string, object>();
         eventParams.Add("character_name", characterName);
         eventParams.Add("is_custom", isCustom);

@@ -1,5 +1,6 @@
 using MireVio;
 using MireVio.Blocks;
+using PimDeWitte.UnityMainThreadDispatcher;
 using UnityEngine;
 using TMPro;
 using System.Net.WebSockets;

@@ -325,7 +325,7 @@ public class GameManager : MonoBehaviour
                             {
                                 // wasTriggered lets each response action fire at most once per
                                 // turn, though earlier sentences are matched again.
-                                if (!actionEvent.wasTriggered && actionEvent.triggersWhen == TriggerTiming.InResponse)
+                                if (!actionEvent.wasTriggered && actionEvent.triggersWhen == TriggerTiming.CharacterResponds)
                                 {
                                     characterBehavior.PerformActionEvent(actionEvent, ref processedMessage, ref actionsString);
                                 }

@@ -1,4 +1,4 @@
-using MireVio.ApiClientV2;
+using static MireVio.ApiClientV2;
 using MireVio.Blocks;
 using System;
 using System.Collections.Generic;

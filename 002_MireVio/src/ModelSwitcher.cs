@@ -236,7 +236,7 @@ public class ModelSwitcher : MonoBehaviour
             }
 
             //avoid wrong avatar ID linkage due to author changes (new or duplicate)
-            if (idAvatarsDic.Contains(avatar_id))
+            if (idAvatarsDic.ContainsKey(avatar_id))
             {
                 gameObject = idAvatarsDic[avatar_id];
             }

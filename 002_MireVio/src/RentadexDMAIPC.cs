@@ -167,7 +167,7 @@ public class RentadexDMAIPC : DualMonitorApplicationBaseIPC
         ipc.OnMessageReceived += IpcReceiveMessage;
     }
 
-    private void OnDestroy()
+    public override void OnDestroy()
     {
         ipc.OnMessageReceived -= IpcReceiveMessage;
     }

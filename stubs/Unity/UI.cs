@@ -12,11 +12,6 @@ namespace UnityEngine.EventSystems
     }
 }
 
-namespace UnityEngine
-{
-    public class Sprite : Object { }
-}
-
 namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
