@@ -34,3 +34,13 @@ namespace StandIn
         public static void MoveMouse(UnityEngine.Vector3 position) => UnityEngine.Input.mousePosition = position;
     }
 }
+
+namespace StandIn
+{
+    /// <summary>What the stand-in microphone hears: the host's `say TEXT`. Speech recognizer stand-ins listen here.</summary>
+    public static class Mic
+    {
+        public static event System.Action<string> Heard;
+        public static void Say(string text) => Heard?.Invoke(text);
+    }
+}
