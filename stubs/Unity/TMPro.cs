@@ -43,3 +43,8 @@ namespace TMPro
         public void SetTextWithoutNotify(string value) => m_Text = value ?? "";
     }
 }
+
+namespace TMPro
+{
+    public class TMP_Dropdown : UnityEngine.UI.Selectable { }
+}

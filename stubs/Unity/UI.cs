@@ -39,6 +39,9 @@ namespace UnityEngine.UI
         public Type type { get => m_Type; set => m_Type = value; }
     }
 
+    public class RawImage : MaskableGraphic { }
+    public class CanvasGroup : Behaviour { }
+
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
@@ -55,6 +58,10 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
     }
+
+    public class Toggle : Selectable { }
+    public class Slider : Selectable { }
+    public class ScrollRect : UIBehaviour { }
 }
 
 namespace UnityEngine.EventSystems
