@@ -40,7 +40,6 @@ namespace UnityEngine.UI
     }
 
     public class RawImage : MaskableGraphic { }
-    public class CanvasGroup : Behaviour { }
 
     public class Selectable : UIBehaviour
     {
@@ -84,4 +83,9 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
     }
+}
+
+namespace UnityEngine
+{
+    public class CanvasGroup : Behaviour { }
 }
