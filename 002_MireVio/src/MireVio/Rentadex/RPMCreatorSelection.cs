@@ -1,0 +1,45 @@
+using System;
+using ReadyPlayerMe.AvatarCreator;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MireVio.Rentadex
+{
+    /// <summary>
+    /// Save step of the RPM avatar editor: the save button commits the edited avatar on the RPM
+    /// service, then OnAvatarSaved hands its id on (to the avatar studio).
+    /// </summary>
+    public class RPMCreatorSelection : MonoBehaviour
+    {
+        public static event Action<string> OnAvatarSaved;
+
+        [SerializeField] private Button saveButton;
+        [SerializeField] private RPMAvatarCreatorStateMachine stateMachine;
+
+        private void OnEnable()
+        {
+            saveButton.onClick.AddListener(Save);
+        }
+
+        private void OnDisable()
+        {
+            saveButton.onClick.RemoveListener(Save);
+        }
+
+        private async void Save()
+        {
+            string avatarId = stateMachine.avatarCreatorData.AvatarProperties.Id;
+            try
+            {
+                await new AvatarAPIRequests().SaveAvatar(avatarId);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                PopUpHandler.OnErrorThrown.Invoke(e.Message, "Failed to save avatar");
+                return;
+            }
+            OnAvatarSaved?.Invoke(avatarId);
+        }
+    }
+}
