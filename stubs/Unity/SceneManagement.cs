@@ -175,7 +175,7 @@ namespace StandIn
         internal static readonly List<string> order = new List<string>();
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
-        public static void Clear() { builders.Clear(); order.Clear(); assets.Clear(); }
+        public static void Clear() { builders.Clear(); order.Clear(); assets.Clear(); addressables.Clear(); }
 
         /// <summary>Registers a scene: the builder makes its objects as the scene file would hold them.</summary>
         public static void Register(string name, Action build)
@@ -194,5 +194,11 @@ namespace StandIn
 
         /// <summary>Registers an asset that Resources.Load finds by its path.</summary>
         public static void Resource(string path, Object asset) => assets[path] = asset;
+
+        internal static readonly Dictionary<string, AddressableEntry> addressables = new Dictionary<string, AddressableEntry>();
+
+        /// <summary>Registers an Addressables asset (prefab, texture) by key, with its labels; addressable scenes are the registered scenes.</summary>
+        public static void Addressable(string key, Object asset, params string[] labels)
+            => addressables[key] = new AddressableEntry { asset = asset, labels = labels };
     }
 }
