@@ -174,6 +174,42 @@ namespace UnityEngine.Networking
                 operation.Finish();
             });
         }
+
+        public static UnityWebRequest Post(string uri, string postData)
+        {
+            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), null);
+            if (!string.IsNullOrEmpty(postData))
+                request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(System.Net.WebUtility.UrlEncode(postData))) { contentType = "application/x-www-form-urlencoded" };
+            return request;
+        }
+
+        public static UnityWebRequest Post(string uri, WWWForm formData)
+        {
+            byte[] body = formData.data;
+            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), body.Length > 0 ? new UploadHandlerRaw(body) : null);
+            foreach (var h in formData.headers) request.SetRequestHeader(h.Key, h.Value);
+            return request;
+        }
+
+        /// <summary>Sends the sections as a multipart/form-data body with a random boundary.</summary>
+        public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections)
+        {
+            const string chars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+            string boundary = new string(Enumerable.Range(0, 40).Select(_ => chars[System.Random.Shared.Next(chars.Length)]).ToArray());
+            var body = new MemoryStream();
+            void Write(string s) { var b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); }
+            foreach (var section in multipartFormSections)
+            {
+                Write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + section.sectionName + "\"");
+                if (section.fileName != null) Write("; filename=\"" + section.fileName + "\"");
+                Write("\r\nContent-Type: " + section.contentType + "\r\n\r\n");
+                body.Write(section.sectionData, 0, section.sectionData.Length);
+                Write("\r\n");
+            }
+            Write("--" + boundary + "--\r\n");
+            var upload = new UploadHandlerRaw(body.ToArray()) { contentType = "multipart/form-data; boundary=" + boundary };
+            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), upload);
+        }
     }
 
     public abstract class DownloadHandler : IDisposable
