@@ -70,7 +70,7 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = NewComponent(type);
             c.Attach(this);
             components.Add(c);
             if (c is MonoBehaviour mb)
@@ -79,6 +79,18 @@ namespace UnityEngine
                 if (Engine.constructing == 0 && activeInHierarchy) mb.Activate();
             }
             return c;
+        }
+
+        /// <summary>A script without a parameterless constructor is made without running its own (its bases' run).</summary>
+        static Component NewComponent(Type type)
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (type.GetConstructor(any, Type.EmptyTypes) != null) return (Component)Activator.CreateInstance(type, true);
+            var c = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            Type t = type.BaseType;
+            while (t.GetConstructor(any, Type.EmptyTypes) == null) t = t.BaseType;
+            t.GetConstructor(any, Type.EmptyTypes).Invoke(c, null);
+            return (Component)c;
         }
 
         Component ReplaceTransform()
@@ -240,7 +252,7 @@ namespace UnityEngine
             foreach (var c in components)
             {
                 if (c is Transform || c.destroyed) continue;
-                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
+                var cc = NewComponent(c.GetType());
                 cc.Attach(copy);
                 copy.components.Add(cc);
                 if (cc is MonoBehaviour mb) { Engine.Register(mb); mb.enabledField = ((Behaviour)c).enabled; }
