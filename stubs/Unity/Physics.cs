@@ -2,5 +2,13 @@
 namespace UnityEngine
 {
     public class Collider : Component { }
-    public class Rigidbody : Component { }
+
+    public class Rigidbody : Component
+    {
+        public bool isKinematic;
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+
+        /// <summary>No simulation runs here, so a force moves nothing.</summary>
+        public void AddForce(Vector3 force) { }
+    }
 }
