@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Rentadex.LLM;
-using Rentadex.VoiceSounds;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -1,4 +1,3 @@
-using MireVio.Rentadex.API.Schema;
 using UnityEngine;
 
 /// <summary>

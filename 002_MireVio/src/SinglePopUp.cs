@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using UI;
 /// <summary>
 /// Popup with up to two buttons; a button is shown only when its label is non-empty.
 /// </summary>

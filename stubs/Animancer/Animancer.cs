@@ -186,6 +186,8 @@ namespace Animancer
         public AnimancerLayerList Layers => Playable.layers;
         public AnimancerPlayable.StateDictionary States => Playable.states;
 
+        public Animator Animator { get; set; }
+
         public AnimancerState Play(ClipTransition transition) => Layers[0].Play(transition);
 
         void Update() => Playable.layers.Update(Time.deltaTime);

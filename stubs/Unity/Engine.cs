@@ -67,6 +67,7 @@ namespace StandIn
         static readonly SynchronizationContext context = new EngineSynchronizationContext();
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double lastFrameAt;
+        static float fixedTime;
         static int mainThreadId = -1;
         internal static int constructing;
 
@@ -173,6 +174,10 @@ namespace StandIn
                 pendingStart.Remove(mb);
                 mb.CallStart();
             }
+
+            for (fixedTime += Time.deltaTime; fixedTime >= Time.fixedDeltaTime; fixedTime -= Time.fixedDeltaTime)
+                foreach (var mb in behaviours.ToArray())
+                    if (mb.started && mb.isActiveAndEnabled) mb.CallLifecycle("FixedUpdate");
 
             foreach (var mb in behaviours.ToArray())
                 if (mb.started && mb.isActiveAndEnabled) mb.CallLifecycle("Update");

@@ -35,6 +35,13 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; encoded = null; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
+
+        /// <summary>Copies from the active render texture; nothing is drawn, so the pixels read as the clear colour.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height && destY + y < height; y++)
+                for (int x = 0; x < (int)source.width && destX + x < width; x++) SetPixel(destX + x, destY + y, Color.black);
+        }
     }
 
     /// <summary>Image file reading and writing for Texture2D.</summary>
@@ -173,6 +180,8 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
 
+        public static RenderTexture active { get; set; }
+
         public void Release() { }
     }
 
@@ -221,6 +230,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
+        public bool enabled { get; set; } = true;
         [SerializeField] Material m_Material;
         Material instance;
 
@@ -250,6 +260,9 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public RenderTexture targetTexture;
+
+        /// <summary>Renders into targetTexture: nothing is drawn.</summary>
+        public void Render() { }
 
         public void CopyFrom(Camera other) => SerializedFields.CopyFields(other, this, new Dictionary<Object, Object>());
 

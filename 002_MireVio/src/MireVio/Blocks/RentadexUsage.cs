@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using MireVio.Estuary.UserDatabase.Runtime;
 using System;
 using Newtonsoft.Json;
 

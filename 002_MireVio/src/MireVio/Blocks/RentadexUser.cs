@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using GraphQLClient;
 using static MireVio.ApiClientV2;
 using Newtonsoft.Json;
 using ReadyPlayerMe.AvatarCreator;

@@ -8,7 +8,6 @@ using ReadyPlayerMe.AvatarCreator;
 using ReadyPlayerMe.Core;
 using ReadyPlayerMe.Core.Analytics;
 using UnityEngine.Events;
-using Support.Avatar;
 using UnityEngine.SceneManagement;
 using MireVio.Blocks;
 using MireVio.Rentadex.Customization;

@@ -2,9 +2,7 @@ using UnityEngine;
 using ReadyPlayerMe.Core;
 using Newtonsoft.Json;
 using UnityEngine.Networking;
-using Estuary;
 using MireVio.Blocks;
-using MireVio.Core;
 using System;
 
 namespace MireVio.Rentadex

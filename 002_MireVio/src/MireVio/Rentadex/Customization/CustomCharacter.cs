@@ -1,4 +1,3 @@
-using MireVio.Rentadex.API;
 using System;
 using UnityEngine;
 namespace MireVio.Rentadex.Customization
