@@ -16,8 +16,16 @@ namespace Host
 {
     public static class Commands
     {
-        /// <summary>Runs one command line between frames; returns what it printed.</summary>
+        /// <summary>Runs one command line between frames and prints what it answers.</summary>
         public static string Run(string line)
+        {
+            string output = Execute(line);
+            if (output.Length > 0) Console.WriteLine(output);
+            return output;
+        }
+
+        /// <summary>Runs one command line between frames; returns its answer.</summary>
+        public static string Execute(string line)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#")) return "";
@@ -26,7 +34,6 @@ namespace Host
             string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
             string output = "";
             Engine.OnMain(() => output = Execute(verb, rest));
-            if (output.Length > 0) Console.WriteLine(output);
             return output;
         }
 
@@ -59,9 +66,7 @@ namespace Host
         public static GameObject Find(string path)
         {
             path = path.Trim().Trim('"');
-            var roots = Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
-                .Concat(Object.FindObjectsOfType<Transform>(true).Select(t => t.root.gameObject)).Distinct().ToArray();
-            foreach (var root in roots)
+            foreach (var root in Roots())
             {
                 if (path == root.name) return root;
                 if (path.StartsWith(root.name + "/"))
@@ -72,6 +77,11 @@ namespace Host
             }
             return null;
         }
+
+        /// <summary>The root objects of the loaded scenes and of DontDestroyOnLoad.</summary>
+        static GameObject[] Roots()
+            => Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
+                .Concat(Object.FindObjectsOfType<Transform>(true).Select(t => t.root.gameObject)).Distinct().ToArray();
 
         /// <summary>Splits "PATH ARG" where PATH may hold spaces: the longest prefix that names an object.</summary>
         static (GameObject target, string argument) Split(string rest)
@@ -91,6 +101,10 @@ namespace Host
             if (go == null) return "host: no object at " + path;
             if (!go.activeInHierarchy) return "host: " + path + " is not active";
             bool clicked = false;
+            // A click selects the object first, as the event system does.
+            var selectable = go.GetComponent<Selectable>();
+            if (selectable != null && selectable.IsInteractable() && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(go);
             foreach (var c in go.GetComponents<Component>())
             {
                 switch (c)
@@ -127,8 +141,7 @@ namespace Host
             }
             else
             {
-                for (int i = 0; i < SceneManager.sceneCount; i++)
-                    foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects()) Describe(root, 0, sb);
+                foreach (var root in Roots()) Describe(root, 0, sb);
             }
             return sb.ToString().TrimEnd();
         }
@@ -145,6 +158,7 @@ namespace Host
                     case TMP_Text t when t.text.Length > 0: sb.Append(" \"").Append(t.text.Replace("\n", "\\n")).Append('"'); break;
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
+                    case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
                 }
             }
             sb.AppendLine();

@@ -21,11 +21,15 @@ namespace Tests
             Environment.CurrentDirectory = Folder;
         }
 
-        protected void Start(string role = "2d") => Boot.Start(role);
+        protected void Start(string role = "2d")
+        {
+            Boot.Start(role);
+            Engine.RunFor(0.5);
+        }
 
-        protected static string Run(string command) => Commands.Run(command);
+        protected static string Run(string command) => Commands.Execute(command);
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Engine.Reset();
             Environment.CurrentDirectory = previousDirectory;

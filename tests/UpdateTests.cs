@@ -16,13 +16,12 @@ namespace Tests
         {
             WriteLatest("1.0.0");
             Start();
-            Engine.RunFor(0.5);
             Assert.DoesNotContain("Update Window", Run("show"));
             Engine.Reset();
 
             WriteLatest("1.2.0");
             Start();
-            Engine.RunFor(0.5);
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Update Window").Length > 0));
             string screen = Run("show DMA Canvas/Update Window");
             Assert.Contains("1.0.0", screen);
             Assert.Contains("1.2.0", screen);
@@ -39,9 +38,9 @@ namespace Tests
             File.WriteAllText(Path.Combine(Folder, "version-registry.json"),
                 "{\"defaultValues\": {\"main\": \"Rentadex\"}, \"versions\": {\"1.2.0\": {\"osx\": \"file:///${currentDirectory}/build.zip\"}}}");
             Start();
-            Engine.RunFor(0.5);
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Update Window").Length > 0));
 
-            Run("click DMA Canvas/Update Window/Update Button");
+            Assert.Equal("", Run("click DMA Canvas/Update Window/Update Button"));
             Engine.Frame();
             Assert.Contains("%)", Run("show DMA Canvas/Update Progress"));
             Assert.True(Engine.RunUntil(() => Engine.HasQuit, 10));

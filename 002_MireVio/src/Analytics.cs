@@ -40,7 +40,7 @@ public class Analytics : MonoBehaviour
     void OnStartStopAnalytics(bool optIn)
     {
         // Prevent re-setting
-        if (analyticsOptedOut == optIn) return;
+        if (analyticsOptedOut == !optIn) return;
 
         analyticsOptedOut = !optIn;
         int playerPref = analyticsOptedOut == true ? 1 : 0;
@@ -77,7 +77,7 @@ public class Analytics : MonoBehaviour
         }
 
         // Any positive stored value means opted out, so optIn is true only for 0.
-        var optIn = PlayerPrefs.GetInt(userKey) > 0 ? true : false;
+        var optIn = PlayerPrefs.GetInt(userKey) > 0 ? false : true;
         OnStartStopAnalytics(optIn);
     }
 

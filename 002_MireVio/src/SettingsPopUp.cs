@@ -76,7 +76,7 @@ public class SettingsPopUp : PopUp
         txtAccount.text = RentadexUser.Email;
         // The tier name is split on underscores and each part capitalised with a trailing space,
         // e.g. "pro_plus" gives "Pro Plus ".
-        string tier = RentadexUser.UserTier.ToString().ToLower();
+        string tier = ((Entitlements2Type)RentadexUser.UserTier).ToString().ToLower();
         string[] tierArray = tier.Split('_');
         tier = "";
         foreach (string t in tierArray)

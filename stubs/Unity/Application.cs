@@ -91,7 +91,8 @@ namespace UnityEngine
         public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", LogType.Error);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogException(Exception exception) => Application.Log(exception.GetType().Name + ": " + exception.Message, LogType.Exception);
+        public static void LogException(Exception exception)
+            => Application.Log(Settings.Trace ? exception.ToString() : exception.GetType().Name + ": " + exception.Message, LogType.Exception);
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) Application.Log("Assertion failed", LogType.Assert); }
         public static void Assert(bool condition, object message) { if (!condition) Application.Log("Assertion failed: " + message, LogType.Assert); }

@@ -35,6 +35,8 @@ namespace StandIn
         public static bool InternetReachable = Env("STANDIN_INTERNET", "true") == "true";
         /// <summary>Outside hosts mapped to this machine: "host=127.0.0.1:port,host2=...".</summary>
         public static string HostMap = Env("STANDIN_HOST_MAP", "");
+        /// <summary>Exceptions are logged with their stack traces.</summary>
+        public static bool Trace = Env("STANDIN_TRACE", "false") == "true";
     }
 
     class EngineSynchronizationContext : SynchronizationContext

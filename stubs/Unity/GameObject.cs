@@ -220,16 +220,21 @@ namespace UnityEngine
             if (c is MonoBehaviour m) Engine.behaviours.Remove(m);
         }
 
+        /// <summary>Disables, then destroys, every script of the tree before any object of it is gone, as Unity does.</summary>
         internal void DestroyTree()
         {
             if (destroyed) return;
-            foreach (var child in transform.children.ToArray()) child.gameObject.DestroyTree();
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb) { mb.Teardown(); Engine.behaviours.Remove(mb); }
-            foreach (var c in components) c.destroyed = true;
+            var tree = Tree(true).ToArray();
+            var scripts = tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
+            foreach (var mb in scripts) mb.Deactivate(true);
+            foreach (var mb in scripts) { mb.Teardown(); Engine.behaviours.Remove(mb); }
             transform.SetParent(null, false);
-            destroyed = true;
-            Engine.gameObjects.Remove(this);
+            foreach (var g in tree)
+            {
+                foreach (var c in g.components) c.destroyed = true;
+                g.destroyed = true;
+                Engine.gameObjects.Remove(g);
+            }
         }
 
         internal void MoveToScene(Scene target)

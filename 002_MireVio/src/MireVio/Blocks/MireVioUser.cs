@@ -152,7 +152,8 @@ namespace MireVio.Blocks
 
         /// <summary>
         /// Stores a session at once: the tokens, the user and the expiry (expiresIn seconds from
-        /// now). Unless silent, onLoginSucceeded is raised.
+        /// now). Unless silent, onLoginSucceeded is raised; a failing subscriber is logged so it
+        /// cannot undo the stored session.
         /// </summary>
         public static void ReLogInImmediate(string accessToken, int userId, string username, string displayName,
             int expiresIn, bool silent, string refreshToken)
@@ -166,8 +167,19 @@ namespace MireVio.Blocks
             PlayerPrefs.SetInt(EXPIRES_IN_KEY, expiresIn);
             PlayerPrefs.Save();
 
-            if (!silent)
-                onLoginSucceeded?.Invoke();
+            if (silent || onLoginSucceeded == null)
+                return;
+            foreach (Action handler in onLoginSucceeded.GetInvocationList())
+            {
+                try
+                {
+                    handler();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
 
         /// <summary>
