@@ -25,6 +25,7 @@ namespace Host
             Engine.Reset();
             Scenes.Clear();
             TwoDScene.Register();
+            CharacterScenes.Register();
             SceneManager.LoadScene(FirstScene);
         }
     }

@@ -57,25 +57,33 @@ namespace Host
                     return Click(rest);
                 case "type":
                     return Type(rest);
+                case "hover":
+                    return Hover(rest);
+                case "say":
+                    Mic.Say(rest);
+                    return "";
                 default:
                     return "host: unknown command " + verb;
             }
         }
 
-        /// <summary>Finds an object by its path from a scene root (inactive ones too).</summary>
+        /// <summary>Finds an object by its path from a scene root (inactive ones too); "Name#2" is the second sibling of that name.</summary>
         public static GameObject Find(string path)
         {
-            path = path.Trim().Trim('"');
-            foreach (var root in Roots())
+            var parts = path.Trim().Trim('"').Split('/');
+            var level = Roots().Select(g => g.transform);
+            Transform found = null;
+            foreach (var part in parts)
             {
-                if (path == root.name) return root;
-                if (path.StartsWith(root.name + "/"))
-                {
-                    var t = root.transform.Find(path.Substring(root.name.Length + 1));
-                    if (t != null) return t.gameObject;
-                }
+                int hash = part.LastIndexOf('#');
+                string name = part;
+                int index = 1;
+                if (hash > 0 && int.TryParse(part.Substring(hash + 1), out int n)) { name = part.Substring(0, hash); index = n; }
+                found = level.Where(t => t.gameObject.name == name).Skip(index - 1).FirstOrDefault();
+                if (found == null) return null;
+                level = found.Cast<Transform>();
             }
-            return null;
+            return found?.gameObject;
         }
 
         /// <summary>The root objects of the loaded scenes and of DontDestroyOnLoad.</summary>
@@ -119,6 +127,20 @@ namespace Host
             return clicked ? "" : "host: nothing to click at " + path;
         }
 
+        static GameObject hovered;
+
+        /// <summary>Moves the pointer onto an object: exit for the last one, enter for this one.</summary>
+        static string Hover(string path)
+        {
+            var go = Find(path);
+            if (go == null) return "host: no object at " + path;
+            var data = new PointerEventData(EventSystem.current);
+            if (hovered != null) foreach (var h in hovered.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+            hovered = go;
+            foreach (var h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
+            return "";
+        }
+
         static string Type(string rest)
         {
             var (go, text) = Split(rest);
@@ -150,6 +172,9 @@ namespace Host
         {
             if (!go.activeInHierarchy) return;
             sb.Append(' ', depth * 2).Append(go.name);
+            var parent = go.transform.parent;
+            if (parent != null && parent.Cast<Transform>().Count(t => t.gameObject.name == go.name) > 1)
+                sb.Append('#').Append(parent.Cast<Transform>().Where(t => t.gameObject.name == go.name).ToList().IndexOf(go.transform) + 1);
             foreach (var c in go.GetComponents<Component>())
             {
                 if (c is Behaviour be && !be.enabled) continue;
@@ -159,6 +184,7 @@ namespace Host
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
+                    case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
                 }
             }
             sb.AppendLine();

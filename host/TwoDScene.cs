@@ -28,6 +28,38 @@ namespace Host
                 label.Add<CurrentVersion>(new { versionText = Build.Text("Text", label) });
                 return label;
             }));
+            // Blank placeholder art for the character buttons and previews.
+            foreach (var name in MireVio.Blocks.RentadexUser.RentaDexcenes.Keys)
+            {
+                Scenes.Addressable(name + " Button", new Texture2D(2, 2) { name = name + " Button" });
+                Scenes.Addressable(name + " Preview", new Texture2D(2, 2) { name = name + " Preview" });
+            }
+            for (int i = 0; i <= 3; i++) Scenes.Addressable("model_preview_" + i, new Texture2D(2, 2) { name = "model_preview_" + i });
+        }
+
+        static GameObject CharacterButton()
+        {
+            var button = Build.Node("Character Button");
+            button.Add<Image>();
+            button.Add<CharacterButtonHandler>(new { indicator = Build.Node("Indicator", button, active: false) });
+            return button;
+        }
+
+        static GameObject CustomCharacterButton()
+        {
+            var button = Build.Node("Custom Character Button");
+            button.Add<Image>();
+            var buttons = Build.Node("Buttons", button);
+            button.Add<CustomCharacterButton>(new
+            {
+                indicator = Build.Node("Indicator", button, active: false),
+                characterPreview = Build.Node("Preview", button).Add<Image>(),
+                loadingImg = Build.Node("Loading", button),
+                btnChat = Build.Button<MultiGraphicButton>("Chat", buttons, "Chat"),
+                btnEdit = Build.Button<MultiGraphicButton>("Edit", buttons, "Edit"),
+                btnDelete = Build.Button<MultiGraphicButton>("Delete", buttons, "Delete"),
+            });
+            return button;
         }
 
         static void BuildScene()
@@ -37,7 +69,9 @@ namespace Host
             var ui = dma.Add<Evtalix2DUI>(new { display = DualMonitorApplicationDisplay.Window2D });
             dma.Add<RentadexDMAManager>(new { display = DualMonitorApplicationDisplay.Window2D });
             dma.Add<RentadexUISetup>();
-            Build.Node("App").Add<AppSetup>();
+            var app = Build.Node("App");
+            app.Add<AppSetup>();
+            app.Add<VRMBlocksAPI>();
             Build.Node("EventSystem").Add<EventSystem>();
 
             var canvas = Build.Node("DMA Canvas");
@@ -113,11 +147,21 @@ namespace Host
         static GameObject BuildSelectPage(GameObject canvas, out GameObject pause, out GameObject resume)
         {
             var page = Build.Node("Select Page", canvas);
+            var list = Build.Node("Character List", page);
+            var custom = Scenes.Prefab(CustomCharacterButton);
+            list.Add<FensadexButtonContainer>(new { buttonPrefab = Scenes.Prefab(CharacterButton), customButtonPrefab = custom, rpmButtonPrefab = custom });
+            var preview = Build.Node("Character Preview", page);
+            preview.Add<CharacterPreviewHandler>(new { CharacterText = Build.Text("Name", preview), CharacterImage = Build.Node("Image", preview).Add<Image>() });
             var side = Build.Node("Side Buttons", page);
             Build.Button("Settings", side, "Settings", null, null).gameObject.Add<SettingsButton>();
             SideButton(side, "Log Out");
-            pause = Build.Button("Pause", page, "Pause", null, null).gameObject;
-            resume = Build.Button("Resume", page, "Resume", null, null).gameObject;
+            var controls = Build.Node("Conversation Controls", page);
+            pause = Build.Button("Pause", controls, "Pause", null, null).gameObject;
+            resume = Build.Button("Resume", controls, "Resume", null, null).gameObject;
+            var interrupt = Build.Button("Interrupt", controls, "Interrupt", null, null).gameObject;
+            interrupt.Add<InterruptButtonHandler>();
+            interrupt.Add<ButtonIPCMessageSender>(new { MessageSentOnClick = IpcMessage.InterruptSpeaking });
+            Build.Button("Reset Chat", controls, "Reset chat", null, null).gameObject.Add<ResetChatButtonHandler>(new { MessageSentOnClick = IpcMessage.ResetChat });
             var time = Build.Node("Time Left", page);
             time.Add<TimeLeftDisplay>(new { redTime = Build.Text("Red Time", time), blueTime = Build.Text("Blue Time", time) });
             return page;
@@ -147,6 +191,10 @@ namespace Host
             Build.Text("Label", permanent, "Stay logged in");
             Build.Node("Toggle", permanent).Add<Toggle>();
             permanent.Add<PermanentLoginHandler>();
+            var listening = Build.Node("Always Listening", container);
+            Build.Text("Label", listening, "Always listening");
+            Build.Node("Toggle", listening).Add<Toggle>().gameObject.Add<ToggleHandler>(new { onMessage = IpcMessage.AlwaysListeningOn, offMessage = IpcMessage.AlwaysListeningOff });
+            listening.Add<AlwaysListeningToggleHandler>();
             var save = Build.Button("Save", container, "Save", null, null).gameObject;
             popup.Add<SettingsPopUp>(new { popUpContainer = container, blurredBg = blur, saveButton = save, permanentHandler = permanent, txtAccount = account, txtTier = tier });
         }
@@ -168,6 +216,9 @@ namespace Host
             Texts(presets[(int)PopUpType.LogOut], "Log out?", "You will need to log in again.", "Yes", "No");
             Texts(presets[(int)PopUpType.OutOfTime], "You're out of time", "Upgrade your plan to keep talking.", "", "Close");
             Texts(presets[(int)PopUpType.Analytics], "Help us improve", "Share anonymous usage data?", "Yes", "No");
+            var still = presets[(int)PopUpType.StillTalking];
+            still.Add("StillTalkingPopup", new { confirmButton = still.GetComponent<SinglePopUp>().BtnYes, cancelButton = still.GetComponent<SinglePopUp>().BtnNo });
+            Texts(still, "Are you still there?", "The conversation is paused.", "Keep talking", "Stop");
         }
 
         static GameObject Popup(GameObject parent, string name)

@@ -59,6 +59,18 @@ namespace Tests
 
         protected static string Screen() => Run("show DMA Canvas");
 
+        /// <summary>The test's own call to the backend's API, as the logged-in account.</summary>
+        protected static string Api(string method, string path, string json)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var request = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(method), "http://127.0.0.1:" + port + "/api/" + path)
+            { Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json") };
+            request.Headers.Add("Authorization", "Bearer " + MireVioUser.AccessToken);
+            var response = System.Threading.Tasks.Task.Run(() => http.SendAsync(request)).Result;
+            Assert.True(response.IsSuccessStatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
         public override void Dispose()
         {
             base.Dispose();

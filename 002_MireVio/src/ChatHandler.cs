@@ -122,10 +122,13 @@ public class ChatHandler : MonoBehaviour
             string prevResponseText = "";
 
             // The buffered body grows while the request runs and is read about every 0.3 s real
-            // time. Only the part that is new since the last poll gets split.
-            while (!asyncGetResponseOp.isDone)
+            // time, and once more when a successful request is done. Only the part that is new
+            // since the last poll gets split.
+            bool lastRead = false;
+            while (!lastRead)
             {
-                string _text = request.downloadHandler.text;
+                lastRead = asyncGetResponseOp.isDone;
+                string _text = lastRead && request.result != UnityWebRequest.Result.Success ? "" : request.downloadHandler.text;
 
                 if (!string.IsNullOrEmpty(_text))
                 {
@@ -165,7 +168,8 @@ public class ChatHandler : MonoBehaviour
                     prevResponseText = _text;
                 }
 
-                yield return new WaitForSecondsRealtime(0.3f);
+                if (!lastRead)
+                    yield return new WaitForSecondsRealtime(0.3f);
             }
 
             try

@@ -32,6 +32,7 @@ public class EyeMovement : MonoBehaviour
 
     void OnEnable()
     {
+        lerper.InitDefaults();
         StartCoroutine(MoveEyes());
         if (blinkCycle) StartCoroutine(BlinkCycle());
     }

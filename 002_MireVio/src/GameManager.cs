@@ -393,8 +393,9 @@ public class GameManager : MonoBehaviour
             }
 
             // The reply is added to history only after speech ends, and is only the text that had
-            // been cleaned and queued.
-            yield return new WaitUntil(() => finishedSpeaking);
+            // been cleaned and queued. With no sentence queued nothing was spoken, so nothing is
+            // waited for.
+            yield return new WaitUntil(() => finishedSpeaking || loopState != LoopState.Speaking);
 
             chatHandler.AddResponseToHistory(npcResponse);
         }

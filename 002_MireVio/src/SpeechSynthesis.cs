@@ -283,6 +283,7 @@ public class SpeechSynthesis : MonoBehaviour
                 UnityMainThreadDispatcher.Instance().Enqueue(StopAudio());
             }
         });
+        audioFinished = false;
         audioSource.clip = audioClip;
         audioSource.Play();
 
@@ -356,9 +357,8 @@ public class SpeechSynthesis : MonoBehaviour
             yield break;
         }
 
-        // StopAudio or StopNow sets this flag once playback ends; the clip is already playing
-        // here, so an end reached before this line is overwritten and the loop keeps waiting.
-        audioFinished = false;
+        // StopAudio or StopNow sets this flag once playback ends; it was cleared before the clip
+        // started playing.
         while (!audioFinished)
         {
             yield return null;

@@ -1,0 +1,147 @@
+using System.Linq;
+using Host;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ConversationTests : ServerTest
+    {
+        const string Controls = "DMA Canvas/Select Page/Conversation Controls/";
+
+        string Character(string name)
+        {
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Select Page/Character List").Contains(name)));
+            string line = Run("show DMA Canvas/Select Page/Character List").Split('\n').Select(l => l.Trim()).First(l => l.Contains("\"" + name + "\""));
+            return "DMA Canvas/Select Page/Character List/" + line.Split(" [")[0];
+        }
+
+        /// <summary>Logs in and starts Android Andi from the character list, then waits for its first listening turn.</summary>
+        ChatHandler StartAndi()
+        {
+            Start();
+            LogIn();
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Analytics/Yes");
+            Run("click " + Character("Android Andi"));
+            Assert.Contains("Select Android Andi?", Run("show DMA Canvas/PopUps"));
+            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening && Commands.Find("Andi") != null, 15));
+            Engine.RunFor(1);
+            return Object.FindObjectOfType<ChatHandler>();
+        }
+
+        /// <summary>Says a sentence once the loop listens (its microphone opens half a second after).</summary>
+        static void Say(string said)
+        {
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 5));
+            Engine.RunFor(1);
+            Run("say " + said);
+        }
+
+        /// <summary>Says a sentence and waits until the loop has stored the reply.</summary>
+        static string Turn(ChatHandler chat, string said)
+        {
+            int before = chat.history.messageList.Count(m => m.role == "assistant");
+            Say(said);
+            Assert.True(Engine.RunUntil(() => chat.history.messageList.Count(m => m.role == "assistant") > before, 20));
+            return chat.history.messageList.Last(m => m.role == "assistant").content;
+        }
+
+        [Fact]
+        public void CharacterListShowsThePresetsCappedCustomCharactersAndPreview()
+        {
+            Start();
+            LogIn();
+            for (int i = 1; i <= 4; i++)
+                Api("POST", "rentadex/characters", "{\"name\":\"Custom " + i + "\",\"description\":\"d\",\"sceneId\":\"1\",\"environmentID\":\"1\",\"pronouns\":\"SHE\"," +
+                    "\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-JaneNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"}}");
+            Start();
+            string list = Run("show DMA Canvas/Select Page/Character List");
+            Assert.True(Engine.RunUntil(() => (list = Run("show DMA Canvas/Select Page/Character List")).Contains("Custom 3")), list);
+            foreach (var name in new[] { "Uncle Rabbit", "Little Inu", "Android Andi", "Custom 1", "Custom 2" }) Assert.Contains(name, list);
+            Assert.DoesNotContain("Custom 4", list);
+
+            Run("hover " + Character("Little Inu"));
+            Assert.Contains("Name \"Little Inu\"", Run("show DMA Canvas/Select Page/Character Preview"));
+        }
+
+        [Fact]
+        public void TwoTurnsAreAnsweredSpokenShownAndStored()
+        {
+            var chat = StartAndi();
+            var lipSync = Object.FindObjectOfType<LipSync>();
+            double seconds = Store.AccountFor(Email).SecondsRemaining;
+            string subtitles = "";
+            bool mouthMoved = false;
+            Engine.Post(Watch);
+            void Watch()
+            {
+                subtitles += Object.FindObjectOfType<ResponseSubtitles>()?.textUI.text + "|";
+                mouthMoved |= lipSync.blendshapeLerper.targets.Values.Any(v => v > 0);
+                if (!Engine.HasQuit) Engine.Post(Watch);
+            }
+
+            string first = Turn(chat, "Tell me about purple elephants.");
+            Assert.Contains("purple elephants", first);
+            Assert.EndsWith("?", first.Trim());
+            Assert.True(mouthMoved);
+            string second = Turn(chat, "Where do green turtles sleep?");
+            Assert.Contains("green turtles sleep", second);
+            Assert.Contains("You said: Tell me about purple elephants", subtitles);
+            Assert.Contains("You said: Where do green turtles sleep", subtitles);
+            var contents = chat.history.messageList.Select(m => m.content).ToList();
+            Assert.True(contents.IndexOf(first) < contents.FindIndex(c => c.Contains("Where do green turtles sleep")));
+            Assert.True(Store.AccountFor(Email).SecondsRemaining < seconds);
+        }
+
+        [Fact]
+        public void PauseInterruptResetAndInactivityControlTheLoop()
+        {
+            var chat = StartAndi();
+            Run("click " + Controls + "Pause");
+            Engine.RunFor(1);
+            Run("say Are you there?");
+            Engine.RunFor(2);
+            Assert.DoesNotContain(chat.history.messageList, m => m.role == "assistant");
+            Run("click " + Controls + "Resume");
+            Assert.Contains("Are you there", Turn(chat, "Are you there?"));
+
+            Say("Tell me a very long story about dragons.");
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Speaking, 10));
+            Run("click " + Controls + "Interrupt");
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 5));
+            Assert.False(Object.FindObjectOfType<SpeechSynthesis>().audioSource.isPlaying);
+
+            Run("click " + Controls + "Reset Chat");
+            Assert.Equal(new[] { "system" }, chat.history.messageList.Select(m => m.role));
+
+            Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 1f);
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Are you still there?"), 5));
+            Run("click DMA Canvas/PopUps/StillTalking/Yes");
+            Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 60f);
+            Assert.Contains("Still here", Turn(chat, "Still here."));
+        }
+
+        [Fact]
+        public void EmptySpeechUsedUpSecondsAndAFailedChatLeaveTheLoopListeningOrPaused()
+        {
+            var chat = StartAndi();
+            Run("say ");
+            Engine.RunFor(2);
+            Assert.Equal(LoopState.Listening, GameManager.loopState);
+
+            Store.SetRemainingSeconds(Email, 0);
+            Assert.True(Engine.RunUntil(() => Run("show " + Controls.TrimEnd('/')).Contains("Resume"), 15));
+            Store.SetRemainingSeconds(Email, 3600);
+            Run("click " + Controls + "Resume");
+            Assert.Contains("back again", Turn(chat, "I am back again."));
+
+            StopServer();
+            Say("Is anybody home?");
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Please check your internet"), 20));
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 10));
+        }
+    }
+}
