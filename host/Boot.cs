@@ -26,6 +26,7 @@ namespace Host
             Scenes.Clear();
             TwoDScene.Register();
             CharacterScenes.Register();
+            CustomPage.Register();
             SceneManager.LoadScene(FirstScene);
         }
     }

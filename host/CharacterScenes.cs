@@ -35,7 +35,7 @@ namespace Host
             return clip;
         }
 
-        static ClipTransition Transition(string name, float length)
+        public static ClipTransition Transition(string name, float length)
             => (ClipTransition)Build.New(typeof(ClipTransition), new { _Clip = Clip(name, length) });
 
         static AudioSource Chime(string name)
@@ -47,6 +47,15 @@ namespace Host
 
         /// <summary>One preset character's scene with its behaviour of type T.</summary>
         public static T BuildCharacter<T>(string name, string instruction) where T : BaseCharacterBehavior
+        {
+            var (listening, thinking, recognition, synthesis, chatHandler) = BuildConversation();
+            var behaviour = BuildModel<T>(name, instruction, synthesis, listening, thinking);
+            Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
+            return behaviour;
+        }
+
+        /// <summary>The conversation loop's components but the game manager: chimes, subtitles, speech, chat and knowledge.</summary>
+        public static (AudioSource, AudioSource, SpeechRecognition, SpeechSynthesis, ChatHandler) BuildConversation()
         {
             var listening = Chime("Listening Chime");
             var thinking = Chime("Thinking Chime");
@@ -61,6 +70,24 @@ namespace Host
                 subtitleConfig = new ResponseSubtitles.SubtitleConfig { active = true, subtitleBreakTime = 3, subtitleSize = 1, textColor = Color.white },
             });
 
+            var speech = Build.Node("Speech");
+            var recognition = speech.Add<SpeechRecognition>();
+            var synthesis = speech.Add<SpeechSynthesis>(new
+            {
+                audioSource = speech.Add<AudioSource>(), responseSubtitles = subtitles,
+                wordReplacement = new StringStringDictionary(), phenomeReplacement = new StringStringDictionary(),
+            });
+            Build.Set(subtitles, "speechSynthesis", synthesis);
+
+            var chat = Build.Node("Chat");
+            var chatHandler = chat.Add<ChatHandler>(new { history = new MessageHistory { maxSavedMessages = 12, messageList = new List<ChatGPTMessageModel>() } });
+            chat.Add<KnowledgeGrabber>();
+            return (listening, thinking, recognition, synthesis, chatHandler);
+        }
+
+        /// <summary>A character with its face, lip sync, eyes, Animancer and behaviour of type T; synthesis and chimes may be left for the behaviour to find.</summary>
+        public static T BuildModel<T>(string name, string instruction, SpeechSynthesis synthesis = null, AudioSource listening = null, AudioSource thinking = null) where T : BaseCharacterBehavior
+        {
             var character = Build.Node(name);
             var mesh = new Mesh { name = name + " Face" };
             foreach (var (_, shape) in mouth) mesh.AddBlendShapeFrame(shape, 100, null, null, null);
@@ -75,6 +102,7 @@ namespace Host
                 blendshapeLerper = new BlendshapeLerper { meshRenderer = face, extraRenderers = new List<SkinnedMeshRenderer>(), lerpSpeed = 20 },
                 visemeShapes = visemes,
             });
+            if (synthesis != null) synthesis.visemeReceiver = lipSync;
             var lookTarget = Build.Node("Look Target", character);
             character.Add<EyeMovement>(new
             {
@@ -84,30 +112,15 @@ namespace Host
             });
             var animancer = character.Add<AnimancerComponent>();
 
-            var speech = Build.Node("Speech");
-            var recognition = speech.Add<SpeechRecognition>();
-            var synthesis = speech.Add<SpeechSynthesis>(new
-            {
-                audioSource = speech.Add<AudioSource>(), visemeReceiver = lipSync, responseSubtitles = subtitles,
-                wordReplacement = new StringStringDictionary(), phenomeReplacement = new StringStringDictionary(),
-            });
-            Build.Set(subtitles, "speechSynthesis", synthesis);
-
-            var chat = Build.Node("Chat");
-            var chatHandler = chat.Add<ChatHandler>(new { history = new MessageHistory { maxSavedMessages = 12, messageList = new List<ChatGPTMessageModel>() } });
-            chat.Add<KnowledgeGrabber>();
-
             var persona = new Persona { language = Language.English, systemInstructionCustomizable = instruction };
             persona.languageStyles[Language.English] = new LanguageStyle();
-            var behaviour = character.Add<T>(new
+            return character.Add<T>(new
             {
                 speechSynthesis = synthesis, persona, animancer,
                 defaultAnimation = Transition("Idle", 4), thinkingAnimation = Transition("Think", 2),
                 actionsInUserInput = new List<CharacterAction>(), actionsInResponse = new List<CharacterAction>(),
                 listeningChime = listening, thinkingChime = thinking,
             });
-            Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
-            return behaviour;
         }
     }
 }

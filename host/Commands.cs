@@ -1,5 +1,5 @@
-// The host's commands, one a line: click PATH, type PATH TEXT, key KEYCODE, wait SECONDS,
-// show [PATH], quit. PATH is the object path from the scene root.
+// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX, key KEYCODE,
+// say TEXT, pick FILE, wait SECONDS, show [PATH], quit. PATH is the object path from the scene root.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -62,6 +62,11 @@ namespace Host
                 case "say":
                     Mic.Say(rest);
                     return "";
+                case "pick":
+                    FilePicker.Next = rest;
+                    return "";
+                case "select":
+                    return Select(rest);
                 default:
                     return "host: unknown command " + verb;
             }
@@ -148,6 +153,16 @@ namespace Host
             if (field == null) return "host: no input field at " + rest;
             field.text = text;
             field.onEndEdit.Invoke(text);
+            return "";
+        }
+
+        static string Select(string rest)
+        {
+            var (go, index) = Split(rest);
+            var dropdown = go != null ? go.GetComponent<TMP_Dropdown>() : null;
+            if (dropdown == null) return "host: no dropdown at " + rest;
+            if (!dropdown.interactable) return "host: " + rest + " is not interactable";
+            dropdown.value = int.Parse(index);
             return "";
         }
 

@@ -155,6 +155,7 @@ namespace Host
             var side = Build.Node("Side Buttons", page);
             Build.Button("Settings", side, "Settings", null, null).gameObject.Add<SettingsButton>();
             SideButton(side, "Log Out");
+            CustomPage.SideButton(side);
             var controls = Build.Node("Conversation Controls", page);
             pause = Build.Button("Pause", controls, "Pause", null, null).gameObject;
             resume = Build.Button("Resume", controls, "Resume", null, null).gameObject;

@@ -533,9 +533,10 @@ public class Evtalix2DUI : RentadexDMAIPC
         {
             addressableSceneInstance = loadOp.Result;
         }
-        // The persona is sent here only in the display process; the 2D window sends it after
+        // The persona is sent here in the display process, and in the 2D window when it shows the
+        // scene itself; with the display process running the 2D window sends it after
         // OnLkgLoadCharacterReady instead.
-        if ((instance.display == DualMonitorApplicationDisplay.MireVio) && double.TryParse(characterName, out var characterId))
+        if ((instance.display == DualMonitorApplicationDisplay.MireVio || !instance.isDualMonitorAppRunning) && double.TryParse(characterName, out var characterId))
         {
             SetupCustomCharater(characterId, isLKG: false);
         }

@@ -18,10 +18,9 @@ public class VoiceTestHandler : MonoBehaviour
         if (pageHandler == null)
         {
             pageHandler = FindObjectOfType<CustomPageHandler>();
-            // The subscription is added only when no handler was assigned in the Inspector, yet
-            // OnDestroy always unsubscribes; removing an absent handler is a no-op.
-            CustomPageHandler.OnChatStartOrStop += SetInteractable;
         }
+        // Subscribed whether or not the handler was assigned in the Inspector; OnDestroy unsubscribes.
+        CustomPageHandler.OnChatStartOrStop += SetInteractable;
 
     }
 

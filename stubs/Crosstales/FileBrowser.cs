@@ -1,6 +1,7 @@
 // Stand-in for the Crosstales File Browser (not its code): a dialog opened with OpenSingleFileAsync
 // stays open until the host's `pick FILE` command names the file (StandIn.FilePicker.Next; an empty
-// name cancels), then OnOpenFilesComplete reports it on the main thread.
+// name cancels), then OnOpenFilesComplete reports it on the main thread. A file whose extension the
+// dialog's filter leaves out can't be chosen: the dialog stays open.
 using System;
 using UnityEngine;
 
@@ -12,6 +13,7 @@ namespace Crosstales.FB
     {
         static FileBrowser instance;
         bool dialogOpen;
+        string[] filter;
 
         public event OpenFilesComplete OnOpenFilesComplete;
 
@@ -32,6 +34,7 @@ namespace Crosstales.FB
         {
             Debug.Log("FileBrowser: " + title + " (" + string.Join(", ", extensions) + ")");
             dialogOpen = true;
+            filter = extensions;
         }
 
         void Update()
@@ -39,6 +42,11 @@ namespace Crosstales.FB
             if (!dialogOpen || StandIn.FilePicker.Next == null) return;
             string file = StandIn.FilePicker.Next;
             StandIn.FilePicker.Next = null;
+            if (file.Length > 0 && filter.Length > 0 && Array.IndexOf(filter, System.IO.Path.GetExtension(file).TrimStart('.').ToLowerInvariant()) < 0)
+            {
+                Debug.Log("FileBrowser: " + file + " is not one of " + string.Join(", ", filter));
+                return;
+            }
             dialogOpen = false;
             bool selected = file.Length > 0;
             OnOpenFilesComplete?.Invoke(selected, file, selected ? new[] { file } : new string[0]);

@@ -107,7 +107,7 @@ namespace UnityEngine
             {
                 if (type.IsAssignableFrom(typeof(GameObject))) { found.Add(go); continue; }
                 foreach (var c in go.components)
-                    if (type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) found.Add(c);
+                    if (type.IsInstanceOfType(c)) found.Add(c); // disabled components of active objects too, as Unity
             }
             return found.ToArray();
         }

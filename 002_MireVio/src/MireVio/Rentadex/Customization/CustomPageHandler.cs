@@ -1183,9 +1183,10 @@ namespace MireVio.Rentadex.Customization
                     "Rentadex updating",
                     async () => {
                         var updateResponse = await RentadexUser.UpdateCharacter(characterName, characterDesc, languageStyle, envId, CharacterID, sceneID, pronouns, docId, avatarID);
+                        // A failed update (already reported) ends in the catch below, not in "saved".
                         if (updateResponse == null)
                         {
-                            return -1;
+                            throw new Exception("Failed to update character " + CharacterID);
                         }
                         VRMBlocksAPI.instance.SetAvatarID(characterId, avatarID);
                         // After a successful update, the original document is deleted only when it
