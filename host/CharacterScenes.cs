@@ -24,8 +24,9 @@ namespace Host
 
         public static void Register()
         {
-            Scenes.Register("Andi", () => BuildCharacter<AndiBehavior>("Andi",
-                "You are Andi, a friendly android who answers questions about the world with curiosity."));
+            Scenes.Register("Andi", () => PresetScenes.Matchers(BuildCharacter<AndiBehavior>("Andi",
+                "You are Andi, a friendly android who answers questions about the world with curiosity.")));
+            PresetScenes.Register();
         }
 
         public static AnimationClip Clip(string name, float length)
@@ -45,11 +46,11 @@ namespace Host
             return source;
         }
 
-        /// <summary>One preset character's scene with its behaviour of type T.</summary>
-        public static T BuildCharacter<T>(string name, string instruction) where T : BaseCharacterBehavior
+        /// <summary>One preset character's scene with its behaviour of type T; its face has the given blend shapes too.</summary>
+        public static T BuildCharacter<T>(string name, string instruction, params string[] shapes) where T : BaseCharacterBehavior
         {
             var (listening, thinking, recognition, synthesis, chatHandler) = BuildConversation();
-            var behaviour = BuildModel<T>(name, instruction, synthesis, listening, thinking);
+            var behaviour = BuildModel<T>(name, instruction, synthesis, listening, thinking, shapes);
             Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
             return behaviour;
         }
@@ -86,12 +87,13 @@ namespace Host
         }
 
         /// <summary>A character with its face, lip sync, eyes, Animancer and behaviour of type T; synthesis and chimes may be left for the behaviour to find.</summary>
-        public static T BuildModel<T>(string name, string instruction, SpeechSynthesis synthesis = null, AudioSource listening = null, AudioSource thinking = null) where T : BaseCharacterBehavior
+        public static T BuildModel<T>(string name, string instruction, SpeechSynthesis synthesis = null, AudioSource listening = null, AudioSource thinking = null, params string[] shapes) where T : BaseCharacterBehavior
         {
             var character = Build.Node(name);
             var mesh = new Mesh { name = name + " Face" };
             foreach (var (_, shape) in mouth) mesh.AddBlendShapeFrame(shape, 100, null, null, null);
             mesh.AddBlendShapeFrame("Blink", 100, null, null, null);
+            foreach (var shape in shapes) mesh.AddBlendShapeFrame(shape, 100, null, null, null);
             var face = Build.Node("Face", character).Add<SkinnedMeshRenderer>();
             face.sharedMesh = mesh;
 

@@ -1,5 +1,6 @@
 // The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX, key KEYCODE,
-// say TEXT, pick FILE, wait SECONDS, show [PATH], quit. PATH is the object path from the scene root.
+// say TEXT, pick FILE, mouse X Y, wait SECONDS, show [PATH], quit. PATH is the object path from the
+// scene root.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -61,6 +62,10 @@ namespace Host
                     return Hover(rest);
                 case "say":
                     Mic.Say(rest);
+                    return "";
+                case "mouse":
+                    var xy = rest.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                    Keys.MoveMouse(new Vector3(xy[0], xy[1], 0));
                     return "";
                 case "pick":
                     FilePicker.Next = rest;
@@ -200,6 +205,11 @@ namespace Host
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
                     case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
+                    case Animancer.AnimancerComponent a when a.States.Current != null: sb.Append(" [playing ").Append(a.States.Current.Clip.name).Append(']'); break;
+                    case SkinnedMeshRenderer r when r.sharedMesh != null:
+                        for (int i = 0; i < r.sharedMesh.blendShapeCount; i++)
+                            if (r.GetBlendShapeWeight(i) >= 1) sb.Append($" [{r.sharedMesh.GetBlendShapeName(i)} {r.GetBlendShapeWeight(i):0}]");
+                        break;
                 }
             }
             sb.AppendLine();

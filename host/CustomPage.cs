@@ -49,6 +49,7 @@ namespace Host
             var switcher = typeof(ModelSwitcher);
             var references = (IDictionary)Build.New(Build.Nested(switcher, "IdModelRefDictionary"));
             for (int i = 1; i <= models.Length; i++) references[(double)i] = new AssetReference("Model " + i);
+            PresetScenes.BuiltInModels(references);
             Build.Node("Models").Add<ModelSwitcher>(new
             {
                 idModelsRefDic = references, idModelsDic = Build.New(Build.Nested(switcher, "IdModelDictionary")),

@@ -55,13 +55,13 @@ public class AndiBehavior : BaseCharacterBehavior {
         string oldInput = userInput.str;
 
         string name = "";
-        if (oldInput.Contains("my name is ")) { // "my name is" can appear anywhere in the string
+        if (oldInput.Contains("my name is ", System.StringComparison.OrdinalIgnoreCase)) { // "my name is" can appear anywhere in the string, in any case
             // Everything after the phrase becomes the name, trailing words included; when neither
             // phrase is present the name stays empty.
-            name = oldInput.Substring(oldInput.IndexOf("my name is ") + "my name is ".Length);
+            name = oldInput.Substring(oldInput.IndexOf("my name is ", System.StringComparison.OrdinalIgnoreCase) + "my name is ".Length);
         }
-        else if (oldInput.Contains("please call me ")) {
-            name = oldInput.Substring(oldInput.IndexOf("please call me ") + "please call me ".Length);
+        else if (oldInput.Contains("please call me ", System.StringComparison.OrdinalIgnoreCase)) {
+            name = oldInput.Substring(oldInput.IndexOf("please call me ", System.StringComparison.OrdinalIgnoreCase) + "please call me ".Length);
         }
 
         userInput.str = "generate a happy reaction to learning that you're now talking to somebody named " + name;
@@ -79,8 +79,8 @@ public class AndiBehavior : BaseCharacterBehavior {
         // The loop does not break, so when several prefixes occur the last matching one in the
         // array sets the location; with none, the location is empty.
         foreach (string s in prefixes) {
-            if (userInput.str.Contains(s)) {
-                int startPoint = userInput.str.IndexOf(s) + s.Length; // "what's the weather in" can appear anywhere in the string
+            if (userInput.str.Contains(s, System.StringComparison.OrdinalIgnoreCase)) {
+                int startPoint = userInput.str.IndexOf(s, System.StringComparison.OrdinalIgnoreCase) + s.Length; // "what's the weather in" can appear anywhere in the string, in any case
                 location = userInput.str.Substring(startPoint).Trim();
             }
         }

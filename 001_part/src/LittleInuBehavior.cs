@@ -55,8 +55,10 @@ public class LittleInuBehavior : BaseCharacterBehavior
         Debug.Log("setting emotion to " + emotion);
         
         // Each emotion starts from the defaults, so only one target is raised at a time; an
-        // unknown name leaves everything at the defaults.
+        // unknown name leaves everything at the defaults. The duration starts from the original
+        // too, since a cancelled "thinking" never restored its shortened one.
         emotionLerper.ResetToDefaults();
+        emotionDuration = originalEmotionDuration;
         switch (emotion)
         {
             case "joy":

@@ -24,7 +24,7 @@ public class TargetFollower : MonoBehaviour
 
     void Catch()
     {
-        spawner.RabbitCatch();
+        if (spawner != null) spawner.RabbitCatch();
         caught = true;
     }
     // Update is called once per frame
@@ -40,7 +40,8 @@ public class TargetFollower : MonoBehaviour
             transform.rotation = Quaternion.Slerp(transform.rotation, target.rotation, 0.1f);
             if(Vector3.Distance(transform.position, target.position) < 0.01f)
             {
-                // Catch needs spawner set; a follower added without it throws here.
+                // A follower added without a spawner (as GiftForRabbit adds it) is caught without the
+                // spawner's catch.
                 Catch();
             }
         }

@@ -92,8 +92,9 @@ public class UncleRabbitBehavior : BaseCharacterBehavior
 		foreach (string phrase in triggerPhrases)
 		{
 			// The first phrase in list order found anywhere in the input wins, not the earliest
-			// one in the sentence, so the order of this list decides which phrase is used.
-			int phraseIndex = userInput.str.IndexOf(phrase, StringComparison.OrdinalIgnoreCase);
+			// one in the sentence, so the order of this list decides which phrase is used. A phrase
+			// counts only before a space, so "here's a" does not take the "n" of "here's an apple".
+			int phraseIndex = userInput.str.IndexOf(phrase + " ", StringComparison.OrdinalIgnoreCase);
 			
 			if (phraseIndex >= 0)
 			{
@@ -198,6 +199,8 @@ public class UncleRabbitBehavior : BaseCharacterBehavior
 		Debug.Log("setting emotion back to default for this character");
 		overrideSpeakingStyle = "";
 		emotionLerper.ResetToDefaults();
+		// Cleared so that SetAngery, which waits for no emotion to run, applies again.
+		emotionCoroutine = null;
 	}
 	
 	public void SetEmotionJoyCustomDuration(float duration)

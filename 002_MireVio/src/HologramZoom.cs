@@ -37,9 +37,9 @@ public class HologramZoom : MonoBehaviour
     }
     void Zoom(Transform zoomTransform, float zoomSize)
     {
-        // Ignored while disabled. Earlier tweens are not killed, so a new zoom runs alongside any
-        // still in progress.
-        if (!this.enabled) return;
+        // Ignored while disabled or with no hologram camera on (the 2D window turns it off). Earlier
+        // tweens are not killed, so a new zoom runs alongside any still in progress.
+        if (!this.enabled || HologramCamera.Instance == null) return;
 
         DOTween.To(() => HologramCamera.Instance.CameraProperties.Size,
                 x => { HologramCamera.Instance.CameraProperties.Size = x; },
