@@ -26,6 +26,7 @@ namespace Host
             Scenes.Clear();
             TwoDScene.Register();
             CharacterScenes.Register();
+            AppShell.Register();
             SceneManager.LoadScene(FirstScene);
         }
     }

@@ -106,6 +106,7 @@ namespace Host
                 actionsInUserInput = new List<CharacterAction>(), actionsInResponse = new List<CharacterAction>(),
                 listeningChime = listening, thinkingChime = thinking,
             });
+            AppShell.Stage();
             Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
             return behaviour;
         }

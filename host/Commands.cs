@@ -1,5 +1,5 @@
-// The host's commands, one a line: click PATH, type PATH TEXT, key KEYCODE, wait SECONDS,
-// show [PATH], quit. PATH is the object path from the scene root.
+// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX, key KEYCODE,
+// wait SECONDS, show [PATH], quit. PATH is the object path from the scene root.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -59,6 +59,8 @@ namespace Host
                     return Type(rest);
                 case "hover":
                     return Hover(rest);
+                case "select":
+                    return Select(rest);
                 case "say":
                     Mic.Say(rest);
                     return "";
@@ -151,6 +153,15 @@ namespace Host
             return "";
         }
 
+        static string Select(string rest)
+        {
+            var (go, index) = Split(rest);
+            var dropdown = go != null ? go.GetComponent<TMP_Dropdown>() : null;
+            if (dropdown == null) return "host: no dropdown at " + rest;
+            dropdown.value = int.Parse(index);
+            return "";
+        }
+
         /// <summary>The screen: active objects under PATH with their texts and interactable controls.</summary>
         static string Show(string path)
         {
@@ -184,6 +195,8 @@ namespace Host
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
+                    case TMP_Dropdown d: sb.Append(" [dropdown ").Append(d.value).Append(": ").Append(string.Join(" | ", d.options.Select(o => o.text))).Append(']'); break;
+                    case RawImage r when r.texture != null: sb.Append(" [image ").Append(r.texture.width).Append('x').Append(r.texture.height).Append(']'); break;
                     case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
                 }
             }

@@ -75,12 +75,13 @@ namespace Host
             Build.Node("EventSystem").Add<EventSystem>();
 
             var canvas = Build.Node("DMA Canvas");
+            BuildToasts(canvas); // enabled before the select page, which shows a toast when enabled
             var select = BuildSelectPage(canvas, out var pause, out var resume);
             var login = BuildLoginPage(canvas);
             BuildSettings(canvas);
             BuildPopups(canvas);
-            BuildToasts(canvas);
             BuildUpdater(canvas);
+            AppShell.Views(canvas);
             Build.Set(ui, "Canvas", canvas);
             Build.Set(ui, "PauseButton", pause);
             Build.Set(ui, "ResumeButton", resume);
@@ -195,6 +196,7 @@ namespace Host
             Build.Text("Label", listening, "Always listening");
             Build.Node("Toggle", listening).Add<Toggle>().gameObject.Add<ToggleHandler>(new { onMessage = IpcMessage.AlwaysListeningOn, offMessage = IpcMessage.AlwaysListeningOff });
             listening.Add<AlwaysListeningToggleHandler>();
+            AppShell.SettingsControls(container);
             var save = Build.Button("Save", container, "Save", null, null).gameObject;
             popup.Add<SettingsPopUp>(new { popUpContainer = container, blurredBg = blur, saveButton = save, permanentHandler = permanent, txtAccount = account, txtTier = tier });
         }
@@ -219,6 +221,7 @@ namespace Host
             var still = presets[(int)PopUpType.StillTalking];
             still.Add("StillTalkingPopup", new { confirmButton = still.GetComponent<SinglePopUp>().BtnYes, cancelButton = still.GetComponent<SinglePopUp>().BtnNo });
             Texts(still, "Are you still there?", "The conversation is paused.", "Keep talking", "Stop");
+            AppShell.Popups(presets, handler);
         }
 
         static GameObject Popup(GameObject parent, string name)
@@ -254,7 +257,8 @@ namespace Host
                 {
                     var toast = Build.Node(t.ToString(), root);
                     toast.Add<HorizontalLayoutGroup>();
-                    toast.Add<ToastHandler>(new { m_TextMeshPro = Build.Text("Text", toast, t.ToString()) });
+                    if (t == ToastManager.ToastType.UpgradeBridge) AppShell.UpgradeToast(toast);
+                    else toast.Add<ToastHandler>(new { m_TextMeshPro = Build.Text("Text", toast, t.ToString()) });
                     return toast;
                 }).ToArray();
             root.Add<ToastManager>(new { toasts });

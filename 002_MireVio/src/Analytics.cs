@@ -39,8 +39,8 @@ public class Analytics : MonoBehaviour
 
     void OnStartStopAnalytics(bool optIn)
     {
-        // Prevent re-setting
-        if (analyticsOptedOut == !optIn) return;
+        // Prevent re-setting a choice that is already stored
+        if (analyticsOptedOut == !optIn && PlayerPrefs.HasKey(userKey)) return;
 
         analyticsOptedOut = !optIn;
         int playerPref = analyticsOptedOut == true ? 1 : 0;

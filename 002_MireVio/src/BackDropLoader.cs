@@ -15,7 +15,7 @@ public class BackDropLoader : MonoBehaviour
     public const int DEFAULT_ID = 1;
     public string Value => currentBackDropId.ToString();
 
-    [SerializeField] private Dictionary<int, GameObject> backdropDic;
+    [SerializeField] private Dictionary<int, GameObject> backdropDic = new Dictionary<int, GameObject>();
     [SerializeField] private int currentBackDropId = -1;
     private List<string> backdropKeys = new List<string>();
 

@@ -52,6 +52,9 @@ public class SettingsPopUp : PopUp
     public override void Show()
     {
 
+        // The account may have changed since the texts were set (another login of the same tier
+        // sends no tier update).
+        UpdateTier();
         base.Show();
     }
 

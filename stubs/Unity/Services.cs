@@ -1,6 +1,7 @@
 // Stand-in for Unity Gaming Services' Core, Authentication and Analytics packages (not their code):
 // initialization and anonymous sign-in finish on the main thread a frame after they are asked for;
-// Analytics keeps the events recorded after StartDataCollection in memory (StandIn.AnalyticsLog).
+// Analytics keeps the events recorded after StartDataCollection in memory (StandIn.AnalyticsLog)
+// and logs each.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -72,8 +73,9 @@ namespace Unity.Services.Analytics
 
         public void CustomData(string eventName, IDictionary<string, object> eventParams)
         {
-            if (AnalyticsLog.Collecting)
-                AnalyticsLog.Events.Add((eventName, eventParams == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventParams)));
+            if (!AnalyticsLog.Collecting) return;
+            AnalyticsLog.Events.Add((eventName, eventParams == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventParams)));
+            UnityEngine.Debug.Log("Analytics stand-in: recorded " + eventName);
         }
     }
 }

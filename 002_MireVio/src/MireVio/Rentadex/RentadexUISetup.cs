@@ -9,8 +9,8 @@ namespace MireVio.Rentadex
     public class RentadexUISetup : UISetup
     {
         /// <summary>
-        /// Callers await this to know the window has been resized; it is only completed after np
-        /// finishes, and never when no display is found.
+        /// Callers await this to know the window has been resized; it is completed after np
+        /// finishes, or at once when no display is found.
         /// </summary>
         public static TaskCompletionSource<bool> connectTcs = new TaskCompletionSource<bool>();
 
@@ -45,11 +45,15 @@ namespace MireVio.Rentadex
             await WaitForLKGLoad();
 
             // Without a connected display the window stays in its default size and connectTcs is
-            // never completed.
+            // completed at once.
             if (LKGDisplaySystem.LKGDisplayCount > 0)
             {
                 Screen.SetResolution(1280, 720, false);
                 StartCoroutine(np());
+            }
+            else
+            {
+                connectTcs.SetResult(true);
             }
         }
 

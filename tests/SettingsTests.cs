@@ -1,0 +1,244 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using MireVio.Blocks;
+using Newtonsoft.Json.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class SettingsTests : ServerTest
+    {
+        const string Settings_ = "DMA Canvas/Settings Popup/Container/";
+        const string Page = "DMA Canvas/Select Page/";
+
+        void LogInAndAnswer(string answer = "Yes")
+        {
+            Start();
+            LogIn();
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Analytics/" + answer);
+        }
+
+        static string OpenSettings()
+        {
+            Run("click " + Page + "Side Buttons/Settings");
+            Engine.RunFor(0.3);
+            return Run("show DMA Canvas/Settings Popup");
+        }
+
+        static void StartAndi()
+        {
+            Run("click " + Page + "Character List/Character Button(Clone)#3");
+            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+            Assert.True(Engine.RunUntil(() => Commands.Find("Stage") != null && Run("show " + Page + "2D Side View").Length > 0, 15));
+        }
+
+        /// <summary>The remote config data with changes, served from this test's folder.</summary>
+        void RemoteConfig(Action<JObject> change)
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(Boot.RepositoryRoot(), "stubs", "Unity", "RemoteConfig.json")));
+            change(data);
+            File.WriteAllText(Path.Combine(Folder, "remote.json"), data.ToString());
+            Environment.SetEnvironmentVariable("STANDIN_REMOTE_CONFIG", Path.Combine(Folder, "remote.json"));
+        }
+
+        public override void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_REMOTE_CONFIG", null);
+            base.Dispose();
+        }
+
+        [Fact]
+        public void SettingsShowTheAccountAndKeepTogglesAndTheCharacterLaunchedOnStart()
+        {
+            LogInAndAnswer();
+            string settings = OpenSettings();
+            Assert.Contains(Email, settings);
+            Assert.True(settings.Contains("Rentadex Basic"), settings);
+            Run("click " + Settings_ + "Full Screen/Toggle");
+            Assert.True(UnityEngine.Screen.fullScreen);
+            Assert.Equal(1920, UnityEngine.Screen.width);
+            Run("click " + Settings_ + "Always Listening/Toggle");
+            Assert.True(Engine.RunUntil(() => Run("show " + Settings_ + "Launch On Start").Contains("Android Andi")));
+            Run("select " + Settings_ + "Launch On Start/Dropdown 3");
+
+            Start();
+            Assert.True(Engine.RunUntil(() => Commands.Find("Andi") != null, 15));
+            Assert.True(UnityEngine.Screen.fullScreen);
+            OpenSettings();
+            Assert.Contains("[toggle on]", Run("show " + Settings_ + "Full Screen"));
+            Assert.Contains("[toggle on]", Run("show " + Settings_ + "Always Listening"));
+            Assert.Contains("[dropdown 3: None | Uncle Rabbit | Little Inu | Android Andi]", Run("show " + Settings_ + "Launch On Start"));
+
+            Run("click " + Settings_ + "Permanent Login/Toggle");
+            Assert.True(Engine.RunUntil(() => MireVioUser.IsRefreshable && !Screen().Contains("Login Page"), 15));
+            OpenSettings();
+            Run("click " + Settings_ + "Permanent Login/Toggle");
+            Assert.False(MireVioUser.IsRefreshable);
+            Assert.True(MireVioUser.IsLoggedIn);
+        }
+
+        [Fact]
+        public void MicrophonePickerListsTheDevicesAndStoresTheChosenId()
+        {
+            LogInAndAnswer();
+            OpenSettings();
+            Assert.True(Engine.RunUntil(() => Run("show " + Settings_ + "Microphone").Contains("[dropdown 0: Stand-in Microphone | Stand-in Headset Microphone]")));
+            Run("select " + Settings_ + "Microphone/Dropdown 1");
+            Assert.True(Engine.RunUntil(() => MicrophoneSettings.DefaultMicrophoneUID == "standin-mic-2"));
+            Assert.Equal("Stand-in Headset Microphone", MicrophoneSettings.DefaultMicrophoneName);
+        }
+
+        [Fact]
+        public void SpaceTogglesTheSubtitlesAndSavesTheirConfig()
+        {
+            string file = Path.Combine(Settings.StreamingAssetsPath, "subtitle_config.txt");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"active\": true", "\"active\": false").Replace("120.0", "77.0"));
+            LogInAndAnswer();
+            StartAndi();
+            var subtitle = (RectTransform)Commands.Find("Subtitles Canvas/Subtitle").transform;
+            Assert.Equal(Vector3.zero, subtitle.localScale);
+            Assert.Equal(77f, subtitle.anchoredPosition.y);
+            Run("key Space");
+            Engine.Frame();
+            Assert.Equal(Vector3.one, subtitle.localScale);
+            Assert.True((bool)JObject.Parse(File.ReadAllText(file))["active"]);
+        }
+
+        [Fact]
+        public void AnalyticsConsentIsAskedOnceAndEventsAreRecordedOnlyAfterYes()
+        {
+            AnalyticsLog.Clear();
+            Start();
+            LogIn();
+            Engine.Frame();
+            Assert.Contains("Help us improve", Run("show DMA Canvas/PopUps"));
+            Run("click DMA Canvas/PopUps/Analytics/Yes");
+            Assert.Empty(AnalyticsLog.Events);
+
+            Run("click " + Page + "Side Buttons/Log Out");
+            Run("click DMA Canvas/PopUps/LogOut/Yes");
+            Assert.True(Engine.RunUntil(() => Screen().Contains("Log in to your account")));
+            LogIn();
+            Engine.Frame();
+            Assert.DoesNotContain("Help us improve", Run("show DMA Canvas/PopUps"));
+            StartAndi();
+            Assert.Equal(new[] { "loginSuccess", "characterStarted" }, AnalyticsLog.Events.Select(e => e.name));
+            Assert.Equal("Android Andi", AnalyticsLog.Events[1].parameters["character_name"]);
+        }
+
+        [Fact]
+        public void AnalyticsNoIsKeptAndNothingIsRecorded()
+        {
+            AnalyticsLog.Clear();
+            LogInAndAnswer("No");
+            Start();
+            Assert.True(Engine.RunUntil(() => !Screen().Contains("Login Page"), 10));
+            Engine.RunFor(0.5);
+            Assert.DoesNotContain("Help us improve", Run("show DMA Canvas/PopUps"));
+            StartAndi();
+            Assert.False(AnalyticsLog.Collecting);
+            Assert.Empty(AnalyticsLog.Events);
+        }
+
+        [Fact]
+        public void RemoteConfigSetsTheBoilerplatesAndShowsTheServiceDownPopup()
+        {
+            RemoteConfig(data =>
+            {
+                data["ServiceDownConfig"]["show"] = true;
+                data["DefaultSystemInstructionIntroBoilerplate"] = "Speak like a pirate.";
+            });
+            Start();
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Rentadex is experiencing issues")));
+            Assert.Equal("Speak like a pirate.", BaseCharacterBehavior.DefaultSystemInstructionIntroBoilerplate);
+            Run("click DMA Canvas/PopUps/ServiceDown/No");
+            Assert.True(Engine.RunUntil(() => Engine.HasQuit));
+        }
+
+        [Fact]
+        public void TierAccessFollowsTheEntitlementAndInternalAccounts()
+        {
+            RemoteConfig(data => data["FreeTierUserAccess"]["PermanentLogin"] = false);
+            MireVioUser.isPermanentLogin = true;
+            LogInAndAnswer();
+            var access = RemoteConfigManager.instance.CurrentUserTierAccess;
+            Assert.Equal(3, access.CustomCharacterMax);
+            Assert.False(MireVioUser.isPermanentLogin);
+            Assert.DoesNotContain("Permanent Login", OpenSettings());
+
+            Store.Grant(Email, "SHOPIFY", "RENTADEX_PRO");
+            Start();
+            Assert.True(Engine.RunUntil(() => RemoteConfigManager.instance.CurrentUserTierAccess?.CustomCharacterMax == 20));
+            Assert.Contains("Permanent Login", OpenSettings());
+
+            Run("click " + Page + "Side Buttons/Log Out");
+            Run("click DMA Canvas/PopUps/LogOut/Yes");
+            Assert.True(Engine.RunUntil(() => Screen().Contains("Log in to your account")));
+            Store.Options.SignInEmail = "staff@company.example";
+            LogIn();
+            access = RemoteConfigManager.instance.CurrentUserTierAccess;
+            Assert.Equal((5, 5, true), (access.CustomCharacterMax, access.CustomAvatarMax, access.PermanentLogin));
+        }
+
+        [Fact]
+        public void UpgradeLinksPopupsAndToasts()
+        {
+            Start();
+            Assert.Contains("SelectLF", Run("show DMA Canvas/Toasts"));
+            LogIn();
+            OpenSettings();
+            Run("click " + Settings_ + "Upgrade");
+            Assert.Equal(AppShell.UpgradeUrl, Engine.OpenedUrls.Last());
+            Run("click " + Settings_ + "Contact Sales");
+            Assert.Equal("mailto:sales@vendor.example?subject=Rentadex Upgrade&body=", Engine.OpenedUrls.Last());
+
+            PopUpHandler.OnReachMax("avatar");
+            Engine.Frame();
+            Assert.Contains("No more custom avatar slots!", Run("show DMA Canvas/PopUps"));
+            Run("click DMA Canvas/PopUps/ReachMaxCustomCharacter/Yes");
+            Assert.Equal(AppShell.UpgradeUrl, Engine.OpenedUrls.Last());
+            Assert.DoesNotContain("ReachMax", Run("show DMA Canvas/PopUps"));
+
+            ToastManager.ShowToastWMsgEvent(ToastManager.ToastType.Error, "Name is required");
+            ToastManager.ShowToastEvent(ToastManager.ToastType.UpgradeBridge);
+            Assert.Contains("Name is required", Run("show DMA Canvas/Toasts"));
+            Engine.RunFor(3.5);
+            string toasts = Run("show DMA Canvas/Toasts");
+            Assert.DoesNotContain("Name is required", toasts);
+            Assert.Contains("or newer is required", toasts);
+            Run("click DMA Canvas/Toasts/UpgradeBridge/Download");
+            Assert.Equal(AppShell.BridgeUrl, Engine.OpenedUrls.Last());
+        }
+
+        [Fact]
+        public void ViewsFollowTheCharacterSceneFullScreenAndPauseAndBackdropsLoad()
+        {
+            LogInAndAnswer();
+            Assert.Contains("Text \"v1.0.0\"", Run("show DMA Canvas/CurrentVersion(Clone)"));
+            StartAndi();
+            Assert.DoesNotContain("Character Preview", Screen());
+            Assert.Contains("2D Side View [image 544x724]", Screen());
+            Run("click " + Page + "2D Side View/Full Screen");
+            Engine.Frame();
+            Assert.Contains("2D Full Screen View [image 1920x1080]", Screen());
+            Assert.True(UnityEngine.Screen.fullScreen);
+            Run("key Escape");
+            Engine.Frame();
+            Assert.DoesNotContain("2D Full Screen View", Screen());
+            Assert.Contains("2D Side View [image 544x724]", Screen());
+            Assert.False(UnityEngine.Screen.fullScreen);
+            Run("click " + Page + "Conversation Controls/Pause");
+            Assert.Contains("Paused", Run("show " + Page + "2D Side View"));
+
+            var loader = UnityEngine.Object.FindObjectOfType<BackDropLoader>();
+            loader.StartCoroutine(loader.SetBackdrop(2));
+            Assert.True(Engine.RunUntil(() => loader.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf)
+                .Select(t => t.name).SequenceEqual(new[] { "Backdrop2(Clone)" })));
+        }
+    }
+}
