@@ -27,6 +27,7 @@ namespace Host
             TwoDScene.Register();
             CharacterScenes.Register();
             CustomPage.Register();
+            AppShell.Register();
             SceneManager.LoadScene(FirstScene);
         }
     }

@@ -50,6 +50,7 @@ namespace Host
         {
             var (listening, thinking, recognition, synthesis, chatHandler) = BuildConversation();
             var behaviour = BuildModel<T>(name, instruction, synthesis, listening, thinking);
+            AppShell.Stage();
             Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
             return behaviour;
         }

@@ -59,14 +59,14 @@ namespace Host
                     return Type(rest);
                 case "hover":
                     return Hover(rest);
+                case "select":
+                    return Select(rest);
                 case "say":
                     Mic.Say(rest);
                     return "";
                 case "pick":
                     FilePicker.Next = rest;
                     return "";
-                case "select":
-                    return Select(rest);
                 default:
                     return "host: unknown command " + verb;
             }
@@ -199,6 +199,8 @@ namespace Host
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
+                    case TMP_Dropdown d: sb.Append(" [dropdown ").Append(d.value).Append(": ").Append(string.Join(" | ", d.options.Select(o => o.text))).Append(']'); break;
+                    case RawImage r when r.texture != null: sb.Append(" [image ").Append(r.texture.width).Append('x').Append(r.texture.height).Append(']'); break;
                     case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
                 }
             }

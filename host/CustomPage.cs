@@ -31,7 +31,6 @@ namespace Host
             {
                 string name = models[i - 1];
                 Scenes.Addressable("Model " + i, Scenes.Prefab(() => Model(name)));
-                Scenes.Addressable("Backdrop" + i, Scenes.Prefab(() => { var b = Build.Node("Backdrop"); Build.Node("Set", b); return b; }), "backdrop");
             }
         }
 
@@ -45,7 +44,7 @@ namespace Host
             // Off until the model switcher has a character and starts the chat.
             var manager = Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler });
             manager.enabled = false;
-            Build.Node("Backdrops").Add<BackDropLoader>();
+            AppShell.Stage();
             var switcher = typeof(ModelSwitcher);
             var references = (IDictionary)Build.New(Build.Nested(switcher, "IdModelRefDictionary"));
             for (int i = 1; i <= models.Length; i++) references[(double)i] = new AssetReference("Model " + i);
