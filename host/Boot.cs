@@ -26,7 +26,8 @@ namespace Host
             Scenes.Clear();
             TwoDScene.Register();
             CharacterScenes.Register();
-            SceneManager.LoadScene(FirstScene);
+            DisplayScene.Register();
+            SceneManager.LoadScene(role == "display" ? DisplayScene.Name : FirstScene);
         }
     }
 }

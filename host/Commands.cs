@@ -61,7 +61,10 @@ namespace Host
                     return Hover(rest);
                 case "say":
                     Mic.Say(rest);
+                    DisplayLink.Send("say " + rest);
                     return "";
+                case "display":
+                    return DisplayLink.Send(rest);
                 default:
                     return "host: unknown command " + verb;
             }

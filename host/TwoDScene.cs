@@ -79,6 +79,7 @@ namespace Host
             var login = BuildLoginPage(canvas);
             BuildSettings(canvas);
             BuildPopups(canvas);
+            DisplayLink.Build2D(canvas);
             BuildToasts(canvas);
             BuildUpdater(canvas);
             Build.Set(ui, "Canvas", canvas);
@@ -167,7 +168,7 @@ namespace Host
             return page;
         }
 
-        static void SideButton(GameObject parent, string label)
+        internal static GameObject SideButton(GameObject parent, string label)
         {
             var b = Build.Button(label, parent, null, null, null).gameObject;
             b.Add<GradientButtonController>(new
@@ -177,6 +178,7 @@ namespace Host
                 gradientText = Build.Text("Gradient Text", b).gameObject,
                 gradientIcon = Build.Node("Gradient Icon", b).Add<Image>().gameObject,
             });
+            return b;
         }
 
         static void BuildSettings(GameObject canvas)
@@ -238,7 +240,7 @@ namespace Host
             return go;
         }
 
-        static void Texts(GameObject popup, string title, string subtitle, string yes, string no)
+        internal static void Texts(GameObject popup, string title, string subtitle, string yes, string no)
         {
             var p = popup.GetComponent<SinglePopUp>();
             p.TitleText.text = title; p.SubText.text = subtitle; p.YesText.text = yes; p.NoText.text = no;

@@ -629,9 +629,9 @@ public class Evtalix2DUI : RentadexDMAIPC
 
     public void OnPopupConnectClick()
     {
-        StartCoroutine(UnloadCurrent2DScene());
-
-        RentadexDMAManager.instanceL?.StartMireVioExe();
+        // The 2D scene is unloaded only once the display program starts, so a failed connect keeps it.
+        if (RentadexDMAManager.instanceL?.StartMireVioExe() == true)
+            StartCoroutine(UnloadCurrent2DScene());
     }
 
     public void OnPopupDisconnectClick()

@@ -27,6 +27,8 @@ public class TimeLeftDisplay : MonoBehaviour
     /// </summary>
     bool timeoutSent = false;
 
+    bool redView = false;
+
     void Start()
     {
         RentadexDMAIPC.instance.OnMessageEvent += OnMessageEvent;
@@ -42,12 +44,13 @@ public class TimeLeftDisplay : MonoBehaviour
 
     private void OnEnable()
     {
-        // default is blue
-        BlueTimeOn();
+        // default is blue, but a loaded character keeps the red view
+        if (!redView) BlueTimeOn();
     }
 
     void RedTimeOn()
     {
+        redView = true;
         blueTime.gameObject.SetActive(false);
         redTime.gameObject.SetActive(true);
     }
@@ -136,6 +139,7 @@ public class TimeLeftDisplay : MonoBehaviour
     }
 
     void BlueTimeOn() {
+        redView = false;
         blueTime.gameObject.SetActive(true);
         redTime.gameObject.SetActive(false);
     }

@@ -1,9 +1,8 @@
 // Stand-in for the hologram display SDK (not its code): the display system reports as many displays
-// as the setting STANDIN_DISPLAYS says (default 0), all of one device type, with calibrations already
-// loaded; the hologram camera holds its properties and a plain single-view camera. Nothing is drawn.
+// as the setting STANDIN_DISPLAYS says when asked (default 0), all of one device type, with
+// calibrations already loaded; the hologram camera holds its properties and a plain single-view camera. Nothing is drawn.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -23,13 +22,12 @@ namespace MireVio
 
     public static class LKGDisplaySystem
     {
-        static readonly List<LKGDisplay> displays = Enumerable.Range(0,
-            int.TryParse(Environment.GetEnvironmentVariable("STANDIN_DISPLAYS"), out int n) ? n : 0)
-            .Select(_ => new LKGDisplay()).ToList();
+        static readonly LKGDisplay display = new LKGDisplay();
 
         public static bool IsLoading => false;
-        public static int LKGDisplayCount => displays.Count;
-        public static LKGDisplay Get(int index) => displays[index];
+        /// <summary>Read when asked, so a display can be plugged in or out while the program runs.</summary>
+        public static int LKGDisplayCount => int.TryParse(Environment.GetEnvironmentVariable("STANDIN_DISPLAYS"), out int n) ? n : 0;
+        public static LKGDisplay Get(int index) => index < LKGDisplayCount ? display : throw new ArgumentOutOfRangeException(nameof(index));
         public static Task WaitForCalibrations() => Task.CompletedTask;
         public static Task<bool> Reconnect() => Task.FromResult(true);
     }
