@@ -28,7 +28,8 @@ namespace Host
             CharacterScenes.Register();
             CustomPage.Register();
             AppShell.Register();
-            SceneManager.LoadScene(FirstScene);
+            DisplayScene.Register();
+            SceneManager.LoadScene(role == "display" ? DisplayScene.Name : FirstScene);
         }
     }
 }

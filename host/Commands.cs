@@ -63,10 +63,13 @@ namespace Host
                     return Select(rest);
                 case "say":
                     Mic.Say(rest);
+                    DisplayLink.Send("say " + rest);
                     return "";
                 case "pick":
                     FilePicker.Next = rest;
                     return "";
+                case "display":
+                    return DisplayLink.Send(rest);
                 default:
                     return "host: unknown command " + verb;
             }

@@ -80,6 +80,7 @@ namespace Host
             var login = BuildLoginPage(canvas);
             BuildSettings(canvas);
             BuildPopups(canvas);
+            DisplayLink.Build2D(canvas);
             BuildUpdater(canvas);
             AppShell.Views(canvas);
             Build.Set(ui, "Canvas", canvas);
@@ -169,7 +170,7 @@ namespace Host
             return page;
         }
 
-        static void SideButton(GameObject parent, string label)
+        internal static GameObject SideButton(GameObject parent, string label)
         {
             var b = Build.Button(label, parent, null, null, null).gameObject;
             b.Add<GradientButtonController>(new
@@ -179,6 +180,7 @@ namespace Host
                 gradientText = Build.Text("Gradient Text", b).gameObject,
                 gradientIcon = Build.Node("Gradient Icon", b).Add<Image>().gameObject,
             });
+            return b;
         }
 
         static void BuildSettings(GameObject canvas)
@@ -242,7 +244,7 @@ namespace Host
             return go;
         }
 
-        static void Texts(GameObject popup, string title, string subtitle, string yes, string no)
+        internal static void Texts(GameObject popup, string title, string subtitle, string yes, string no)
         {
             var p = popup.GetComponent<SinglePopUp>();
             p.TitleText.text = title; p.SubText.text = subtitle; p.YesText.text = yes; p.NoText.text = no;
