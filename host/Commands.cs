@@ -1,4 +1,4 @@
-// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX, key KEYCODE,
+// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX|VALUE (dropdown, slider), key KEYCODE,
 // say TEXT, pick FILE, wait SECONDS, show [PATH], quit. PATH is the object path from the scene root.
 using System;
 using System.Globalization;
@@ -159,9 +159,11 @@ namespace Host
         static string Select(string rest)
         {
             var (go, index) = Split(rest);
+            var slider = go != null ? go.GetComponent<Slider>() : null;
             var dropdown = go != null ? go.GetComponent<TMP_Dropdown>() : null;
-            if (dropdown == null) return "host: no dropdown at " + rest;
-            if (!dropdown.interactable) return "host: " + rest + " is not interactable";
+            if (dropdown == null && slider == null) return "host: no dropdown or slider at " + rest;
+            if (!(slider ?? (Selectable)dropdown).interactable) return "host: " + rest + " is not interactable";
+            if (slider != null) { slider.value = float.Parse(index, CultureInfo.InvariantCulture); return ""; }
             dropdown.value = int.Parse(index);
             return "";
         }
@@ -199,6 +201,10 @@ namespace Host
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
+                    case Slider sl: sb.Append(" [slider ").Append(sl.value.ToString(CultureInfo.InvariantCulture)).Append(sl.interactable ? "]" : ", not interactable]"); break;
+                    case CustomHumanFensadexBehavior h:
+                        var layer = h.animancer.Layers[1];
+                        sb.Append(" [playing \"").Append(layer.CurrentState?.Clip.name).Append("\" at ").Append(layer.Weight.ToString("0.##", CultureInfo.InvariantCulture)).Append(']'); break;
                     case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
                 }
             }

@@ -27,6 +27,7 @@ namespace Host
         {
             Scenes.Addressable("CustomizationPage", Scenes.Prefab(BuildPage));
             Scenes.Register("CustomizationTemplate", BuildTemplate);
+            Avatars.Register();
             for (int i = 1; i <= models.Length; i++)
             {
                 string name = models[i - 1];
@@ -49,15 +50,15 @@ namespace Host
             var switcher = typeof(ModelSwitcher);
             var references = (IDictionary)Build.New(Build.Nested(switcher, "IdModelRefDictionary"));
             for (int i = 1; i <= models.Length; i++) references[(double)i] = new AssetReference("Model " + i);
-            Build.Node("Models").Add<ModelSwitcher>(new
+            Avatars.Roots(Build.Node("Models").Add<ModelSwitcher>(new
             {
                 idModelsRefDic = references, idModelsDic = Build.New(Build.Nested(switcher, "IdModelDictionary")),
                 gameManager = manager, speechSynthesis = synthesis,
-            });
+            }));
         }
 
         /// <summary>A built-in model: the character of a scene with the custom characters' behaviour and its clip lists.</summary>
-        static GameObject Model(string name)
+        internal static GameObject Model(string name)
         {
             var behaviour = CharacterScenes.BuildModel<CustomHumanFensadexBehavior>(name, "");
             var go = behaviour.gameObject;
@@ -144,26 +145,7 @@ namespace Host
             var slots = Build.Text("Slots", createAvatarPage);
             var uploadAvatarPage = Build.Node("Upload Avatar Page", page, active: false);
             var studio = Build.Node("Avatar Studio", page, active: false);
-            GradientButtonController Nav(string label)
-            {
-                var b = Build.Button(label, studio, null, null, null).gameObject;
-                return b.Add<GradientButtonController>(new
-                {
-                    text = Build.Text("Text", b, label).gameObject, icon = Build.Node("Icon", b).Add<Image>().gameObject,
-                    gradientText = Build.Text("Gradient Text", b).gameObject, gradientIcon = Build.Node("Gradient Icon", b).Add<Image>().gameObject,
-                });
-            }
-            studio.Add<AvatarStudioController>(new
-            {
-                txtName = Input("Name", studio, "Avatar name"), textEdit = Build.Text("Edit Label", studio),
-                btnEdit = Build.Button("Edit", studio, "Edit", null, null), btnSave = Build.Button("Save", studio, "Save", null, null),
-                btnCreate = Build.Button("Create", studio, "Create", null, null), btnCancel = Build.Button("Cancel", studio, "Cancel", null, null),
-                btnBack = Build.Button("Back", studio, "Back", null, null), btnDelete = Build.Button("Delete", studio, "Delete", null, null),
-                btnEditNav = Nav("Appearance"), btnManageFileNav = Nav("Manage File"),
-                spacingSettingsController = Build.Node("Spacing", studio).Add<SpacingSettingsController>(new { SliderDic = new StringSliderDictionary() }),
-                animationSettingController = Build.Node("Animations", studio).Add<AnimationSettingController>(),
-                uisHideOnLaunch = new GameObject[0],
-            });
+            Avatars.Studio(studio, main, buttons);
 
             var toast = Build.Node("Toast", page);
             var window = Build.Node("Progress Window", page, active: false);
@@ -182,6 +164,7 @@ namespace Host
                 toastTrans = toast.transform, updateProgressWindow = progress, ProgressBar = progressBar,
                 documentText, uploadDocButton = upload, deleteDocButton = deleteDoc,
             });
+            Avatars.Wire(handler, createAvatarPage, createAvatar, uploadAvatarName);
             var test = Build.Button("Test Voice", main, "Test voice", null, null);
             test.gameObject.Add<VoiceTestHandler>(new { pageHandler = handler });
             return page;

@@ -44,17 +44,18 @@ public class AvatarStudioController : MonoBehaviour
                 avatarSettings.RootHeight);
             animationSettingController.CreateSettingsPanels(avatarSettings.Animations);
 
-            // show corresponding btn by model type
+            // show corresponding btn by model type; the studio may still be closed (a model switch
+            // sets it up), so the label is found among inactive children too
             switch (model_Type)
             {
                 case RentadexModelsReadResponseModel_type.VRM:
-                    btnEdit.GetComponentInChildren<TextMeshProUGUI>().text = "Replace VRM";
+                    btnEdit.GetComponentInChildren<TextMeshProUGUI>(true).text = "Replace VRM";
                     textEdit.text = "Manage File";
                     btnEditNav.gameObject.SetActive(false);
                     btnManageFileNav.gameObject.SetActive(true);
                     break;
                 case RentadexModelsReadResponseModel_type.RPM:
-                    btnEdit.GetComponentInChildren<TextMeshProUGUI>().text = "Edit Appearance";
+                    btnEdit.GetComponentInChildren<TextMeshProUGUI>(true).text = "Edit Appearance";
                     textEdit.text = "Appearance";
                     btnEditNav.gameObject.SetActive(true);
                     btnManageFileNav.gameObject.SetActive(false);

@@ -244,4 +244,13 @@ public class CustomHumanFensadexBehavior : BaseCharacterBehavior
         customAnim.PlayRandomAnimationFromList(animationsDic[TALK], 1);
     }
 
+    // The base Stop passes the default clip's fade duration where PlayAnimation here takes an
+    // intensity; an interruption returns to one of this behaviour's idle clips instead.
+    public override void Stop()
+    {
+        Debug.Log(name + " interrupted");
+        StopSpeak();
+        customAnim.PlayRandomAnimationFromList(animationsDic[IDLE], 1);
+    }
+
 }

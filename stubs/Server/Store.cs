@@ -49,7 +49,9 @@ namespace StandIn.Server
         internal readonly Dictionary<string, StoredFile> Files = new();
         /// <summary>Upload key -> the model it is for and the form token that must come with the file.</summary>
         internal readonly Dictionary<string, (Model Model, string Token)> Uploads = new();
-        long lastId;
+        /// <summary>Ids start above the small numbers that the remote config gives built-in models (1, 2, 3), as a shared
+        /// database's ids would, so an uploaded model's id never names a built-in one.</summary>
+        long lastId = 1000;
 
         public Store(ServerOptions options) { Options = options; }
 

@@ -7,7 +7,8 @@ namespace MireVio.Rentadex
 {
     /// <summary>
     /// Save step of the RPM avatar editor: the save button commits the edited avatar on the RPM
-    /// service, then OnAvatarSaved hands its id on (to the avatar studio).
+    /// service, then OnAvatarSaved hands on the id the service answers (new in create mode) to the
+    /// avatar studio.
     /// </summary>
     public class RPMCreatorSelection : MonoBehaviour
     {
@@ -31,7 +32,7 @@ namespace MireVio.Rentadex
             string avatarId = stateMachine.avatarCreatorData.AvatarProperties.Id;
             try
             {
-                await new AvatarAPIRequests().SaveAvatar(avatarId);
+                avatarId = await new AvatarAPIRequests().SaveAvatar(avatarId);
             }
             catch (Exception e)
             {
