@@ -27,7 +27,9 @@ namespace Host
             TwoDScene.Register();
             CharacterScenes.Register();
             CustomPage.Register();
-            SceneManager.LoadScene(FirstScene);
+            AppShell.Register();
+            DisplayScene.Register();
+            SceneManager.LoadScene(role == "display" ? DisplayScene.Name : FirstScene);
         }
     }
 }

@@ -51,6 +51,7 @@ namespace Host
         {
             var (listening, thinking, recognition, synthesis, chatHandler) = BuildConversation();
             var behaviour = BuildModel<T>(name, instruction, synthesis, listening, thinking, shapes);
+            AppShell.Stage();
             Build.Node("Game Manager").Add<GameManager>(new { speechRecognition = recognition, chatHandler, characterBehavior = behaviour });
             return behaviour;
         }

@@ -1,6 +1,5 @@
-// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX, key KEYCODE,
-// say TEXT, pick FILE, mouse X Y, wait SECONDS, show [PATH], quit. PATH is the object path from the
-// scene root.
+// The host's commands, one a line: click PATH, type PATH TEXT, select PATH INDEX|VALUE (dropdown, slider), key KEYCODE,
+// say TEXT, pick FILE, mouse X Y, wait SECONDS, show [PATH], quit. PATH is the object path from the scene root.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -60,8 +59,11 @@ namespace Host
                     return Type(rest);
                 case "hover":
                     return Hover(rest);
+                case "select":
+                    return Select(rest);
                 case "say":
                     Mic.Say(rest);
+                    DisplayLink.Send("say " + rest);
                     return "";
                 case "mouse":
                     var xy = rest.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
@@ -70,8 +72,8 @@ namespace Host
                 case "pick":
                     FilePicker.Next = rest;
                     return "";
-                case "select":
-                    return Select(rest);
+                case "display":
+                    return DisplayLink.Send(rest);
                 default:
                     return "host: unknown command " + verb;
             }
@@ -164,9 +166,11 @@ namespace Host
         static string Select(string rest)
         {
             var (go, index) = Split(rest);
+            var slider = go != null ? go.GetComponent<Slider>() : null;
             var dropdown = go != null ? go.GetComponent<TMP_Dropdown>() : null;
-            if (dropdown == null) return "host: no dropdown at " + rest;
-            if (!dropdown.interactable) return "host: " + rest + " is not interactable";
+            if (dropdown == null && slider == null) return "host: no dropdown or slider at " + rest;
+            if (!(slider ?? (Selectable)dropdown).interactable) return "host: " + rest + " is not interactable";
+            if (slider != null) { slider.value = float.Parse(index, CultureInfo.InvariantCulture); return ""; }
             dropdown.value = int.Parse(index);
             return "";
         }
@@ -204,8 +208,15 @@ namespace Host
                     case TMP_InputField f: sb.Append(" [input \"").Append(f.text).Append("\"]"); break;
                     case Button b: sb.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                     case Toggle t: sb.Append(t.isOn ? " [toggle on]" : " [toggle off]"); break;
+                    case TMP_Dropdown d: sb.Append(" [dropdown ").Append(d.value).Append(": ").Append(string.Join(" | ", d.options.Select(o => o.text))).Append(']'); break;
+                    case RawImage r when r.texture != null: sb.Append(" [image ").Append(r.texture.width).Append('x').Append(r.texture.height).Append(']'); break;
+                    case Slider sl: sb.Append(" [slider ").Append(sl.value.ToString(CultureInfo.InvariantCulture)).Append(sl.interactable ? "]" : ", not interactable]"); break;
+                    case CustomHumanFensadexBehavior h:
+                        var layer = h.animancer.Layers[1];
+                        sb.Append(" [playing \"").Append(layer.CurrentState?.Clip.name).Append("\" at ").Append(layer.Weight.ToString("0.##", CultureInfo.InvariantCulture)).Append(']'); break;
                     case CharacterButtonHandler ch: sb.Append(" [character \"").Append(ch.CharacterName).Append("\"]"); break;
-                    case Animancer.AnimancerComponent a when a.States.Current != null: sb.Append(" [playing ").Append(a.States.Current.Clip.name).Append(']'); break;
+                    case Animancer.AnimancerComponent a when a.States.Current != null && a.GetComponent<CustomHumanFensadexBehavior>() == null:
+                        sb.Append(" [playing \"").Append(a.States.Current.Clip.name).Append("\"]"); break;
                     case SkinnedMeshRenderer r when r.sharedMesh != null:
                         for (int i = 0; i < r.sharedMesh.blendShapeCount; i++)
                             if (r.GetBlendShapeWeight(i) >= 1) sb.Append($" [{r.sharedMesh.GetBlendShapeName(i)} {r.GetBlendShapeWeight(i):0}]");

@@ -11,7 +11,6 @@ using System.Linq;
 using Animancer;
 using CrazyMinnow.SALSA;
 using Klak.Motion;
-using MireVio;
 using RootMotion.FinalIK;
 using StandIn;
 using UnityEngine;
@@ -126,10 +125,10 @@ namespace Host
                 "angery", "Joy", "sorrow", "fun", "Mouth_Up", "Mouth_Down", "Mouth_Wide");
             var body = rabbit.gameObject;
             var face = body.GetComponentInChildren<SkinnedMeshRenderer>();
-            var camera = Node("Main Camera", null, 0, 1, -2).Add<Camera>();
-            var hologram = Node("Hologram Camera", null, 0, 1, -2);
-            hologram.Add<HologramCamera>();
-            hologram.Add<SizeHack>();
+            var stage = body.scene.GetRootGameObjects().First(g => g.name == "Stage").transform;
+            stage.Find("Hologram Camera").gameObject.Add<SizeHack>();
+            var camera = stage.Find("2D Camera").GetComponent<Camera>();
+            camera.transform.position = new Vector3(0, 1, -2);
 
             var head = Node("Head", body, 0, 1, 0.1f);
             var snoot = Node("Snoot", head, 0, 0, -0.1f);

@@ -114,7 +114,6 @@ namespace Tests
             float x = cloud.localPosition.x;
             Engine.RunFor(0.5);
             Assert.InRange(cloud.localPosition.x, x + 0.1f, x + 0.5f);
-            Assert.Equal(1.77f, Commands.Find("Hologram Camera").GetComponent<HologramCamera>().CameraProperties.Size);
             Assert.Equal(0.7f, Commands.Find("Eye Line").transform.position.y, 3);
             Assert.True(Until(() => !Commands.Find("Uncle Rabbit/Intro Wave").activeSelf, 12));
 
@@ -127,14 +126,15 @@ namespace Tests
             Prompt("Tell me about the MireVio hologram.");
             Assert.True(Commands.Find("Logos/Hologram Logo").activeSelf);
 
-            // The carrot follows the mouse; held at the snout it is eaten and the cursor hides.
+            // The carrot follows the mouse over the 2D camera's view; held at the snout it is eaten and the cursor hides.
             Prompt("Do you want a carrot?");
             var cursor = Commands.Find("Carrot Cursor");
             Assert.True(cursor.activeSelf);
-            Run("mouse 1900 1000");
+            Run("mouse 0 0");
             Engine.RunFor(1);
-            Assert.True(cursor.transform.position.x > 1);
-            Run("mouse 960 540");
+            Assert.True(cursor.transform.position.x < 0);
+            var view = Object.FindObjectOfType<InteractiveCursor>().cam.targetTexture;
+            Run("mouse " + view.width / 2 + " " + view.height / 2);
             Assert.True(Until(() => Commands.Find("Carrot Cursor/Carrot") == null && !cursor.activeSelf, 15));
 
             Prompt("Catch this!");

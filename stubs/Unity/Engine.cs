@@ -99,6 +99,7 @@ namespace StandIn
             QuitRequested = false; HasQuit = false;
             UnityEngine.SceneManagement.SceneManager.ResetScenes();
             Time.Reset();
+            Screen.Reset();
             lastFrameAt = RealTime;
         }
 

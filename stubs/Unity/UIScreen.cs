@@ -20,5 +20,7 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreen = fullscreen;
         }
+
+        internal static void Reset() => SetResolution(1920, 1080, false);
     }
 }
