@@ -1,5 +1,4 @@
 using System.Net.Http;
-using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -13,22 +12,12 @@ namespace MireVio
     /// </summary>
     public static class ApiClientV2
     {
-        public enum FragmentSearchEmbeddingModel
-        {
-            [EnumMember(Value = @"text-embedding-3-small")]
-            TextEmbedding3Small = 0,
-            [EnumMember(Value = @"text-embedding-3-large")]
-            TextEmbedding3Large = 1,
-            [EnumMember(Value = @"text-embedding-ada-002")]
-            TextEmbeddingAda002 = 2,
-        }
-
         public class FragmentsSearchRequest
         {
             [JsonProperty("documentId")] public double DocumentId { get; set; }
             [JsonProperty("content")] public string Content { get; set; }
             [JsonProperty("matchThreshold")] public double MatchThreshold { get; set; }
-            [JsonProperty("model"), JsonConverter(typeof(StringEnumConverter))] public FragmentSearchEmbeddingModel Model { get; set; }
+            [JsonProperty("model"), JsonConverter(typeof(StringEnumConverter))] public FragmentsSearchByPromptBodyModel Model { get; set; }
             [JsonProperty("matchCount")] public int MatchCount { get; set; }
         }
 

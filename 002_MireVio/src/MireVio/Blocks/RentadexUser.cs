@@ -164,7 +164,7 @@ namespace MireVio.Blocks
                     DocumentId = documentId,
                     Content = content,
                     MatchThreshold = RemoteConfigManager.instance.MatchThreshold,
-                    Model = FragmentSearchEmbeddingModel.TextEmbedding3Small,
+                    Model = FragmentsSearchByPromptBodyModel.TextEmbedding3Small,
                     MatchCount = matchCount
                 };
 
