@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace MireVio.Blocks
 {
@@ -82,72 +81,12 @@ namespace MireVio.Blocks
         }
 
         /// <summary>
-        /// Logs in by the device-code flow in the system browser: opens the verification page,
-        /// polls until the user approves, then stores the session. responseCallback gets the
-        /// device-code answer and then the token answer.
+        /// Logs in by the device-code flow in the system browser: the same flow as the web view's,
+        /// with the verification page opened by Application.OpenURL.
         /// </summary>
-        public static async Task LogIn(Action<object> responseCallback = null)
+        public static Task LogIn(Action<object> responseCallback = null)
         {
-            if (isLoggingIn)
-                throw new InvalidOperationException("Failed to log in: logging in is already in-progress!");
-            isLoggingIn = true;
-
-            try
-            {
-                UnityWebRequest codeRequest = MireVioWebRequests.CreateRequestForUserAuthorization(isPermanentLogin);
-                OAuthDeviceCodeResponse code;
-                try
-                {
-                    code = await codeRequest.SendAsync<OAuthDeviceCodeResponse>(NetworkErrorBehaviour.AlwaysRetry);
-                }
-                finally
-                {
-                    codeRequest.FullyDispose();
-                }
-
-                responseCallback?.Invoke(code);
-                Application.OpenURL(code.verification_uri_complete);
-
-                for (int waited = 0; isLoggingIn && waited < maxLoginTime; waited += checkInterval)
-                {
-                    await Task.Delay(checkInterval);
-
-                    UnityWebRequest poll = MireVioWebRequests.CreateRequestToCheckDeviceCode(code.device_code);
-                    AccessTokenResponse token;
-                    try
-                    {
-                        // A pending approval answers with an error, which Ignore turns into null.
-                        token = await poll.SendAsync<AccessTokenResponse>(NetworkErrorBehaviour.Ignore, checkInterval);
-                    }
-                    finally
-                    {
-                        poll.FullyDispose();
-                    }
-
-                    if (string.IsNullOrEmpty(token?.access_token))
-                        continue;
-
-                    UserDataResponse user = await MireVioWebRequests.SendRequestToGetUserData(token.access_token)
-                        ?? throw new InvalidOperationException("Failed to log in: cannot get the user data!");
-                    responseCallback?.Invoke(token);
-                    ReLogInImmediate(token.access_token, user.id, user.username, user.displayName, token.expires_in,
-                        false, isPermanentLogin ? token.refresh_token : "");
-                    return;
-                }
-
-                throw new TimeoutException("Login wait time exceed the maximum of " +
-                                           (maxLoginTime / 1000f).ToString("F2") + "sec!");
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-                onLoginFailed?.Invoke();
-                throw;
-            }
-            finally
-            {
-                isLoggingIn = false;
-            }
+            return RentadexUser.LogInByWebView((url, closeCallback) => Application.OpenURL(url), responseCallback);
         }
 
         /// <summary>
