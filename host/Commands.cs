@@ -75,7 +75,7 @@ namespace Host
                 case "display":
                     return DisplayLink.Send(rest);
                 default:
-                    return "host: unknown command " + verb;
+                    return Components.Command(verb, rest) ?? "host: unknown command " + verb;
             }
         }
 
@@ -202,6 +202,7 @@ namespace Host
             foreach (var c in go.GetComponents<Component>())
             {
                 if (c is Behaviour be && !be.enabled) continue;
+                Components.Describe(c, sb);
                 switch (c)
                 {
                     case TMP_Text t when t.text.Length > 0: sb.Append(" \"").Append(t.text.Replace("\n", "\\n")).Append('"'); break;

@@ -215,6 +215,7 @@ namespace Host
             });
             var clouds = Node("Clouds", sky);
             clouds.Add<cloud>(new { speed = 0.5f, maxX = 3f, offset = -3f, clouds = new[] { Node("Cloud", clouds, -2).transform, Node("Cloud", clouds, 1).transform } });
+            Components.Rabbit();
         }
 
         // ---- Little Inu ----

@@ -15,6 +15,8 @@ namespace Host
             for (int i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--role") role = args[i + 1];
             Boot.Start(role);
+            // The OpenAI API host that scripts name goes to the backend stand-in unless STANDIN_HOST_MAP says otherwise.
+            if (Settings.HostMap.Length == 0) Settings.HostMap = "api.openai.com=" + new Uri(MireVio.Blocks.MireVioWebRequests.Servers.endpoint).Authority;
 
             var input = new BlockingCollection<string>();
             var reader = new Thread(() =>

@@ -111,6 +111,7 @@ namespace Host
             var disclaimer = Build.Text("Disclaimer", content, "By logging in you agree to the terms of service.").gameObject;
 
             var loginPage = page.Add<LoginPage>(new { buttons, icon, subtitle, title, message, disclaimer, codeContainer, codeText = code });
+            icon.gameObject.Add<IconSpinner>(new { loginPage, spinPageTypes = LoginPageTypeFlags.LoggingIn, angularVelocity = new Vector3(0, 0, -180) });
             var data = (IDictionary)Build.New(Build.Nested(typeof(LoginPage), "LoginPageDataDictionary"));
             void Page(LoginPageType type, string t, string m, bool showDisclaimer, params (string text, string method, object arg)[] bs)
                 => data[type] = Build.New(Build.Nested(typeof(LoginPage), "PageData"), new

@@ -37,6 +37,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(assets, "servers.json"), // overwrites the copy
                 "{\"endpoint\": \"http://127.0.0.1:" + port + "\", \"authEndpoint\": \"http://127.0.0.1:" + port + "/auth\", \"clientId\": \"test\"}");
             Settings.StreamingAssetsPath = assets;
+            Settings.HostMap = "api.openai.com=127.0.0.1:" + port; // the OpenAI API that scripts name, on this server
             MireVioUser.checkInterval = 200;
             StartServer();
         }

@@ -30,7 +30,8 @@ public class BasicLightFormBrain : MonoBehaviour
 
     void Awake()
     {
-
+        // The prompt sound plays on this object's own source.
+        src = GetComponent<AudioSource>();
     }
 
     void Start()

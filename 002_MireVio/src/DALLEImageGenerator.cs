@@ -188,7 +188,8 @@ public class DALLEImageGenerator : MonoBehaviour
 
         imageTimer = 0;
 
-        
+        // Forward again after a failure's backwards cue.
+        src.pitch = 1;
         src.PlayOneShot(generateClip);
 
         print("image ready");

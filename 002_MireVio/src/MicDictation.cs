@@ -126,6 +126,9 @@ public class MicDictation : MonoBehaviour
     private void GotGPT(string result)
     {
         print(result);
+        // The reply joins the history, so the next request carries the whole conversation.
+        lastGPTMessage = JsonUtility.FromJson<ChatGPTResponseModel_>(result).choices[0].message;
+        history.Add(lastGPTMessage);
     }
 
     void Update()

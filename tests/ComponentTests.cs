@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using MireVio.Blocks;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class ComponentTests : ServerTest
+    {
+        const string Panel = "Components Canvas/", Content = "Components/Scroll View/Viewport/Content/";
+
+        static bool Until(Func<bool> condition, double seconds = 10) => Engine.RunUntil(condition, seconds);
+
+        /// <summary>Logs in and starts Uncle Rabbit, in whose scene the components are.</summary>
+        static T Rabbit<T>(Action login) where T : Component
+        {
+            login();
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Analytics/Yes");
+            const string button = "DMA Canvas/Select Page/Character List/Character Button(Clone)#1";
+            Assert.True(Until(() => Commands.Find(button) != null));
+            Engine.Frame();
+            Run("hover " + button);
+            Run("click " + button);
+            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+            Assert.True(Until(() => Object.FindObjectOfType<T>() != null, 15));
+            Engine.RunFor(1);
+            return Object.FindObjectOfType<T>();
+        }
+
+        static bool Sounds(AudioSource source)
+        {
+            var output = new float[256];
+            Engine.RunFor(0.05);
+            source.GetOutputData(output, 0);
+            return Array.Exists(output, v => v != 0);
+        }
+
+        T Rabbit<T>() where T : Component => Rabbit<T>(() => { Start(); LogIn(); });
+
+        [Fact]
+        public void MicDictationChatsWhatItHearsAndSpaceStopsListening()
+        {
+            var mic = Rabbit<MicDictation>();
+            Run("say What is your favourite vegetable?");
+            Assert.True(Until(() => mic.history.Count == 3));
+            Assert.Equal("Answer concisely, in the persona of a cartoon rabbit: What is your favourite vegetable?", mic.history[1].content);
+            Assert.Equal("assistant", mic.history[2].role);
+            Assert.Contains("favourite vegetable", mic.history[2].content);
+            Run("say ");
+            Assert.True(Until(() => mic.history.Count == 5));
+            Assert.Equal("Answer concisely, in the persona of a cartoon rabbit: ", mic.history[3].content);
+
+            Run("key Space");
+            Engine.RunFor(0.1);
+            Assert.Contains("[listening] [history 5]", Run("show Mic Dictation"));
+            Run("key Space");
+            Engine.RunFor(0.1);
+            Assert.False(mic.isListening);
+            Run("say Are you still there?");
+            Engine.RunFor(2);
+            Assert.Equal(5, mic.history.Count);
+        }
+
+        [Fact]
+        public void ImageGeneratorShowsPromptedAndSelfieImagesWithItsSound()
+        {
+            var dalle = Rabbit<DALLEImageGenerator>();
+            Run("type " + Panel + "Image Prompt a carrot rocket over the moon");
+            Assert.True(Until(() => dalle.generatedImage != null));
+            var first = dalle.generatedImage;
+            Assert.Same(first, dalle.renderMat.mainTexture);
+            Assert.True(Sounds(dalle.src));
+            Engine.RunFor(0.6);
+            Assert.Contains("[image 512x512 at scale 1]", Run("show Image Generator"));
+
+            // An empty prompt is refused: the sound plays backwards and the next prompt may go.
+            Run("type " + Panel + "Image Prompt ");
+            Assert.True(Until(() => dalle.src.pitch == -1));
+            Assert.True(dalle.canGenerate);
+            Run("click " + Panel + "Selfie");
+            Assert.True(Until(() => dalle.generatedImage != first));
+            Assert.Equal(1, dalle.src.pitch);
+            Assert.NotEqual(first.GetPixel(0, 0), dalle.generatedImage.GetPixel(0, 0));
+            var selfie = dalle.generatedImage;
+            Run("click " + Panel + "Variation");
+            Assert.True(Until(() => dalle.renderMat.mainTexture != selfie));
+
+            dalle.showImageDuration = 1;
+            Assert.True(Until(() => dalle.imageObject.transform.localScale.x == 0, 3));
+        }
+
+        [Fact]
+        public void LightFormBrainListensAndDancesAsThePromptSays()
+        {
+            var brain = Rabbit<BasicLightFormBrain>();
+            Run("click " + Panel + "Listen");
+            Assert.True(Sounds(brain.GetComponent<AudioSource>()));
+            Run("type " + Panel + "Light Form Prompt Start dancing now");
+            Assert.Contains("Light Form [dance]", Run("show Light Form"));
+            brain.transform.position = new Vector3(1, 0, 0);
+            Run("type " + Panel + "Light Form Prompt hello");
+            Assert.True(brain.animator.GetBool("dance"));
+            Run("type " + Panel + "Light Form Prompt please STOP dancing");
+            Assert.False(brain.animator.GetBool("dance"));
+            Assert.Equal(Vector3.zero, brain.transform.position);
+        }
+
+        [Fact]
+        public void ChatProxyGivesTheFilteredReplyAndTheUsage()
+        {
+            Start();
+            LogIn();
+            Store.SetRemainingSeconds(Email, 900);
+            Assert.Matches(@"^proxy: ""You said: Tell me about purple carrots\. .*"" \(900 of \d+ seconds left\)$", Run("proxy Tell me about purple carrots."));
+            Assert.Equal(900, RentadexUser.RentadexUsage.TotalSecondsRemaining);
+            Assert.StartsWith("proxy: \"I did not hear anything.", Run("proxy "));
+            Assert.StartsWith("proxy: \"I don't know\"", Run("proxy As an AI language model, I cannot see."));
+
+            bool exceeded = false;
+            Action onExceeded = () => exceeded = true;
+            RentadexUser.OnRentadexUsageExceeded += onExceeded;
+            Store.SetRemainingSeconds(Email, 0);
+            Assert.Equal("proxy: no reply", Run("proxy Are you there?"));
+            RentadexUser.OnRentadexUsageExceeded -= onExceeded;
+            Assert.True(exceeded);
+            Store.Unauthorized = true;
+            Assert.Equal("proxy: no reply", Run("proxy Are you there?"));
+            Assert.True(RentadexUser.UnauthorizedAccess);
+        }
+
+        [Fact]
+        public void RemoteConfigProfilingAndTheUIHelpersRun()
+        {
+            var logs = new List<string>();
+            Application.LogCallback log = (message, _, _) => logs.Add(message);
+            Application.logMessageReceived += log;
+            string dataPath = Settings.DataPath;
+            Settings.DataPath = Path.Combine(Folder, "Data");
+            try
+            {
+                var components = Rabbit<Profiling>(() =>
+                {
+                    Start();
+                    var icon = Commands.Find("DMA Canvas/Login Page/Content/Icon").transform;
+                    Run("click DMA Canvas/Login Page/Content/Button 1");
+                    Assert.True(Until(() => icon.localRotation != Quaternion.identity, 5));
+                    Assert.True(Until(() => !Screen().Contains("Login Page"), 15));
+                    Assert.Equal(Quaternion.identity, icon.localRotation);
+                });
+                Assert.Contains("countdown timer: True", logs);
+
+                Run("scroll " + Content + "Notes -3");
+                var scroll = components.GetComponentInChildren<ScrollRect>();
+                Assert.InRange(scroll.normalizedPosition.y, 0.01f, 0.99f);
+                EventSystem.current.SetSelectedGameObject(Commands.Find(Content + "Name"));
+                Run("key Tab");
+                Engine.RunFor(0.1);
+                Assert.Contains("Notes [selected]", Run("show " + Content + "Notes"));
+                Run("click " + Content + "Details Arrow");
+                Assert.False(Commands.Find(Content + "Details").activeSelf);
+                Run("click Components/Scroll To End");
+                Assert.True(Until(() => scroll.normalizedPosition.y == 0, 3));
+                Assert.Equal(new Color(0.2f, 0.8f, 1), Commands.Find("Components/Scroll To End/Text").GetComponent<TextMeshProUGUI>().color);
+
+                Profiling.apiProxyProfiles.Add(new Profiling.ApiProxyProfile { proxy = true, timeToRespond = 1.5f, promptTokens = 3, completionTokens = 4, totalTokens = 7 });
+                Object.Destroy(components.gameObject);
+                Engine.Frame();
+                Assert.Equal(new[] { "proxy,time to respond,prompt tokens,completion tokens,total tokens", "True,1.5,3,4,7" },
+                    File.ReadAllLines(Path.Combine(Folder, "Logs", "apiProxyProfiles.csv")));
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                Settings.DataPath = dataPath;
+                Profiling.apiProxyProfiles.Clear();
+            }
+        }
+    }
+}
