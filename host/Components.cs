@@ -22,14 +22,6 @@ namespace Host
 {
     public static class Components
     {
-        /// <summary>Half a second of a plain tone.</summary>
-        static AudioClip Sound(string name)
-        {
-            var clip = AudioClip.Create(name, 12000, 1, 24000, false);
-            clip.SetData(Enumerable.Range(0, 12000).Select(i => 0.3f * Mathf.Sin(i * 0.1f)).ToArray(), 0);
-            return clip;
-        }
-
         /// <summary>An input field whose end of editing calls target's method with the text.</summary>
         static TMP_InputField Input(string name, GameObject parent, Object target = null, string method = null)
         {
@@ -50,7 +42,7 @@ namespace Host
             image.transform.localPosition = new Vector3(0, 1.5f, 0.5f);
             var material = new Material { name = "Generated Image" };
             image.Add<MeshRenderer>().material = material;
-            var dalle = generator.Add<DALLEImageGenerator>(new { imageObject = image, renderMat = material, generateClip = Sound("Generate") });
+            var dalle = generator.Add<DALLEImageGenerator>(new { imageObject = image, renderMat = material, generateClip = PresetScenes.Tone("Generate", 0.5f) });
 
             var form = Build.Node("Light Form");
             var mesh = new Mesh { name = "Light Form Face" };
@@ -58,7 +50,7 @@ namespace Host
             var face = Build.Node("Face", form).Add<SkinnedMeshRenderer>();
             face.sharedMesh = mesh;
             form.Add<AudioSource>();
-            var brain = form.Add<BasicLightFormBrain>(new { skin = face, animator = form.Add<Animator>(), emotionBlendshapeIndices = new[] { 0, 1, 2 }, promptAudioClip = Sound("Prompt") });
+            var brain = form.Add<BasicLightFormBrain>(new { skin = face, animator = form.Add<Animator>(), emotionBlendshapeIndices = new[] { 0, 1, 2 }, promptAudioClip = PresetScenes.Tone("Prompt", 0.5f) });
 
             var panel = Build.Node("Components Canvas");
             Input("Image Prompt", panel, dalle, nameof(DALLEImageGenerator.Generate));

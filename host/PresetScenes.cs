@@ -62,7 +62,7 @@ namespace Host
         static ClipTransition Clip(string name, float length = 2) => CharacterScenes.Transition(name, length);
 
         /// <summary>A sound of a tone whose loudness swells twice a second.</summary>
-        static AudioClip Tone(string name, float seconds, float hz = 440)
+        internal static AudioClip Tone(string name, float seconds, float hz = 440)
         {
             var clip = AudioClip.Create(name, (int)(24000 * seconds), 1, 24000, false);
             clip.SetData(Enumerable.Range(0, clip.samples).Select(i => 0.4f * Mathf.Sin(2 * Mathf.PI * hz * i / 24000f) * (0.6f + 0.4f * Mathf.Sin(4 * Mathf.PI * i / 24000f))).ToArray(), 0);
