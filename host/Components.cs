@@ -3,13 +3,10 @@
 // brain with its own face and animator, and a panel wiring their calls as a scene would; one object
 // with the remote config sample, profiling, the quilt loader and the UI helpers (a scroll view with
 // input fields in tab order, a fold-out arrow and a scroll-to button). Also the host's lines for them:
-// the commands `scroll PATH DELTA` and `proxy TEXT`, and what `show` prints of them.
-using System.Collections.Generic;
+// the command `scroll PATH DELTA`, and what `show` prints of them.
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using MireVio;
 using StandIn;
 using TMPro;
@@ -100,27 +97,9 @@ namespace Host
                     var data = new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, float.Parse(rest.Substring(space + 1), CultureInfo.InvariantCulture)) };
                     foreach (var h in go.GetComponents<IScrollHandler>()) h.OnScroll(data);
                     return "";
-                case "proxy":
-                    return Proxy(rest);
                 default:
                     return null;
             }
-        }
-
-        /// <summary>The non-streaming chat proxy call of ChatGPTConnection with TEXT as the user's message: its filtered reply and the usage.</summary>
-        static string Proxy(string text)
-        {
-            var connection = new ChatGPTConnection { maxTokens = 200 };
-            var call = typeof(ChatGPTConnection).GetMethod("GetRentadexOpenAiProxy", BindingFlags.Instance | BindingFlags.NonPublic);
-            var task = (Task<RentadexChatProxyResponse>)call.Invoke(connection, new object[] { new List<Messages> { new Messages { Role = MessagesRole.User, Content = text } } });
-            Engine.RunUntil(() => task.IsCompleted, 30);
-            var response = task.Result;
-            if (response == null) return "proxy: no reply";
-            var reply = connection.ChoiceFilter(new ChatGPTResponseModel
-            {
-                choices = response.Choices.Select(c => new ChatGPTResponseModel.Choice { message = new ChatGPTMessageModel { role = "assistant", content = c.Message.Content } }).ToArray(),
-            });
-            return $"proxy: \"{reply.content}\" ({response.Usage.TotalSecondsRemaining:0} of {response.Usage.TotalSeconds:0} seconds left)";
         }
 
         /// <summary>What `show` prints of these components' state.</summary>

@@ -115,29 +115,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ChatProxyGivesTheFilteredReplyAndTheUsage()
-        {
-            Start();
-            LogIn();
-            Store.SetRemainingSeconds(Email, 900);
-            Assert.Matches(@"^proxy: ""You said: Tell me about purple carrots\. .*"" \(900 of \d+ seconds left\)$", Run("proxy Tell me about purple carrots."));
-            Assert.Equal(900, RentadexUser.RentadexUsage.TotalSecondsRemaining);
-            Assert.StartsWith("proxy: \"I did not hear anything.", Run("proxy "));
-            Assert.StartsWith("proxy: \"I don't know\"", Run("proxy As an AI language model, I cannot see."));
-
-            bool exceeded = false;
-            Action onExceeded = () => exceeded = true;
-            RentadexUser.OnRentadexUsageExceeded += onExceeded;
-            Store.SetRemainingSeconds(Email, 0);
-            Assert.Equal("proxy: no reply", Run("proxy Are you there?"));
-            RentadexUser.OnRentadexUsageExceeded -= onExceeded;
-            Assert.True(exceeded);
-            Store.Unauthorized = true;
-            Assert.Equal("proxy: no reply", Run("proxy Are you there?"));
-            Assert.True(RentadexUser.UnauthorizedAccess);
-        }
-
-        [Fact]
         public void RemoteConfigProfilingAndTheUIHelpersRun()
         {
             var logs = new List<string>();

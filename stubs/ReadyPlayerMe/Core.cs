@@ -1,12 +1,11 @@
 // Stand-in for Ready Player Me's Core package (not its code): settings values, a logger, and loaders
 // that let the scripts run. The avatar loader builds a plain avatar object (root with an Animator and
-// an armature) for the URL's avatar id, without fetching the model; the render loader fetches the
-// avatar's 2D render (the model URL as .png) with a real GET and gives it as a texture.
+// an armature) for the URL's avatar id, without fetching the model; the render loader is a plain
+// stand-in for the render service: it hands back a blank texture without a request.
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace ReadyPlayerMe.Core
 {
@@ -70,24 +69,7 @@ namespace ReadyPlayerMe.Core
     {
         public Action<Texture2D> OnCompleted;
 
-        public void LoadRender(string url, AvatarRenderSettings renderSettings)
-        {
-            var request = UnityWebRequest.Get(Path.ChangeExtension(url, ".png"));
-            request.SendWebRequest().completed += _ =>
-            {
-                using (request)
-                {
-                    if (request.result != UnityWebRequest.Result.Success)
-                    {
-                        SDKLogger.Log(nameof(AvatarRenderLoader), "render failed: " + request.error + " " + request.url);
-                        return;
-                    }
-                    var texture = new Texture2D(2, 2);
-                    texture.LoadImage(request.downloadHandler.data);
-                    OnCompleted?.Invoke(texture);
-                }
-            };
-        }
+        public void LoadRender(string url, AvatarRenderSettings renderSettings) => OnCompleted?.Invoke(new Texture2D(2, 2));
     }
 }
 

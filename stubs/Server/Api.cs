@@ -58,15 +58,6 @@ namespace StandIn.Server
             api.MapGet("rentadex/speech_token", (HttpContext h) =>
                 Me(h).SecondsRemaining <= 0 ? Exceeded() : Results.Ok(new { token = Store.Random(16), region = "local" }));
 
-            api.MapPost("rentadex/chat_proxy", (HttpContext h, ChatBody body) =>
-            {
-                var a = Me(h);
-                if (a.SecondsRemaining <= 0) return Exceeded();
-                if (body.Messages == null) return BadRequest("messages are required");
-                string reply = Media.Reply(body.Messages);
-                lock (s) return Results.Ok(new { usage = s.Usage(a), choices = new[] { Media.Choice(reply) } });
-            });
-
             api.MapPost("rentadex/chat_proxy_stream", async (HttpContext h, ChatBody body) =>
             {
                 if (Me(h).SecondsRemaining <= 0) return Exceeded();

@@ -6,7 +6,7 @@ using System.Text.Json.Serialization;
 
 namespace StandIn.Server
 {
-    /// <summary>Settings: section "Server" of appsettings.json or env vars Server__SignInEmail etc.</summary>
+    /// <summary>Settings: TokenLifetimeSeconds from section "Server" of appsettings.json or env var Server__TokenLifetimeSeconds; the rest in-process only.</summary>
     public class ServerOptions
     {
         /// <summary>The account that approving a device code signs in as.</summary>
@@ -33,11 +33,8 @@ namespace StandIn.Server
         static WebApplication Build(string[] args, ServerOptions options, bool quiet)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-            if (options == null)
-            {
-                options = new ServerOptions();
-                builder.Configuration.GetSection("Server").Bind(options);
-            }
+            // Only the token lifetime is a setting; the sign-in account and the starting seconds are set by tests alone.
+            options ??= new ServerOptions { TokenLifetimeSeconds = builder.Configuration.GetValue("Server:TokenLifetimeSeconds", 3600) };
             if (quiet) builder.Logging.AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Warning);
             builder.Services.AddSingleton(new Store(options));
             builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull);

@@ -73,13 +73,6 @@ namespace MireVio
     public class RentadexChatProxyResponse
     {
         [JsonProperty("usage")] public Usage Usage { get; set; }
-        [JsonProperty("choices")] public ICollection<Choices> Choices { get; set; }
-    }
-
-    /// <summary>One reply of the language model, as the chat completions API gives it.</summary>
-    public class Choices
-    {
-        [JsonProperty("message")] public Messages Message { get; set; }
     }
 
     public class RentadexAddSTTUsageBody

@@ -4,7 +4,7 @@ namespace MireVio.DualMonitorApplication
 {
     /// <summary>
     /// Base of a window's IPC behaviour: holds the communicator on the same object and which
-    /// window this is. Escape quits both windows.
+    /// window this is.
     /// </summary>
     public class DualMonitorApplicationBaseIPC : MonoBehaviour
     {
@@ -27,10 +27,6 @@ namespace MireVio.DualMonitorApplication
 
         public virtual void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
-            {
-                IPCQuit();
-            }
         }
 
         public virtual void OnDestroy()
