@@ -39,7 +39,7 @@ namespace Host
             }
             studio.Add<AvatarStudioController>(new
             {
-                txtName = Input("Name", studio, "Avatar name"), textEdit = Build.Text("Edit Label", studio),
+                txtName = CustomPage.Input("Name", studio, "Avatar name"), textEdit = Build.Text("Edit Label", studio),
                 btnEditNav = Nav("Appearance"), btnManageFileNav = Nav("Manage File"),
                 btnEdit = Build.Button("Edit", studio, "Edit", null, null), btnSave = Build.Button("Save", studio, "Save", null, null),
                 btnCreate = Build.Button("Create", studio, "Create", null, null), btnCancel = Build.Button("Cancel", studio, "Cancel", null, null),
@@ -60,12 +60,6 @@ namespace Host
                 [SpacingSettingsController.ROOTHEIGHT] = Slider("Root Height", spacing, -0.5f, 0.5f),
             },
         });
-
-        static TMP_InputField Input(string name, GameObject parent, string placeholder)
-        {
-            var go = Build.Node(name, parent);
-            return go.Add<TMP_InputField>(new { m_Placeholder = Build.Text("Placeholder", go, placeholder) });
-        }
 
         /// <summary>One animation set's panel (idle, thinking, talking): its title, then its clips under the second child.</summary>
         static GameObject AnimationSet()

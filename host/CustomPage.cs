@@ -81,7 +81,7 @@ namespace Host
 
         static MultiGraphicButton Button(string name, GameObject parent, string label = null) => Build.Button<MultiGraphicButton>(name, parent, label ?? name);
 
-        static TMP_InputField Input(string name, GameObject parent, string placeholder)
+        internal static TMP_InputField Input(string name, GameObject parent, string placeholder)
         {
             var go = Build.Node(name, parent);
             return go.Add<TMP_InputField>(new { m_Placeholder = Build.Text("Placeholder", go, placeholder) });

@@ -13,16 +13,13 @@ namespace Tests
     public class AvatarTests : ServerTest
     {
         const string Page = "DMA Canvas/Select Page/CustomizationPage(Clone)/", Studio = Page + "Avatar Studio/", Creator = Page + "RPMUI(Clone)/",
-            Model = Page + "Character/Model", Button = "DMA Canvas/Select Page/Character List/Custom Character Button(Clone)", Rpm = "0123456789abcdef01234567";
+            Model = Page + "Character/Model", Rpm = "0123456789abcdef01234567";
         static string Clip(string name, int frequency, string intensity = "1") => "{\"name\":\"" + name + "\",\"frequency\":" + frequency + ",\"intensity\":" + intensity + "}";
         static readonly string Clips = "{\"idle\":[" + Clip("Idle 1", 0) + "," + Clip("Idle 2", 1, "0.5") + "],\"thinking\":[" + Clip("Think 1", 1) + "," + Clip("Think 2", 0) +
             "],\"talking\":[" + Clip("Talk 1", 0) + "," + Clip("Talk 2", 1) + "]}";
 
         /// <summary>A model on the server as the logged-in account; returns its id.</summary>
         static long RpmModel() => (long)JObject.Parse(Api("POST", "rentadex/models", "{\"name\":\"Robo\",\"url\":\"" + Rpm + "\",\"scale\":1.2,\"animations\":" + Clips + "}"))["id"];
-
-        static long Character(long avatar) => (long)JObject.Parse(Api("POST", "rentadex/characters", "{\"name\":\"Zara\",\"description\":\"a sailor\",\"sceneId\":\"1\",\"environmentID\":\"1\"," +
-            "\"pronouns\":\"SHE\",\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-JaneNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"},\"avatar_id\":" + avatar + "}"))["id"];
 
         JArray Models() => JArray.Parse(Api("GET", "rentadex/models/user/" + Store.AccountFor(Email).Id, ""));
         static JObject Read(JToken model) => JObject.Parse(Api("GET", "rentadex/models/" + model["id"], ""));
@@ -38,44 +35,12 @@ namespace Tests
             return bytes.ToArray();
         }
 
-        /// <summary>Logs in, lets the test make things on the server, then starts again.</summary>
-        void StartWith(System.Action make = null)
-        {
-            Start();
-            LogIn();
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-            if (make != null) { make(); Restart(); }
-        }
-
-        void Restart()
-        {
-            Start();
-            Assert.True(Engine.RunUntil(() => !Screen().Contains("Login Page"), 10));
-            Engine.Frame();
-        }
-
-        static void OpenFromList(string button)
-        {
-            Assert.True(Engine.RunUntil(() => Commands.Find(Button) != null));
-            Engine.Frame();
-            Run("hover " + Button);
-            Run("click " + Button + "/Buttons/" + button);
-        }
-
         static void OpenPage(bool edit = false)
         {
-            if (edit) OpenFromList("Edit");
+            if (edit) Run("click " + Hover("Zara") + "/Buttons/Edit");
             else Run("click DMA Canvas/Select Page/Side Buttons/Custom");
             Assert.True(Engine.RunUntil(() => Run("show " + Model).Contains("Label \"") && Shown()));
             Engine.Frame();
-        }
-
-        static void Confirm(string command)
-        {
-            Run(command);
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Notification/Yes");
         }
 
         static void Until(string path, string text) => Assert.True(Engine.RunUntil(() => Run("show " + path.TrimEnd('/')).Contains(text), 10), Run("show " + path.TrimEnd('/')));
@@ -157,7 +122,7 @@ namespace Tests
         public void StudioSlidersClipsAndNameAreAppliedSavedAndKept()
         {
             long id = 0;
-            StartWith(() => Character(id = RpmModel()));
+            StartWith(() => Character("Zara", avatar: (id = RpmModel()).ToString()));
             OpenPage(edit: true);
             Confirm("click " + Page + "Character/Avatar/Edit Avatar");
             Until(Studio + "Spacing", "Scale [slider 1.2]");
@@ -190,7 +155,7 @@ namespace Tests
         {
             Store.Grant(Email, "CHARGEBEE", "RENTADEX_PRO");
             long zara = 0;
-            StartWith(() => zara = Character(RpmModel()));
+            StartWith(() => zara = Character("Zara", avatar: RpmModel().ToString()));
             OpenPage(edit: true);
             Run("click " + Page + "Character/Avatar/Duplicate Avatar");
             Until(Model, "Label \"Robo (Copy)\"");
@@ -240,10 +205,9 @@ namespace Tests
             {
                 var id = JObject.Parse(Api("POST", "rentadex/models/upload", "{\"model_type\":\"VRM\",\"name\":\"Vee\"}"))["avatarId"];
                 Api("PUT", "rentadex/models/" + id, "{\"url\":" + JsonConvert.ToString(vrm) + ",\"animations\":" + Clips + "}");
-                Character((long)id);
+                Character("Zara", avatar: id.ToString());
             });
-            OpenFromList("Chat");
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+            Select("Custom Character Button(Clone)");
             Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening && Object.FindObjectOfType<VRMRuntimeLoader>()?.LoadFinish == true, 15));
             var behaviour = Object.FindObjectOfType<VRMRuntimeLoader>().GetComponent<CustomHumanFensadexBehavior>();
             Assert.Equal("Vee Model", behaviour.GetComponentInChildren<LipSync>().blendshapeLerper.meshRenderer.transform.parent.name);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Host;
-using MireVio.Blocks;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -17,25 +16,6 @@ namespace Tests
     {
         const string Panel = "Components Canvas/", Content = "Components/Scroll View/Viewport/Content/";
 
-        static bool Until(Func<bool> condition, double seconds = 10) => Engine.RunUntil(condition, seconds);
-
-        /// <summary>Logs in and starts Uncle Rabbit, in whose scene the components are.</summary>
-        static T Rabbit<T>(Action login) where T : Component
-        {
-            login();
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-            const string button = "DMA Canvas/Select Page/Character List/Character Button(Clone)#1";
-            Assert.True(Until(() => Commands.Find(button) != null));
-            Engine.Frame();
-            Run("hover " + button);
-            Run("click " + button);
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
-            Assert.True(Until(() => Object.FindObjectOfType<T>() != null, 15));
-            Engine.RunFor(1);
-            return Object.FindObjectOfType<T>();
-        }
-
         static bool Sounds(AudioSource source)
         {
             var output = new float[256];
@@ -44,7 +24,12 @@ namespace Tests
             return Array.Exists(output, v => v != 0);
         }
 
-        T Rabbit<T>() where T : Component => Rabbit<T>(() => { Start(); LogIn(); });
+        /// <summary>Logs in and starts Uncle Rabbit, in whose scene the components are.</summary>
+        T Rabbit<T>() where T : Component
+        {
+            StartWith();
+            return Pick<T>("Character Button(Clone)#1");
+        }
 
         [Fact]
         public void MicDictationChatsWhatItHearsAndSpaceStopsListening()
@@ -124,15 +109,13 @@ namespace Tests
             Settings.DataPath = Path.Combine(Folder, "Data");
             try
             {
-                var components = Rabbit<Profiling>(() =>
-                {
-                    Start();
-                    var icon = Commands.Find("DMA Canvas/Login Page/Content/Icon").transform;
-                    Run("click DMA Canvas/Login Page/Content/Button 1");
-                    Assert.True(Until(() => icon.localRotation != Quaternion.identity, 5));
-                    Assert.True(Until(() => !Screen().Contains("Login Page"), 15));
-                    Assert.Equal(Quaternion.identity, icon.localRotation);
-                });
+                Start();
+                var icon = Commands.Find("DMA Canvas/Login Page/Content/Icon").transform;
+                Run("click DMA Canvas/Login Page/Content/Button 1");
+                Assert.True(Until(() => icon.localRotation != Quaternion.identity, 5));
+                Assert.True(Until(() => !Screen().Contains("Login Page"), 15));
+                Assert.Equal(Quaternion.identity, icon.localRotation);
+                var components = Pick<Profiling>("Character Button(Clone)#1");
                 Assert.Contains("countdown timer: True", logs);
 
                 Run("scroll " + Content + "Notes -3");

@@ -10,60 +10,25 @@ namespace Tests
     {
         const string Controls = "DMA Canvas/Select Page/Conversation Controls/";
 
-        string Character(string name)
-        {
-            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Select Page/Character List").Contains(name)));
-            string line = Run("show DMA Canvas/Select Page/Character List").Split('\n').Select(l => l.Trim()).First(l => l.Contains("\"" + name + "\""));
-            return "DMA Canvas/Select Page/Character List/" + line.Split(" [")[0];
-        }
-
         /// <summary>Logs in and starts Android Andi from the character list, then waits for its first listening turn.</summary>
         ChatHandler StartAndi()
         {
-            Start();
-            LogIn();
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-            Run("click " + Character("Android Andi"));
-            Assert.Contains("Select Android Andi?", Run("show DMA Canvas/PopUps"));
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
-            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening && Commands.Find("Andi") != null, 15));
-            Engine.RunFor(1);
+            StartWith();
+            Pick<AndiBehavior>("Character Button(Clone)#3");
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 15));
             return Object.FindObjectOfType<ChatHandler>();
-        }
-
-        /// <summary>Says a sentence once the loop listens (its microphone opens half a second after).</summary>
-        static void Say(string said)
-        {
-            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 5));
-            Engine.RunFor(1);
-            Run("say " + said);
-        }
-
-        /// <summary>Says a sentence and waits until the loop has stored the reply.</summary>
-        static string Turn(ChatHandler chat, string said)
-        {
-            int before = chat.history.messageList.Count(m => m.role == "assistant");
-            Say(said);
-            Assert.True(Engine.RunUntil(() => chat.history.messageList.Count(m => m.role == "assistant") > before, 20));
-            return chat.history.messageList.Last(m => m.role == "assistant").content;
         }
 
         [Fact]
         public void CharacterListShowsThePresetsCappedCustomCharactersAndPreview()
         {
-            Start();
-            LogIn();
-            for (int i = 1; i <= 4; i++)
-                Api("POST", "rentadex/characters", "{\"name\":\"Custom " + i + "\",\"description\":\"d\",\"sceneId\":\"1\",\"environmentID\":\"1\",\"pronouns\":\"SHE\"," +
-                    "\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-JaneNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"}}");
-            Start();
+            StartWith(() => { for (int i = 1; i <= 4; i++) Character("Custom " + i); });
             string list = Run("show DMA Canvas/Select Page/Character List");
             Assert.True(Engine.RunUntil(() => (list = Run("show DMA Canvas/Select Page/Character List")).Contains("Custom 3")), list);
             foreach (var name in new[] { "Uncle Rabbit", "Little Inu", "Android Andi", "Custom 1", "Custom 2" }) Assert.Contains(name, list);
             Assert.DoesNotContain("Custom 4", list);
 
-            Run("hover " + Character("Little Inu"));
+            Hover("Little Inu");
             Assert.Contains("Name \"Little Inu\"", Run("show DMA Canvas/Select Page/Character Preview"));
         }
 

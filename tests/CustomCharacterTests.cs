@@ -12,56 +12,13 @@ namespace Tests
     {
         const string Page = "DMA Canvas/Select Page/CustomizationPage(Clone)/", List = "DMA Canvas/Select Page/Character List";
 
-        /// <summary>Creates a character on the server as the logged-in account; returns its id.</summary>
-        static long Character(string name, string description = "a sailor")
-            => (long)JObject.Parse(Api("POST", "rentadex/characters", "{\"name\":\"" + name + "\",\"description\":\"" + description + "\",\"sceneId\":\"1\",\"environmentID\":\"1\",\"pronouns\":\"HE\"," +
-                "\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-DavisNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"}}"))["id"];
-
         static JObject Stored(long id) => JObject.Parse(Api("GET", "rentadex/characters/" + id, ""));
-
-        /// <summary>Logs in, lets the test make its characters on the server, then starts again with them.</summary>
-        void StartWith(System.Action make = null)
-        {
-            Start();
-            LogIn();
-            if (make != null) { make(); Start(); }
-            Assert.True(Engine.RunUntil(() => !Screen().Contains("Login Page"), 10));
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-        }
 
         static void OpenPage(string click)
         {
             Run(click);
             Assert.True(Engine.RunUntil(() => Run("show " + Page + "Character/Model").Contains("Label \"")), Run("show DMA Canvas/PopUps"));
             Engine.Frame();
-        }
-
-        static string Button(string name)
-        {
-            Assert.True(Engine.RunUntil(() => Run("show " + List).Contains("\"" + name + "\"")));
-            string line = Run("show " + List).Split('\n').Select(l => l.Trim()).First(l => l.Contains("\"" + name + "\""));
-            string path = List + "/" + line.Split(" [")[0];
-            Engine.Frame();
-            Run("hover " + path);
-            return path + "/Buttons/";
-        }
-
-        static void Confirm(string command)
-        {
-            Run(command);
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Notification/Yes");
-        }
-
-        static string Said(ChatHandler chat, string said)
-        {
-            int before = chat.history.messageList.Count(m => m.role == "assistant");
-            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 10));
-            Engine.RunFor(1);
-            Run("say " + said);
-            Assert.True(Engine.RunUntil(() => chat.history.messageList.Count(m => m.role == "assistant") > before, 20));
-            return chat.history.messageList.Last(m => m.role == "assistant").content;
         }
 
         [Fact]
@@ -78,7 +35,7 @@ namespace Tests
             Run("type " + Page + "Character/Description a cheerful pirate");
             Run("select " + Page + "Character/Pronouns 1");
             Confirm("click " + Page + "Buttons/Create");
-            Button("Zara");
+            Hover("Zara");
             Assert.Contains("RentadexSaved", Run("show DMA Canvas/Toasts"));
             Assert.Null(Commands.Find(Page.TrimEnd('/')));
             var zara = (JObject)JObject.Parse(Api("GET", "rentadex/usage", ""))["account"]["rentadexCharacters"].Last;
@@ -93,7 +50,7 @@ namespace Tests
         {
             long id = 0;
             StartWith(() => id = Character("Zara"));
-            OpenPage("click " + Button("Zara") + "Edit");
+            OpenPage("click " + Hover("Zara") + "/Buttons/Edit");
             Assert.Contains("[input \"a sailor\"]", Run("show " + Page + "Character/Description"));
             Run("type " + Page + "Character/Description a grumpy pirate");
             Run("click " + Page + "Character/Backdrop/Right");
@@ -103,7 +60,7 @@ namespace Tests
 
             File.WriteAllText(Path.Combine(Folder, "zara.txt"), "Zara sails the Sea Lantern.\n\nHer treasure is buried on Coral Island.");
             File.WriteAllText(Path.Combine(Folder, "zara.pdf"), "not text");
-            OpenPage("click " + Button("Zara") + "Edit");
+            OpenPage("click " + Hover("Zara") + "/Buttons/Edit");
             Run("click " + Page + "Character/Document/Upload Document");
             Run("pick " + Path.Combine(Folder, "zara.pdf"));
             Engine.RunFor(0.5);
@@ -121,12 +78,12 @@ namespace Tests
         {
             long ann = 0;
             StartWith(() => { ann = Character("Ann"); Character("Bob"); });
-            Confirm("click " + Button("Bob") + "Delete");
+            Confirm("click " + Hover("Bob") + "/Buttons/Delete");
             Assert.True(Engine.RunUntil(() => !Run("show " + List).Contains("\"Bob\"")));
             Assert.Contains("RentadexDeleted", Run("show DMA Canvas/Toasts"));
             Assert.Single(JObject.Parse(Api("GET", "rentadex/usage", ""))["account"]["rentadexCharacters"]);
 
-            OpenPage("click " + Button("Ann") + "Edit");
+            OpenPage("click " + Hover("Ann") + "/Buttons/Edit");
             Api("DELETE", "rentadex/characters/" + ann, "");
             Confirm("click " + Page + "Buttons/Save");
             Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Fensadex API Error")));
@@ -156,7 +113,7 @@ namespace Tests
 
             Run("click " + Page + "Character/Chat");
             var chat = Object.FindObjectsOfType<ChatHandler>().First(c => c.GetComponent<KnowledgeGrabber>());
-            Assert.Contains("green parrots", Said(chat, "Do you like green parrots?"));
+            Assert.Contains("green parrots", Turn(chat, "Do you like green parrots?"));
             Assert.Contains("Your name is Zara", chat.history.messageList[0].content);
             Assert.Contains("Test Voice [button, not interactable]", Run("show " + Page + "Character"));
             Run("click " + Page + "Character/Chat");
@@ -175,11 +132,10 @@ namespace Tests
                 long id = Character("Zara");
                 Api("POST", "rentadex/documents", "{\"body\":\"Zara sails a big ship.\\n\\nThe treasure is buried on Coral Island.\",\"fensadexIDs\":[" + id + "]}");
             });
-            Run("click " + Button("Zara") + "Chat");
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+            Select("Custom Character Button(Clone)");
             Assert.True(Engine.RunUntil(() => Commands.Find("Models/Robot(Clone)") != null, 15));
             var chat = Object.FindObjectsOfType<ChatHandler>().First(c => c.GetComponent<KnowledgeGrabber>());
-            Assert.Contains("treasure", Said(chat, "Where is the treasure?"));
+            Assert.Contains("treasure", Turn(chat, "Where is the treasure?"));
             Assert.Contains("buried on Coral Island", chat.history.messageList[1].content);
             Assert.DoesNotContain("big ship", chat.history.messageList[1].content);
 

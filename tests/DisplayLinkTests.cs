@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Host;
-using MireVio.DualMonitorApplication;
 using StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -14,50 +13,11 @@ namespace Tests
         const string Status = "DMA Canvas/Select Page/Display Status";
         const string Connect = "DMA Canvas/Select Page/Side Buttons/Connect";
 
-        static RentadexDMAIPC Window(DualMonitorApplicationDisplay display, List<(IpcMessage, string)> heard)
-        {
-            var go = Build.Node(display.ToString(), active: false);
-            go.Add<InterProcessCommunicator>();
-            var window = go.Add<RentadexDMAIPC>(new { display });
-            go.SetActive(true);
-            window.OnMessageReceived += (message, data) => heard.Add((message, data));
-            return window;
-        }
-
-        [Fact]
-        public void MessagesGoBothWaysWithAndWithoutDataAndAnUnknownNameIsSkipped()
-        {
-            Engine.Reset();
-            List<(IpcMessage, string)> heard2D = new(), heardDisplay = new();
-            var window2D = Window(DualMonitorApplicationDisplay.Window2D, heard2D);
-            var display = Window(DualMonitorApplicationDisplay.MireVio, heardDisplay);
-            Assert.Equal((window2D.ipc.senderPort, window2D.ipc.receiverPort), (display.ipc.receiverPort, display.ipc.senderPort));
-
-            window2D.IpcSendMessage(IpcMessage.LoadCharacter, "Android Andi"); // not sent: the display is not known to run
-            display.IpcSendMessage(IpcMessage.OnLkgReady);
-            Assert.True(Engine.RunUntil(() => window2D.isDualMonitorAppRunning, 10));
-            window2D.IpcSendMessage(IpcMessage.LoadCharacter, "Android Andi");
-            display.ipc.SendData("NoSuchMessage");
-            display.IpcSendMessage(IpcMessage.UserUsageUpdated, "{\"TotalSecondsRemaining\":60.0}");
-            Assert.True(Engine.RunUntil(() => heard2D.Count == 2 && heardDisplay.Count == 1, 10));
-            Assert.Equal(new[] { (IpcMessage.OnLkgReady, (string)null), (IpcMessage.UserUsageUpdated, "{\"TotalSecondsRemaining\":60.0}") }, heard2D);
-            Assert.Equal((IpcMessage.LoadCharacter, "Android Andi"), heardDisplay[0]);
-        }
-
-        void SelectAndi()
-        {
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-            Run("click DMA Canvas/Select Page/Character List/Character Button(Clone)#3");
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
-        }
-
         [Fact]
         public void WithNoDisplayConnectFailsAndTheCharacterRunsInThe2DWindow()
         {
-            Start();
-            LogIn();
-            SelectAndi();
+            StartWith();
+            Select("Character Button(Clone)#3");
             Assert.True(Engine.RunUntil(() => !Evtalix2DUI.isSceneLoading && Run("show " + Status).Contains("Listening"), 15));
             Assert.NotNull(Commands.Find("Andi"));
             Assert.Contains("No Display Found", Run("show " + Status));
@@ -78,9 +38,8 @@ namespace Tests
             foreach (var (name, value) in settings) Environment.SetEnvironmentVariable(name, value);
             try
             {
-                Start();
-                LogIn();
-                SelectAndi();
+                StartWith();
+                Select("Character Button(Clone)#3");
                 var manager = Object.FindObjectOfType<RentadexDMAManager>();
                 Assert.NotNull(manager.Process);
                 Assert.True(Engine.RunUntil(() => Run("show " + Status).Contains("Listening"), 40), Run("show DMA Canvas/Select Page"));

@@ -29,6 +29,8 @@ namespace Tests
 
         protected static string Run(string command) => Commands.Execute(command);
 
+        protected static bool Until(Func<bool> condition, double seconds = 10) => Engine.RunUntil(condition, seconds);
+
         public virtual void Dispose()
         {
             Engine.Reset();

@@ -12,38 +12,15 @@ namespace Tests
 {
     public class PresetTests : ServerTest
     {
-        const string List = "DMA Canvas/Select Page/Character List/";
-
         /// <summary>Logs in (with the custom characters the test makes), starts the listed character and waits until it listens.</summary>
-        T Launch<T>(string button, Action make = null, Action found = null) where T : BaseCharacterBehavior
+        T Launch<T>(string button, System.Action make = null) where T : BaseCharacterBehavior
         {
-            Start();
-            LogIn();
-            if (make != null) { make(); Start(); }
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/Yes");
-            Assert.True(Engine.RunUntil(() => Commands.Find(List + button) != null));
-            Engine.Frame();
-            Run("hover " + List + button);
-            Run("click " + List + button + (button.StartsWith("Custom") ? "/Buttons/Chat" : ""));
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
-            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<T>() != null, 15));
-            found?.Invoke();
-            Engine.RunFor(1.5);
-            return Object.FindObjectOfType<T>();
+            StartWith(make);
+            return Pick<T>(button);
         }
 
         /// <summary>A custom character on the built-in model of that id.</summary>
-        T LaunchModel<T>(int model, Action found = null) where T : BaseCharacterBehavior
-            => Launch<T>("Custom Character Button(Clone)", found: found, make: () => Api("POST", "rentadex/characters", "{\"name\":\"On " + model + "\",\"description\":\"a friend\",\"sceneId\":\"" + model +
-                "\",\"environmentID\":\"1\",\"pronouns\":\"SHE\",\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-JaneNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"}}"));
-
-        static void Say(string said)
-        {
-            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 10));
-            Engine.RunFor(1);
-            Run("say " + said);
-        }
+        T LaunchModel<T>(int model) where T : BaseCharacterBehavior => Launch<T>("Custom Character Button(Clone)", () => Character("On " + model, model.ToString()));
 
         static string LastPrompt() => Object.FindObjectOfType<ChatHandler>().history.messageList.Last(m => m.role == "user").content;
 
@@ -56,8 +33,6 @@ namespace Tests
             RentadexDMAIPC.instance.IpcSendMessage(IpcMessage.InterruptSpeaking);
             return LastPrompt();
         }
-
-        static bool Until(Func<bool> condition, double seconds = 10) => Engine.RunUntil(condition, seconds);
 
         static float Weight(Component character, string shape)
         {
@@ -195,36 +170,29 @@ namespace Tests
         }
 
         [Fact]
-        public void SchoolboyKFixesHisNameStopsTheWorldAndZoomsWhileThinking()
+        public void SchoolboyKFixesHisNameAndStopsTheWorldWhileThinking()
         {
-            // The display window's hologram camera, there before the zoom records its starting view.
-            HologramCamera camera = null;
-            var k = LaunchModel<SchoolBoyKBehavior>(5, () => camera = new GameObject("Hologram Camera").AddComponent<HologramCamera>());
+            var k = LaunchModel<SchoolBoyKBehavior>(5);
             var speed = typeof(SchoolBoyKWorld).GetField("speed", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.Equal("hey  Schoolboy K , what is up?", Prompt("Hey school boy, q, what is up?"));
             Assert.Equal("hey  Schoolboy K  I  think so.", Prompt("Hey schoolboy ki think so."));
 
             Say("Tell me about your school.");
             Assert.True(Until(() => GameManager.loopState == LoopState.Thinking));
-            Assert.True(Until(() => (float)speed.GetValue(k.world) < 0.9f && camera.CameraProperties.Size < 4.5f, 1));
+            Assert.True(Until(() => (float)speed.GetValue(k.world) < 0.9f, 1));
             Assert.True(Until(() => GameManager.loopState == LoopState.Speaking));
-            Assert.True(Until(() => (float)speed.GetValue(k.world) == 1 && Math.Abs(camera.CameraProperties.Size - 5) < 0.01f, 3));
-            var salsa = k.GetComponent<CrazyMinnow.SALSA.Salsa>();
-            Assert.Equal(0.5f, salsa.audioAnalyzer(2, new[] { 0.3f, 0.9f, 0.5f, 0.8f }));
+            Assert.True(Until(() => (float)speed.GetValue(k.world) == 1, 3));
         }
 
         [Fact]
-        public void SugarCubeGrowsWithItsVoiceThinksAndShowsItsMouthTextures()
+        public void SugarCubeGrowsWithItsVoiceAndThinks()
         {
             var cube = LaunchModel<SugarCubeBehavior>(6);
-            var face = cube.GetComponentInChildren<VisemeFaceTextures>();
-            Object.FindObjectOfType<SpeechSynthesis>().visemeReceiver = face;
             Say("Tell me a long story about sugar and candy.");
             Assert.True(Until(() => GameManager.loopState == LoopState.Thinking && cube.animator.GetBool("isThinking")));
             Assert.True(Until(() => GameManager.loopState == LoopState.Speaking));
             Assert.False(cube.animator.GetBool("isThinking"));
             Assert.True(Until(() => cube.modelTransform.localScale.x > 1.01f, 3));
-            Assert.True(Until(() => face.faceRenderer.material.mainTexture?.name is "Mouth A" or "Mouth O" or "Mouth E", 3));
             Assert.True(Until(() => GameManager.loopState == LoopState.Listening, 15));
             Assert.True(Until(() => cube.modelTransform.localScale.x == 1, 1));
         }

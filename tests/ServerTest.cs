@@ -4,10 +4,14 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Host;
 using MireVio.Blocks;
+using Newtonsoft.Json.Linq;
 using StandIn;
 using StandIn.Server;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -59,6 +63,86 @@ namespace Tests
         }
 
         protected static string Screen() => Run("show DMA Canvas");
+
+        /// <summary>Starts again with the session kept.</summary>
+        protected void Restart()
+        {
+            Start();
+            Assert.True(Engine.RunUntil(() => !Screen().Contains("Login Page"), 10));
+            Engine.Frame();
+        }
+
+        /// <summary>Logs in, lets the test make its things on the server and starts again with them, then answers the analytics question.</summary>
+        protected void StartWith(System.Action make = null, string answer = "Yes")
+        {
+            Start();
+            LogIn();
+            if (make != null) { make(); Restart(); }
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Analytics/" + answer);
+        }
+
+        /// <summary>Clicks a button of the character list (a custom character's Chat) and confirms: the character's scene loads.</summary>
+        protected static void Select(string button)
+        {
+            string path = "DMA Canvas/Select Page/Character List/" + button;
+            Assert.True(Engine.RunUntil(() => Commands.Find(path) != null));
+            Engine.Frame();
+            Run("hover " + path);
+            Run("click " + path + (button.StartsWith("Custom") ? "/Buttons/Chat" : ""));
+            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
+        }
+
+        /// <summary>Selects a listed character and waits until its behaviour T runs.</summary>
+        protected static T Pick<T>(string button) where T : Component
+        {
+            Select(button);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<T>() != null, 15));
+            Engine.RunFor(1.5);
+            return Object.FindObjectOfType<T>();
+        }
+
+        /// <summary>Hovers the listed character button that shows name, so that its buttons show; returns its path.</summary>
+        protected static string Hover(string name)
+        {
+            const string list = "DMA Canvas/Select Page/Character List";
+            Assert.True(Engine.RunUntil(() => Run("show " + list).Contains("\"" + name + "\"")));
+            string line = Run("show " + list).Split('\n').Select(l => l.Trim()).First(l => l.Contains("\"" + name + "\""));
+            string path = list + "/" + line.Split(" [")[0];
+            Engine.Frame();
+            Run("hover " + path);
+            return path;
+        }
+
+        /// <summary>Runs a command, then answers the notification popup with Yes.</summary>
+        protected static void Confirm(string command)
+        {
+            Run(command);
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Notification/Yes");
+        }
+
+        /// <summary>Says a sentence once the loop listens (its microphone opens half a second after).</summary>
+        protected static void Say(string said)
+        {
+            Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 10));
+            Engine.RunFor(1);
+            Run("say " + said);
+        }
+
+        /// <summary>Says a sentence and waits until the chat has stored the reply.</summary>
+        protected static string Turn(ChatHandler chat, string said)
+        {
+            int before = chat.history.messageList.Count(m => m.role == "assistant");
+            Say(said);
+            Assert.True(Engine.RunUntil(() => chat.history.messageList.Count(m => m.role == "assistant") > before, 20));
+            return chat.history.messageList.Last(m => m.role == "assistant").content;
+        }
+
+        /// <summary>Creates a character on the server as the logged-in account; returns its id.</summary>
+        protected static long Character(string name, string sceneId = "1", string avatar = "null")
+            => (long)JObject.Parse(Api("POST", "rentadex/characters", "{\"name\":\"" + name + "\",\"description\":\"a sailor\",\"sceneId\":\"" + sceneId + "\",\"environmentID\":\"1\",\"pronouns\":\"HE\"," +
+                "\"voice\":{\"languageTag\":\"en-US\",\"voiceName\":\"en-US-DavisNeural\",\"speakingStyle\":\"chat\",\"pitch\":\"\",\"rate\":\"\"},\"avatar_id\":" + avatar + "}"))["id"];
 
         /// <summary>The test's own call to the backend's API, as the logged-in account.</summary>
         protected static string Api(string method, string path, string json)

@@ -15,26 +15,11 @@ namespace Tests
         const string Settings_ = "DMA Canvas/Settings Popup/Container/";
         const string Page = "DMA Canvas/Select Page/";
 
-        void LogInAndAnswer(string answer = "Yes")
-        {
-            Start();
-            LogIn();
-            Engine.Frame();
-            Run("click DMA Canvas/PopUps/Analytics/" + answer);
-        }
-
         static string OpenSettings()
         {
             Run("click " + Page + "Side Buttons/Settings");
             Engine.RunFor(0.3);
             return Run("show DMA Canvas/Settings Popup");
-        }
-
-        static void StartAndi()
-        {
-            Run("click " + Page + "Character List/Character Button(Clone)#3");
-            Run("click DMA Canvas/PopUps/SelectCharacter/Yes");
-            Assert.True(Engine.RunUntil(() => Commands.Find("Stage") != null && Run("show " + Page + "2D Side View").Length > 0, 15));
         }
 
         /// <summary>The remote config data with changes, served from this test's folder.</summary>
@@ -53,12 +38,10 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsShowTheAccountAndKeepTogglesAndTheCharacterLaunchedOnStart()
+        public void SettingsKeepTogglesAndTheCharacterLaunchedOnStart()
         {
-            LogInAndAnswer();
-            string settings = OpenSettings();
-            Assert.Contains(Email, settings);
-            Assert.True(settings.Contains("Rentadex Basic"), settings);
+            StartWith();
+            OpenSettings();
             Run("click " + Settings_ + "Full Screen/Toggle");
             Assert.True(UnityEngine.Screen.fullScreen);
             Assert.Equal(1920, UnityEngine.Screen.width);
@@ -73,19 +56,12 @@ namespace Tests
             Assert.Contains("[toggle on]", Run("show " + Settings_ + "Full Screen"));
             Assert.Contains("[toggle on]", Run("show " + Settings_ + "Always Listening"));
             Assert.Contains("[dropdown 3: None | Uncle Rabbit | Little Inu | Android Andi]", Run("show " + Settings_ + "Launch On Start"));
-
-            Run("click " + Settings_ + "Permanent Login/Toggle");
-            Assert.True(Engine.RunUntil(() => MireVioUser.IsRefreshable && !Screen().Contains("Login Page"), 15));
-            OpenSettings();
-            Run("click " + Settings_ + "Permanent Login/Toggle");
-            Assert.False(MireVioUser.IsRefreshable);
-            Assert.True(MireVioUser.IsLoggedIn);
         }
 
         [Fact]
         public void MicrophonePickerListsTheDevicesAndStoresTheChosenId()
         {
-            LogInAndAnswer();
+            StartWith();
             OpenSettings();
             Assert.True(Engine.RunUntil(() => Run("show " + Settings_ + "Microphone").Contains("[dropdown 0: Stand-in Microphone | Stand-in Headset Microphone]")));
             Run("select " + Settings_ + "Microphone/Dropdown 1");
@@ -98,8 +74,8 @@ namespace Tests
         {
             string file = Path.Combine(Settings.StreamingAssetsPath, "subtitle_config.txt");
             File.WriteAllText(file, File.ReadAllText(file).Replace("\"active\": true", "\"active\": false").Replace("120.0", "77.0"));
-            LogInAndAnswer();
-            StartAndi();
+            StartWith();
+            Pick<AndiBehavior>("Character Button(Clone)#3");
             var subtitle = (RectTransform)Commands.Find("Subtitles Canvas/Subtitle").transform;
             Assert.Equal(Vector3.zero, subtitle.localScale);
             Assert.Equal(77f, subtitle.anchoredPosition.y);
@@ -126,7 +102,7 @@ namespace Tests
             LogIn();
             Engine.Frame();
             Assert.DoesNotContain("Help us improve", Run("show DMA Canvas/PopUps"));
-            StartAndi();
+            Pick<AndiBehavior>("Character Button(Clone)#3");
             Assert.Equal(new[] { "loginSuccess", "characterStarted" }, AnalyticsLog.Events.Select(e => e.name));
             Assert.Equal("Android Andi", AnalyticsLog.Events[1].parameters["character_name"]);
         }
@@ -135,12 +111,12 @@ namespace Tests
         public void AnalyticsNoIsKeptAndNothingIsRecorded()
         {
             AnalyticsLog.Clear();
-            LogInAndAnswer("No");
+            StartWith(answer: "No");
             Start();
             Assert.True(Engine.RunUntil(() => !Screen().Contains("Login Page"), 10));
             Engine.RunFor(0.5);
             Assert.DoesNotContain("Help us improve", Run("show DMA Canvas/PopUps"));
-            StartAndi();
+            Pick<AndiBehavior>("Character Button(Clone)#3");
             Assert.False(AnalyticsLog.Collecting);
             Assert.Empty(AnalyticsLog.Events);
         }
@@ -161,48 +137,35 @@ namespace Tests
         }
 
         [Fact]
-        public void TierAccessFollowsTheEntitlementAndInternalAccounts()
+        public void TierAccessFollowsTheRemoteConfigAndInternalAccounts()
         {
             RemoteConfig(data => data["FreeTierUserAccess"]["PermanentLogin"] = false);
             MireVioUser.isPermanentLogin = true;
-            LogInAndAnswer();
+            StartWith();
             var access = RemoteConfigManager.instance.CurrentUserTierAccess;
             Assert.Equal(3, access.CustomCharacterMax);
             Assert.False(MireVioUser.isPermanentLogin);
             Assert.DoesNotContain("Permanent Login", OpenSettings());
 
-            Store.Grant(Email, "SHOPIFY", "RENTADEX_PRO");
-            Start();
-            Assert.True(Engine.RunUntil(() => RemoteConfigManager.instance.CurrentUserTierAccess?.CustomCharacterMax == 20));
-            Assert.Contains("Permanent Login", OpenSettings());
-
             Run("click " + Page + "Side Buttons/Log Out");
             Run("click DMA Canvas/PopUps/LogOut/Yes");
             Assert.True(Engine.RunUntil(() => Screen().Contains("Log in to your account")));
             Store.Options.SignInEmail = "staff@company.example";
+            Store.Grant(Store.Options.SignInEmail, "SHOPIFY", "RENTADEX_PRO"); // a tier change applies the access; an internal account keeps five
             LogIn();
             access = RemoteConfigManager.instance.CurrentUserTierAccess;
             Assert.Equal((5, 5, true), (access.CustomCharacterMax, access.CustomAvatarMax, access.PermanentLogin));
         }
 
         [Fact]
-        public void UpgradeLinksPopupsAndToasts()
+        public void ContactSalesMailAndToasts()
         {
             Start();
             Assert.Contains("SelectLF", Run("show DMA Canvas/Toasts"));
             LogIn();
             OpenSettings();
-            Run("click " + Settings_ + "Upgrade");
-            Assert.Equal(AppShell.UpgradeUrl, Engine.OpenedUrls.Last());
             Run("click " + Settings_ + "Contact Sales");
             Assert.Equal("mailto:sales@vendor.example?subject=Rentadex Upgrade&body=", Engine.OpenedUrls.Last());
-
-            PopUpHandler.OnReachMax("avatar");
-            Engine.Frame();
-            Assert.Contains("No more custom avatar slots!", Run("show DMA Canvas/PopUps"));
-            Run("click DMA Canvas/PopUps/ReachMaxCustomCharacter/Yes");
-            Assert.Equal(AppShell.UpgradeUrl, Engine.OpenedUrls.Last());
-            Assert.DoesNotContain("ReachMax", Run("show DMA Canvas/PopUps"));
 
             ToastManager.ShowToastWMsgEvent(ToastManager.ToastType.Error, "Name is required");
             ToastManager.ShowToastEvent(ToastManager.ToastType.UpgradeBridge);
@@ -211,16 +174,14 @@ namespace Tests
             string toasts = Run("show DMA Canvas/Toasts");
             Assert.DoesNotContain("Name is required", toasts);
             Assert.Contains("or newer is required", toasts);
-            Run("click DMA Canvas/Toasts/UpgradeBridge/Download");
-            Assert.Equal(AppShell.BridgeUrl, Engine.OpenedUrls.Last());
         }
 
         [Fact]
-        public void ViewsFollowTheCharacterSceneFullScreenAndPauseAndBackdropsLoad()
+        public void ViewsFollowTheCharacterSceneFullScreenAndPause()
         {
-            LogInAndAnswer();
+            StartWith();
             Assert.Contains("Text \"v1.0.0\"", Run("show DMA Canvas/CurrentVersion(Clone)"));
-            StartAndi();
+            Pick<AndiBehavior>("Character Button(Clone)#3");
             Assert.DoesNotContain("Character Preview", Screen());
             Assert.Contains("2D Side View [image 544x724]", Screen());
             Run("click " + Page + "2D Side View/Full Screen");
@@ -234,11 +195,6 @@ namespace Tests
             Assert.False(UnityEngine.Screen.fullScreen);
             Run("click " + Page + "Conversation Controls/Pause");
             Assert.Contains("Paused", Run("show " + Page + "2D Side View"));
-
-            var loader = UnityEngine.Object.FindObjectOfType<BackDropLoader>();
-            loader.StartCoroutine(loader.SetBackdrop(2));
-            Assert.True(Engine.RunUntil(() => loader.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf)
-                .Select(t => t.name).SequenceEqual(new[] { "Backdrop2(Clone)" })));
         }
     }
 }

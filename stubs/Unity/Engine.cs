@@ -100,6 +100,7 @@ namespace StandIn
             UnityEngine.SceneManagement.SceneManager.ResetScenes();
             Time.Reset();
             Screen.Reset();
+            Input.downFrame = -1; // a key pressed before the reset is not down at the same frame count after it
             lastFrameAt = RealTime;
         }
 
