@@ -68,6 +68,8 @@ namespace MireVio
         [JsonProperty("pronouns"), JsonConverter(typeof(StringEnumConverter))] public RentadexCharactersCreateCharacterResponsePronouns Pronouns { get; set; }
         [JsonProperty("voice")] public Voice Voice { get; set; }
         [JsonProperty("documents")] public ICollection<Documents> Documents { get; set; }
+        [JsonProperty("environmentID")] public string EnvironmentID { get; set; }
+        [JsonProperty("avatar_id")] public double? Avatar_id { get; set; }
     }
 
     public class RentadexCharactersUpdateCharacterBody

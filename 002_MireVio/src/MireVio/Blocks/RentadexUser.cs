@@ -863,8 +863,6 @@ namespace MireVio.Blocks
             {
                 RentadexCharactersCreateCharacterResponse response =
                     await new ApiClient(GetRentadexClient()).RentadexCharactersCreateCharacterAsync(body);
-                // The local copy omits Avatar_id and EnvironmentID, even though they were in the
-                // request.
                 RentadexCharacters fensadex = new RentadexCharacters
                 {
                     Id = response.Id,
@@ -873,7 +871,9 @@ namespace MireVio.Blocks
                     Pronouns = (RentadexCharactersPronouns)response.Pronouns,
                     Description = response.Description,
                     Voice = response.Voice,
-                    Documents = response.Documents
+                    Documents = response.Documents,
+                    EnvironmentID = response.EnvironmentID,
+                    Avatar_id = response.Avatar_id
                 };
                 // An empty list is replaced instead of appended to, so adding the first character
                 // also sends LaunchCustomCharacter through the setter.
