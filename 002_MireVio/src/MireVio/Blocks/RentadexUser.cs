@@ -1111,6 +1111,7 @@ namespace MireVio.Blocks
                 SceneId = character.SceneId,
                 Pronouns = (RentadexCharactersUpdateCharacterBodyPronouns)character.Pronouns,
                 Voice = character.Voice,
+                Documents = character.Documents?.Select(d => d.Id).ToList(),
                 EnvironmentID = character.EnvironmentID
 
             };
