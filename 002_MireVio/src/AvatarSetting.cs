@@ -185,7 +185,7 @@ public static class AvatarSettingAPI
         {
             return new AvatarSettings
             {
-                Animations = new Dictionary<string, List<AnimationSetting>>(DefaultAvatarData.Animations),
+                Animations = JsonConvert.DeserializeObject<Dictionary<string, List<AnimationSetting>>>(JsonConvert.SerializeObject(DefaultAvatarData.Animations)),
                 ArmSpacing = DefaultAvatarData.ArmSpacing,
                 LegSpacing = DefaultAvatarData.LegSpacing,
                 RootHeight = DefaultAvatarData.RootHeight

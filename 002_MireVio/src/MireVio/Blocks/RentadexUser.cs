@@ -1327,7 +1327,7 @@ namespace MireVio.Blocks
 
             if (aniSetDic == null || aniSetDic.Count == 0)
             {
-                // A null or empty input returns the shared default dictionary itself, not a copy.
+                // A null or empty input returns a copy of the default animations.
                 return AvatarSettingAPI.DefaultSettings.Animations;
             }
 
