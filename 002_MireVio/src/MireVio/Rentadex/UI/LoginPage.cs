@@ -229,8 +229,8 @@ namespace MireVio.Rentadex.UI
       }
       else
       {
-        Analytics.LoginSuccess();
         onLogin?.Invoke();
+        Analytics.LoginSuccess();
       }
     }
 
