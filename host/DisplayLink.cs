@@ -1,5 +1,6 @@
 // The 2D window's parts of the display link, as its scene file holds them: the connect side button,
-// the Connect and Disconnect popups' buttons, and the status indicators that follow the IPC messages.
+// the Connect and Disconnect popups' buttons, and the status indicators (and the Interrupt button, shown
+// while the character talks) that follow the IPC messages.
 using System.Collections.Generic;
 using UnityEngine;
 using static IpcMessage;
@@ -27,6 +28,7 @@ namespace Host
             Indicator(status, "No Display Found", new[] { ConnectFailed }, new[] { StartLkgApp, OnLkgReady });
             Indicator(status, "Listening", new[] { CharacterListening }, new[] { CharacterTalking }, characterEnds);
             Indicator(status, "Talking", new[] { CharacterTalking }, new[] { CharacterListening }, characterEnds);
+            canvas.transform.Find("Select Page/Conversation Controls/Interrupt").gameObject.Add<StatusIndicatorHandler>(new { onMessages = new List<IpcMessage> { CharacterTalking }, offMessages = new List<IpcMessage>(characterEnds) { CharacterListening } });
         }
 
         /// <summary>Writes a command line to the display program's console (the microphone is the machine's: `say` goes to both).</summary>
