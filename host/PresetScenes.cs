@@ -122,7 +122,7 @@ namespace Host
         {
             var rabbit = CharacterScenes.BuildCharacter<UncleRabbitBehavior>("Uncle Rabbit",
                 "You are Uncle Rabbit, a grumpy old rabbit with a soft heart, who loves carrots and gifts.",
-                "angery", "Joy", "sorrow", "fun", "Mouth_Up", "Mouth_Down", "Mouth_Wide");
+                "angery", "Joy", "sorrow", "fun", "Mouth_Up", "Mouth_Down", "Mouth_Smile", "Mouth_Wide");
             var body = rabbit.gameObject;
             var face = body.GetComponentInChildren<SkinnedMeshRenderer>();
             var stage = body.scene.GetRootGameObjects().First(g => g.name == "Stage").transform;
@@ -183,7 +183,7 @@ namespace Host
             {
                 rabbitSkin = face, rabbitSnoot = snoot.transform, carrot = carrot.transform, doBlendshapes = true,
                 animationCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)),
-                emotionBlendshapeIndices = new[] { "Mouth_Up", "Mouth_Down", "Joy", "Mouth_Wide" }.Select(face.sharedMesh.GetBlendShapeIndex).ToArray(),
+                emotionBlendshapeIndices = new[] { "Mouth_Up", "Mouth_Down", "Mouth_Smile", "Mouth_Wide" }.Select(face.sharedMesh.GetBlendShapeIndex).ToArray(),
             });
 
             var logos = Node("Logos", null);
