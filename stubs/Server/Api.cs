@@ -62,12 +62,12 @@ namespace StandIn.Server
             {
                 if (Me(h).SecondsRemaining <= 0) return Exceeded();
                 if (body.Messages == null) return BadRequest("messages are required");
-                // One sentence per flush as the model makes them, then the end marker and the end.
+                // One sentence per flush as the model makes them (a few ms each), then the end marker and the end.
                 h.Response.ContentType = "text/plain; charset=utf-8";
                 var parts = Regex.Split(Media.Reply(body.Messages), @"(?<=[.?!] )").Where(p => p.Length > 0).Append("[DONE]");
                 foreach (string part in parts)
                 {
-                    await Task.Delay(200, h.RequestAborted);
+                    await Task.Delay(5, h.RequestAborted);
                     await h.Response.WriteAsync(part, h.RequestAborted);
                     await h.Response.Body.FlushAsync(h.RequestAborted);
                 }
