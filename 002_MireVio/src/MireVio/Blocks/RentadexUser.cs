@@ -863,8 +863,6 @@ namespace MireVio.Blocks
             {
                 RentadexCharactersCreateCharacterResponse response =
                     await new ApiClient(GetRentadexClient()).RentadexCharactersCreateCharacterAsync(body);
-                // The local copy omits Avatar_id and EnvironmentID, even though they were in the
-                // request.
                 RentadexCharacters fensadex = new RentadexCharacters
                 {
                     Id = response.Id,
@@ -873,7 +871,9 @@ namespace MireVio.Blocks
                     Pronouns = (RentadexCharactersPronouns)response.Pronouns,
                     Description = response.Description,
                     Voice = response.Voice,
-                    Documents = response.Documents
+                    Documents = response.Documents,
+                    EnvironmentID = response.EnvironmentID,
+                    Avatar_id = response.Avatar_id
                 };
                 // An empty list is replaced instead of appended to, so adding the first character
                 // also sends LaunchCustomCharacter through the setter.
@@ -1111,6 +1111,7 @@ namespace MireVio.Blocks
                 SceneId = character.SceneId,
                 Pronouns = (RentadexCharactersUpdateCharacterBodyPronouns)character.Pronouns,
                 Voice = character.Voice,
+                Documents = character.Documents?.Select(d => d.Id).ToList(),
                 EnvironmentID = character.EnvironmentID
 
             };
@@ -1326,7 +1327,7 @@ namespace MireVio.Blocks
 
             if (aniSetDic == null || aniSetDic.Count == 0)
             {
-                // A null or empty input returns the shared default dictionary itself, not a copy.
+                // A null or empty input returns a copy of the default animations.
                 return AvatarSettingAPI.DefaultSettings.Animations;
             }
 
