@@ -73,9 +73,12 @@ namespace Tests
             Run("click " + Page + "Character/Avatar/Create Avatar");
             Assert.Contains("Slots \"1 Upload Slots Remaining\"", Run("show " + Page + "Create Avatar Page"));
             CreateRpm();
+            Until(Studio, "Create [button]");
+            Run("select " + Studio + "Animations/Animation Set(Clone)#1/Clips/Clip(Clone)#1/Frequency 3");
             Name("Robo", "Create");
             Until(Model, "Label \"Robo\"");
             var model = Read(Models().Single());
+            Assert.Equal((3f, 1f), ((float)model["animations"]["idle"][0]["frequency"], AvatarSettingAPI.DefaultSettings.Animations["idle"][0].Frequency));
             string rpm = (string)model["url"];
             Assert.Equal(("Robo", "RPM", 24), ((string)model["name"], (string)model["model_type"], rpm.Length));
             Assert.Equal(rpm, Shown().name);
@@ -155,7 +158,7 @@ namespace Tests
         {
             Store.Grant(Email, "CHARGEBEE", "RENTADEX_PRO");
             long zara = 0;
-            StartWith(() => zara = Character("Zara", avatar: RpmModel().ToString()));
+            StartWith(() => Api("POST", "rentadex/documents", "{\"body\":\"Zara sails.\",\"fensadexIDs\":[" + (zara = Character("Zara", avatar: RpmModel().ToString())) + "]}"));
             OpenPage(edit: true);
             Run("click " + Page + "Character/Avatar/Duplicate Avatar");
             Until(Model, "Label \"Robo (Copy)\"");
@@ -166,6 +169,7 @@ namespace Tests
             Until(Model, "Label \"Robot\"");
             Assert.Equal("Robo", (string)Read(Models().Single())["name"]);
             Assert.Null((long?)JObject.Parse(Api("GET", "rentadex/characters/" + zara, ""))["avatar_id"]);
+            Assert.Single(JObject.Parse(Api("GET", "rentadex/characters/" + zara, ""))["documents"]);
 
             CreateRpm();
             Until(Studio, "Create [button]");

@@ -78,6 +78,7 @@ namespace Tests
             Run("click " + Controls + "Interrupt");
             Assert.True(Engine.RunUntil(() => GameManager.loopState == LoopState.Listening, 5));
             Assert.False(Object.FindObjectOfType<SpeechSynthesis>().audioSource.isPlaying);
+            Assert.DoesNotContain("Interrupt", Run("show " + Controls.TrimEnd('/')));
 
             Run("click " + Controls + "Reset Chat");
             Assert.Equal(new[] { "system" }, chat.history.messageList.Select(m => m.role));

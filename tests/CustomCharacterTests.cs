@@ -34,12 +34,15 @@ namespace Tests
             Run("type " + Page + "Character/Name Zara");
             Run("type " + Page + "Character/Description a cheerful pirate");
             Run("select " + Page + "Character/Pronouns 1");
+            Run("click " + Page + "Character/Backdrop/Right");
             Confirm("click " + Page + "Buttons/Create");
             Hover("Zara");
             Assert.Contains("RentadexSaved", Run("show DMA Canvas/Toasts"));
             Assert.Null(Commands.Find(Page.TrimEnd('/')));
             var zara = (JObject)JObject.Parse(Api("GET", "rentadex/usage", ""))["account"]["rentadexCharacters"].Last;
             Assert.Equal(("Zara", "SHE", "en-US-DavisNeural"), ((string)zara["name"], (string)zara["pronouns"], (string)zara["voice"]["voiceName"]));
+            var local = MireVio.Blocks.RentadexUser.CustomCharacters.Last();
+            Assert.Equal(("2", (double?)zara["avatar_id"]), (local.EnvironmentID, local.Avatar_id));
 
             Run("click DMA Canvas/Select Page/Side Buttons/Custom");
             Assert.Contains("No more custom character slots!", Run("show DMA Canvas/PopUps"));

@@ -68,6 +68,7 @@ namespace Tests
             Assert.Equal(65, rabbit.emotionLerper.targets["Joy"]);
             Assert.True(Until(() => GameManager.loopState == LoopState.Speaking && rabbit.animancer.States.Current.Clip.name == "Idle Default"));
             Assert.True(Until(() => Weight(rabbit, "Mouth_A") + Weight(rabbit, "Mouth_O") + Weight(rabbit, "Mouth_E") > 10));
+            Assert.True(Until(() => Weight(rabbit, "Joy") > 60, 3));
             var hand = Commands.Find("Uncle Rabbit/Left Hand/Gift Target").transform;
             Assert.True(Until(() => Vector3.Distance(gift.transform.position, hand.position) < 0.01f, 5));
 

@@ -105,6 +105,9 @@ namespace Tests
             Pick<AndiBehavior>("Character Button(Clone)#3");
             Assert.Equal(new[] { "loginSuccess", "characterStarted" }, AnalyticsLog.Events.Select(e => e.name));
             Assert.Equal("Android Andi", AnalyticsLog.Events[1].parameters["character_name"]);
+            AnalyticsLog.Clear();
+            Start();
+            Assert.True(Engine.RunUntil(() => AnalyticsLog.Events.Any(e => e.name == "loginSuccess"), 10));
         }
 
         [Fact]
