@@ -73,12 +73,9 @@ namespace Tests
             Run("click " + Page + "Character/Avatar/Create Avatar");
             Assert.Contains("Slots \"1 Upload Slots Remaining\"", Run("show " + Page + "Create Avatar Page"));
             CreateRpm();
-            Until(Studio, "Create [button]");
-            Run("select " + Studio + "Animations/Animation Set(Clone)#1/Clips/Clip(Clone)#1/Frequency 3");
             Name("Robo", "Create");
             Until(Model, "Label \"Robo\"");
             var model = Read(Models().Single());
-            Assert.Equal((3f, 1f), ((float)model["animations"]["idle"][0]["frequency"], AvatarSettingAPI.DefaultSettings.Animations["idle"][0].Frequency));
             string rpm = (string)model["url"];
             Assert.Equal(("Robo", "RPM", 24), ((string)model["name"], (string)model["model_type"], rpm.Length));
             Assert.Equal(rpm, Shown().name);
@@ -86,6 +83,17 @@ namespace Tests
 
             Run("click " + Page + "Character/Avatar/Create Avatar");
             Assert.Contains("No more custom avatar slots!", Run("show DMA Canvas/PopUps"));
+            Run("click DMA Canvas/PopUps/ReachMaxCustomCharacter/No");
+
+            // A cancelled studio edit of the saved avatar is not kept.
+            string idle1 = Studio + "Animations/Animation Set(Clone)#1/Clips/Clip(Clone)#1";
+            Confirm("click " + Page + "Character/Avatar/Edit Avatar");
+            Until(idle1, "Frequency [slider 1]");
+            Run("select " + idle1 + "/Frequency 3");
+            Confirm("click " + Studio + "Cancel");
+            Assert.True(Engine.RunUntil(() => !Commands.Find(Studio.TrimEnd('/')).activeSelf));
+            Confirm("click " + Page + "Character/Avatar/Edit Avatar");
+            Until(idle1, "Frequency [slider 1]");
         }
 
         [Fact]
@@ -173,9 +181,11 @@ namespace Tests
 
             CreateRpm();
             Until(Studio, "Create [button]");
+            Run("select " + Studio + "Animations/Animation Set(Clone)#1/Clips/Clip(Clone)#1/Frequency 3");
             Confirm("click " + Studio + "Cancel");
             Assert.True(Engine.RunUntil(() => Shown()?.name == "Robot(Clone)"));
             Assert.Single(Models());
+            Assert.Equal(1f, AvatarSettingAPI.DefaultSettings.Animations["idle"][0].Frequency);
 
             Run("click " + Page + "Character/Model/Left");
             Until(Model, "Label \"Robo\"");

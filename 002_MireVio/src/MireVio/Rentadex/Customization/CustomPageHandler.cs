@@ -195,7 +195,7 @@ namespace MireVio.Rentadex.Customization
             AvatarProperties.url = CurrentModelInfo.url;
             AvatarProperties.model_Type = CurrentModelInfo.modelType;
             AvatarProperties.modelID = CurrentModelInfo.modelID;
-            AvatarProperties.AvatarSettings = CurrentModelInfo.avatarSettings;
+            AvatarProperties.AvatarSettings = JsonConvert.DeserializeObject<AvatarSettings>(JsonConvert.SerializeObject(CurrentModelInfo.avatarSettings));
             AvatarProperties.isCustom = true;
             LaunchAvatarStudio();
         }
