@@ -74,6 +74,8 @@ namespace Tests
 
             // Back in idle the rabbit eats the gift; when the joy is over, listening's anger returns.
             Assert.True(Until(() => gift == null, 25));
+            Engine.RunFor(2.5); // his look target goes back to its place under the eye line
+            Assert.True(Commands.Find("Eye Line/Head Look Target").transform.localPosition == Vector3.zero);
             Assert.True(Until(() => rabbit.emotionLerper.targets["angery"] == 80 && rabbit.emotionLerper.targets["Joy"] == 0, 12));
             Assert.Equal("generate a happy response to receiving [banana]", Prompt("Here is a banana."));
             Assert.Equal("I have nothing for you.", Prompt("I have nothing for you."));
@@ -86,6 +88,7 @@ namespace Tests
             var hour = DateTime.Now.Hour;
             Assert.Equal(hour > 6 && hour < 20, Commands.Find("Sky/Sun").activeSelf);
             Assert.NotEqual(hour > 6 && hour < 20, Commands.Find("Sky/Stars").activeSelf);
+            Assert.True(Until(() => Quaternion.Angle(Commands.Find("Sky/Sun Light").transform.rotation, Quaternion.Euler(270, 0, 0)) < 1, 8));
             var cloud = Commands.Find("Sky/Clouds/Cloud#2").transform;
             float x = cloud.localPosition.x;
             Engine.RunFor(0.5);
@@ -102,16 +105,19 @@ namespace Tests
             Prompt("Tell me about the MireVio hologram.");
             Assert.True(Commands.Find("Logos/Hologram Logo").activeSelf);
 
-            // The carrot follows the mouse over the 2D camera's view; held at the snout it is eaten and the cursor hides.
+            // The carrot follows the mouse over the 2D camera's view; held at the snout it is eaten, the cursor hides and the carrot is put back for the next one.
             Prompt("Do you want a carrot?");
             var cursor = Commands.Find("Carrot Cursor");
+            var carrot = Commands.Find("Carrot Cursor/Carrot").transform;
+            var (carrotAt, carrotSize) = (carrot.localPosition, carrot.localScale);
             Assert.True(cursor.activeSelf);
             Run("mouse 0 0");
             Engine.RunFor(1);
             Assert.True(cursor.transform.position.x < 0);
             var view = Object.FindObjectOfType<InteractiveCursor>().cam.targetTexture;
             Run("mouse " + view.width / 2 + " " + view.height / 2);
-            Assert.True(Until(() => Commands.Find("Carrot Cursor/Carrot") == null && !cursor.activeSelf, 15));
+            Assert.True(Until(() => !cursor.activeSelf, 15));
+            Assert.True(carrot && carrot.localPosition == carrotAt && carrot.localScale == carrotSize);
 
             Prompt("Catch this!");
             var basket = Object.FindObjectOfType<GiftForRabbit>();

@@ -56,9 +56,9 @@ public class DayCycle : MonoBehaviour
         else startingOffset = rotationOffset-360;
         
         Vector3 offset = new Vector3(startingOffset , 0, 0);
-        // Each frame blends from this object's rotation, not the light's, by rotationSpeed times
-        // deltaTime.
-        sunLight.transform.rotation = Quaternion.Lerp(this.transform.rotation, Quaternion.Euler(offset), rotationSpeed * Time.deltaTime);
+        // Each frame blends the light's own rotation toward the target by rotationSpeed times
+        // deltaTime, so it settles there.
+        sunLight.transform.rotation = Quaternion.Lerp(sunLight.transform.rotation, Quaternion.Euler(offset), rotationSpeed * Time.deltaTime);
 
     }
 

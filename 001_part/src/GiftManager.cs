@@ -123,13 +123,15 @@ public class GiftManager : MonoBehaviour
         DOTween.To(() => bipedIK.solvers.rightHand.IKPositionWeight, x => bipedIK.solvers.rightHand.IKPositionWeight = x, 0f, 1);
         DOTween.To(() => bipedIK.solvers.leftHand.IKPositionWeight, x => bipedIK.solvers.leftHand.IKPositionWeight = x, 0f, 1);
         DOTween.To(() => bipedIK.solvers.lookAt.IKPositionWeight, x => bipedIK.solvers.lookAt.IKPositionWeight = x, 0f, 0.6f);
-        // initLookPos was read as a local position but is used here as a world position, and the
-        // target stays unparented after LookAt.
-        lookTarget.DOMove(initLookPos, 2).OnComplete(EnableBrownian);
+        // The target goes back under its first parent (LookAt unparents it) and to its first local
+        // position there.
+        lookTarget.parent = initLookParent;
+        lookTarget.DOLocalMove(initLookPos, 2).OnComplete(EnableBrownian);
     }
 
     void EnableBrownian()
     {
+        targetBrownian.enabled = true;
         bipedIK.solvers.lookAt.target = lookTarget;
         DOTween.To(() => bipedIK.solvers.lookAt.IKPositionWeight, x => bipedIK.solvers.lookAt.IKPositionWeight = x, 0.85f, 0.2f);
     }

@@ -43,6 +43,7 @@ public class RabbitEat : MonoBehaviour
     private float carrotReappearTimer;
     public float maxArmWeight = 0.6f;
     private Vector3 initCarrotScale;
+    private Vector3 initCarrotPos;
 
     public bool doBlendshapes;
     // Start is called before the first frame update
@@ -56,6 +57,7 @@ public class RabbitEat : MonoBehaviour
         // lerpingBlendshapeValues needs at least four entries; indices 0, 1 and 3 are written
         // directly.
         initCarrotScale = carrot.transform.localScale;
+        initCarrotPos = carrot.transform.localPosition;
         lerpingBlendshapeValues = new float[emotionBlendshapeIndices.Length];
     }
 
@@ -123,7 +125,7 @@ public class RabbitEat : MonoBehaviour
             timer += Time.deltaTime * blendSpeed;
             yield return null;
         }
-        //reset everything and destoy the gift model
+        //reset everything and destoy the gift model; the carrot is the cursor's, so it is put back for the next one
         lerpingBlendshapeValues[3] = 0;
         blendshapeLerpSpeed = origSpeed;
 
@@ -131,7 +133,12 @@ public class RabbitEat : MonoBehaviour
         lookingAtGift = false;
         lerpingWeight = 0;
         mouseActive = false;
-        if (giftToEat != null)
+        if (giftToEat == carrot)
+        {
+            carrot.localPosition = initCarrotPos;
+            carrot.localScale = initCarrotScale;
+        }
+        else if (giftToEat != null)
         {
             Destroy(giftToEat.gameObject);
         }
