@@ -185,7 +185,11 @@ public class LittleInuBehavior : BaseCharacterBehavior
         SetEmotion("default");
 
         // Each time listening starts, texting begins after textAfterTime seconds (4 by default)
-        // unless thinking cancels it first.
+        // unless thinking cancels it first; one scheduled by an earlier listening is replaced.
+        if (textAfterRoutine != null)
+        {
+            StopCoroutine(textAfterRoutine);
+        }
         textAfterRoutine = StartCoroutine(TextAfter());
 
 
