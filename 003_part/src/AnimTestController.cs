@@ -266,8 +266,8 @@ public class CustomAnimationController : MonoBehaviour
 
         if (endEventCallBack != null)
         {
-            // Replaces any end event already on the state.
-            state.Events.EndEvent = new AnimancerEvent(0, endEventCallBack);
+            // Replaces any end event already on the state; NaN is the end of the clip.
+            state.Events.EndEvent = new AnimancerEvent(float.NaN, endEventCallBack);
         }
     }
 
@@ -297,8 +297,8 @@ public class CustomAnimationController : MonoBehaviour
             }
         }
 
-        // If the others add up to zero, this divides by zero.
-        float scaleFactor = (100 - selectedTransition.frequency) / totalOtherFrequencies;
+        // If the others add up to zero, they stay zero (never picked) and the selected one gets 100.
+        float scaleFactor = totalOtherFrequencies == 0 ? 0 : (100 - selectedTransition.frequency) / totalOtherFrequencies;
 
         foreach (CustomClipTransition transition in transitions)
         {
