@@ -36,8 +36,10 @@ public class AudioInputDevices
 
     public static Task<List<InputDevice>> Get()
     {
-        // Start each call with a new list so devices from an earlier lookup are not mixed in.
+        // Start each call with a new list and the completion flag cleared, so devices and the
+        // completion of an earlier lookup are not mixed in.
         inputDevices = new List<InputDevice>();
+        isInitialized = false;
         DeviceInfoCallback deviceInfoCallback = OnDeviceFound;
         CompletionCallback listCompleted = OnListEndpointsCompleted;
         ListEndpoints(deviceInfoCallback, listCompleted);
