@@ -1,5 +1,7 @@
 using System.IO;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using StandIn;
 using Xunit;
 
@@ -47,6 +49,25 @@ namespace Tests
 
             string folder = Path.Combine(Settings.PersistentDataPath, "Downloaded Versions");
             Assert.True(File.Exists(Path.Combine(folder, "1.2.0.zip")));
+            Assert.Equal("installer", File.ReadAllText(Path.Combine(folder, "1.2.0", "Rentadex.pkg")));
+
+            // A download link with a query after the file name (as a signed link has) is still a zip.
+            Engine.Reset();
+            Directory.Delete(folder, true);
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            using var web = new HttpListener();
+            web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            web.Start();
+            web.GetContextAsync().ContinueWith(c => { c.Result.Response.OutputStream.Write(File.ReadAllBytes(zip)); c.Result.Response.Close(); });
+            File.WriteAllText(Path.Combine(Folder, "version-registry.json"),
+                "{\"defaultValues\": {\"main\": \"Rentadex\"}, \"versions\": {\"1.2.0\": {\"osx\": \"http://127.0.0.1:" + port + "/build.zip?signature=1\"}}}");
+            Start();
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Update Window").Length > 0));
+            Run("click DMA Canvas/Update Window/Update Button");
+            Assert.True(Engine.RunUntil(() => Engine.HasQuit, 10));
             Assert.Equal("installer", File.ReadAllText(Path.Combine(folder, "1.2.0", "Rentadex.pkg")));
         }
     }

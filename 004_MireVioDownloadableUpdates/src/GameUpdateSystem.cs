@@ -221,11 +221,16 @@ namespace MireVio.DownloadableUpdates {
                     return true;
 
                 Debug.Log($"{LogPrefix}Opening downloaded file at: " + files.mainProgram);
-                if (files.mainProgram != null && files.mainProgram.IndexOfAny(UnsafeCommandChars) >= 0) {
+                // Windows has neither bash nor open: the shell opens the file there, with no command line to quote.
+                bool windows = platform.StartsWith("win");
+                if (!windows && files.mainProgram != null && files.mainProgram.IndexOfAny(UnsafeCommandChars) >= 0) {
                     Debug.LogError($"{LogPrefix}Refusing to open a file whose path contains shell characters: " + files.mainProgram);
                     return false;
                 }
-                ExecuteCommand("open \\\"" + files.mainProgram + "\\\"");
+                if (windows)
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(files.mainProgram) { UseShellExecute = true });
+                else
+                    ExecuteCommand("open \\\"" + files.mainProgram + "\\\"");
                 Application.Quit();
                 return true;
             } catch (Exception ex) {

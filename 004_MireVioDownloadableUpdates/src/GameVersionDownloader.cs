@@ -73,7 +73,7 @@ namespace MireVio.DownloadableUpdates {
                 var task = GetDataAsync(request);
 
                 string folderPath = Path.Combine(Application.persistentDataPath, "Downloaded Versions").Replace('\\', '/');
-                string extension = Path.GetExtension(request.url);
+                string extension = Path.GetExtension(request.uri.AbsolutePath);
                 string path = folderPath + "/" + version + extension;
 
                 Directory.CreateDirectory(folderPath);
