@@ -52,12 +52,14 @@ namespace MireVio.DownloadableUpdates {
             if (window == null)
                 return;
             window.SetActive(true);
+            isWindowOpen = true;
         }
 
         public void Hide() {
             if (window == null)
                 return;
             window.SetActive(false);
+            isWindowOpen = false;
             if (closeTcs != null)
                 closeTcs.SetResult(true);
         }
@@ -77,9 +79,9 @@ namespace MireVio.DownloadableUpdates {
                 t = t.Replace("${currentVersion}", info.currentVersion.ToString());
                 t = t.Replace("${latestVersion}", info.latestVersion.ToString());
                 text.text = t;
-
-                Show();
             }
+
+            Show();
 
             await closeTcs.Task;
             closeTcs = null;
