@@ -43,13 +43,16 @@ namespace Tests
         [Fact]
         public void AndiMatchersAndReplacersRewriteThePrompt()
         {
-            Launch<AndiBehavior>("Character Button(Clone)#3");
+            var andi = Launch<AndiBehavior>("Character Button(Clone)#3");
             Assert.Matches(@"^tell me that the time is \d{1,2}:\d\d[ap]m$", Prompt("What time is it?"));
             Assert.EndsWith("talking to somebody named Bob.", Prompt("My name is Bob."));
             Assert.EndsWith("talking to somebody named Captain.", Prompt("Hi, please call me Captain."));
             Assert.EndsWith("tell me the weather is like in Paris?", Prompt("What's the weather in Paris?"));
             Assert.StartsWith("Tell me in two sentences how a MireVio hologram", Prompt("Tell me about the MireVio hologram."));
             Assert.Equal("Tell me about purple elephants.", Prompt("Tell me about purple elephants."));
+            // A non-exclusive match is performed once, though more actions follow it.
+            andi.actionsInUserInput.ForEach(a => a.exclusive = false);
+            Assert.EndsWith("talking to somebody named Bob.", Prompt("My name is Bob."));
         }
 
         [Fact]

@@ -392,9 +392,10 @@ public abstract class BaseCharacterBehavior : MonoBehaviour
                         _actionsInActions.Add(action);
                     }
                 }
-                // Runs once per active action, so earlier non-exclusive matches are added again
-                // each time.
+                // Runs once per active action; the list is emptied after each add, so every
+                // non-exclusive match is added once, in order.
                 actionsList.AddRange(_actionsInActions);
+                _actionsInActions.Clear();
             }
         }
     }
