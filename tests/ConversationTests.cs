@@ -52,10 +52,11 @@ namespace Tests
             Assert.Contains("purple elephants", first);
             Assert.EndsWith("?", first.Trim());
             Assert.True(mouthMoved);
-            string second = Turn(chat, "Where do green turtles sleep?");
+            string second = Turn(chat, "Where do green turtles sleep if 2 < 3?");
             Assert.Contains("green turtles sleep", second);
             Assert.Contains("You said: Tell me about purple elephants", subtitles);
             Assert.Contains("You said: Where do green turtles sleep", subtitles);
+            Assert.Contains("2< 3", subtitles);
             var contents = chat.history.messageList.Select(m => m.content).ToList();
             Assert.True(contents.IndexOf(first) < contents.FindIndex(c => c.Contains("Where do green turtles sleep")));
             Assert.True(Store.AccountFor(Email).SecondsRemaining < seconds);

@@ -138,6 +138,10 @@ public class SpeechSynthesis : MonoBehaviour
             text = Regex.Replace(text, regex, item.Value, RegexOptions.IgnoreCase);
         }
 
+        // The text goes into SSML, so its markup characters are escaped before the phoneme tags
+        // are put in.
+        text = System.Security.SecurityElement.Escape(text);
+
         // Runs after the word replacements, so it matches against text that has already been
         // substituted.
         foreach (var item in phenomeReplacement)
