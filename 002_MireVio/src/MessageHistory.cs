@@ -139,7 +139,7 @@ public class MessageHistory
     /// <param name="_systemInstruction"></param>
     public void Init(string _systemInstruction)
     {
-        if (systemInstruction != "")
+        if (_systemInstruction != "")
         {
             systemInstruction = _systemInstruction;
             // A new list drops all earlier messages, including any knowledge.
