@@ -67,6 +67,13 @@ namespace Tests
             Engine.RunFor(0.6);
             Assert.Contains("[image 512x512 at scale 1]", Run("show Image Generator"));
 
+            // An image that cannot be downloaded lets the next prompt go.
+            string hosts = Settings.HostMap;
+            Settings.HostMap += ",127.0.0.1=127.0.0.1:1";
+            Run("type " + Panel + "Image Prompt a turnip castle");
+            Assert.True(Until(() => dalle.canGenerate, 5));
+            Settings.HostMap = hosts;
+
             // An empty prompt is refused: the sound plays backwards and the next prompt may go.
             Run("type " + Panel + "Image Prompt ");
             Assert.True(Until(() => dalle.src.pitch == -1));

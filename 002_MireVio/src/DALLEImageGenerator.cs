@@ -23,6 +23,7 @@ using Newtonsoft.Json;
 public class DALLEImageGenerator : MonoBehaviour
 {
     private const string ApiEndpoint = "https://api.openai.com/v1/images/generations";
+    private const string VariationsEndpoint = "https://api.openai.com/v1/images/variations";
 
     [Header("OpenAI API Settings")]
     [SerializeField]
@@ -62,9 +63,9 @@ public class DALLEImageGenerator : MonoBehaviour
 
     void Awake() 
     {
-        // The serialized key is discarded at startup, so every request here runs with a null key
-        // unless it is set again before use.
-        apiKey = null;
+        // The key set in the inspector is used; without one it is null, with which the OpenAI
+        // client takes its default authentication.
+        if (string.IsNullOrEmpty(apiKey)) apiKey = null;
         selfieCamera = FindObjectOfType<SelfieCamera>();
 
         // The authored scale is kept as the target for the pop-in tween; the object stays active
@@ -153,8 +154,7 @@ public class DALLEImageGenerator : MonoBehaviour
  			src.pitch = -1;
             src.PlayOneShot(generateClip);
             print("bad image");
-            // Released here, but the download failure branch below returns without resetting
-            // canGenerate.
+            // Released here and in the download failure branch below.
             canGenerate = true;
             Debug.LogError(request.error);
             yield break;
@@ -170,6 +170,7 @@ public class DALLEImageGenerator : MonoBehaviour
         
         if (imageRequest.result != UnityWebRequest.Result.Success)
         {
+            canGenerate = true;
             Debug.LogError(imageRequest.error);
             yield break;
         }
@@ -232,18 +233,14 @@ public class DALLEImageGenerator : MonoBehaviour
     /// </summary>
     public static IEnumerator GenerateImageCoroutine(string apiKey, Texture2D inputTexture, Action<Texture2D> onSuccess, Action<string> onFailure)
     {
-        string base64Image = Convert.ToBase64String(inputTexture.EncodeToJPG());
-
-        string requestJson = $@"{{
-            ""image"": ""{base64Image}""
-        }}";
+        // The variations endpoint takes the image as a PNG file in a multipart form.
+        var form = new MultipartFormDataContent();
+        form.Add(new ByteArrayContent(inputTexture.EncodeToPNG()), "image", "image.png");
 
         using var httpClient = new HttpClient();
-        var contentType = new StringContent(requestJson, Encoding.UTF8, "application/json");
-        contentType.Headers.ContentType = new MediaTypeHeaderValue("application/json");
         httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + apiKey);
 
-        var httpResponseTask = httpClient.PostAsync(ApiEndpoint, contentType);
+        var httpResponseTask = httpClient.PostAsync(VariationsEndpoint, form);
         yield return new WaitUntil(() => httpResponseTask.IsCompleted);
 
         var httpResponse = httpResponseTask.Result;
