@@ -87,8 +87,13 @@ namespace Tests
             Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 1f);
             Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Are you still there?"), 5));
             Run("click DMA Canvas/PopUps/StillTalking/Yes");
-            Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 60f);
-            Assert.Contains("Still here", Turn(chat, "Still here."));
+            // Speech past the listening limit is sent once, from a partial result.
+            var recognition = Object.FindObjectOfType<SpeechRecognition>();
+            int sent = 0;
+            recognition.OnReceivedUserMessage += _ => sent++;
+            Build.Set(recognition, "maxListeningTimeOutSec", 2f);
+            Assert.Contains("Still here", Turn(chat, "Still here, and I can talk for a long while."));
+            Assert.Equal(1, sent);
         }
 
         [Fact]

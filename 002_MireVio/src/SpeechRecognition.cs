@@ -30,6 +30,8 @@ public class SpeechRecognition : MonoBehaviour
     readonly object threadLocker = new object();
     
     public int chunksRecognized = 0;
+    // Set once an utterance past the listening limit has been delivered from a partial result.
+    bool deliveredAtTimeOut;
     
     
     /// <summary>
@@ -47,7 +49,7 @@ public class SpeechRecognition : MonoBehaviour
             if (recognizer != null)
             {
                 Debug.Log("Token has changed, restarting SpeechRecognizer...");
-                await StopRecognition();
+                await DisposeRecognizer();
             }
 
             Debug.Log("Creating Speech Recognizer.");
@@ -120,6 +122,7 @@ public class SpeechRecognition : MonoBehaviour
             // Not awaited, so the usage counter starts without waiting for the session to open.
             recognizer.StartContinuousRecognitionAsync().ConfigureAwait(false);
             totalElapsedSeconds = 0;
+            deliveredAtTimeOut = false;
             // A fresh token source per start; the previous counter must be cancelled by
             // StopRecognition or DisposeRecognizer or it keeps counting.
             elapsedTimeCancellationTokenSource = new CancellationTokenSource();
@@ -187,9 +190,9 @@ public class SpeechRecognition : MonoBehaviour
 
             chunksRecognized++;
             
-            // Long utterances past the listening limit are delivered from partial results since a
-            // final result may not arrive; this fires again for each later partial.
-            if(e.Result.Duration.TotalSeconds > maxListeningTimeOutSec)
+            // Long utterances past the listening limit are delivered from a partial result since a
+            // final result may not arrive; only once, and the final result is then not sent again.
+            if(e.Result.Duration.TotalSeconds > maxListeningTimeOutSec && !deliveredAtTimeOut)
             {
                 Debug.Log("stop earilier at time out");
                 if (string.IsNullOrEmpty(e.Result.Text))
@@ -199,7 +202,7 @@ public class SpeechRecognition : MonoBehaviour
                 else
                 {
 
-                    
+                    deliveredAtTimeOut = true;
                     OnReceivedUserMessage?.Invoke(e.Result.Text);
                    
                 }
@@ -225,13 +228,15 @@ public class SpeechRecognition : MonoBehaviour
 
             lock (threadLocker)
             {
-                OnReceivedUserMessage?.Invoke(e.Result.Text);
+                if (!deliveredAtTimeOut)
+                    OnReceivedUserMessage?.Invoke(e.Result.Text);
             }
         }
         else if (e.Result.Reason == ResultReason.NoMatch)
         {
             Debug.Log("NOMATCH: Speech could not be recognized.");
         }
+        deliveredAtTimeOut = false;
     }
 
     public bool canceledError;
