@@ -53,6 +53,14 @@ namespace Tests
             Run("say Are you still there?");
             Engine.RunFor(2);
             Assert.Equal(5, mic.history.Count);
+
+            // The history keeps the system message and the last conversationLength messages.
+            mic.conversationLength = 2;
+            Run("key Space");
+            Engine.RunFor(0.1);
+            Run("say One more thing.");
+            Assert.True(Until(() => mic.history[^1].role == "assistant" && mic.history[^1].content.Contains("One more thing")));
+            Assert.Equal(new[] { "system", "assistant", "user", "assistant" }, mic.history.ConvertAll(m => m.role));
         }
 
         [Fact]

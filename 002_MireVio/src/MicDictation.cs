@@ -206,14 +206,16 @@ public class MicDictation : MonoBehaviour
 
         ChatGPTCompletionRequestModel_ optionsModel = new ChatGPTCompletionRequestModel_();
         optionsModel.model = "gpt-3.5-turbo";
-        // The list itself is referenced, so the whole conversation is sent every time; nothing
-        // here trims it to conversationLength.
+        // The list itself is referenced, so the whole kept conversation is sent every time; it is
+        // trimmed to the system message and the last conversationLength messages first.
+        while (history.Count > conversationLength + 1)
+            history.RemoveAt(1);
         optionsModel.messages = history;
         var jsonOptions = JsonUtility.ToJson(optionsModel);
 
         print("hist lenght " + history.Count.ToString() + "pre" + jsonOptions);
-        // Retries until a non-error result: waits are 5s, 10s, 20s and so on with the default
-        // timeout, with no upper limit.
+        // Retries a failed connection or server error until a non-error result: waits are 5s, 10s,
+        // 20s and so on with the default timeout, with no upper limit.
         while (true)
         {
             // A new request per attempt, since a sent UnityWebRequest cannot be sent again.
@@ -226,6 +228,13 @@ public class MicDictation : MonoBehaviour
             yield return www.SendWebRequest();
 
             print("post");
+            // A refused request (bad request, unauthorized, ...) fails the same way again, so it
+            // is reported and not retried; a rate limit is.
+            if (www.result == UnityWebRequest.Result.ProtocolError && www.responseCode < 500 && www.responseCode != 429)
+            {
+                Debug.LogError(www.error);
+                break;
+            }
             if (www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError)
             {
                 print("oop");
