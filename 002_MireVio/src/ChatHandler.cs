@@ -58,13 +58,17 @@ public class ChatHandler : MonoBehaviour
 
         bool limited = false;
 
+        // The limiter goes on the first history message for this prompt's retries only; its text
+        // is put back once the request is over.
+        var firstMessage = history.messageList[0];
+        string firstContent = firstMessage.content;
+
         while (true)
         {
-            // From the third failure on, the limiter text is appended to the first history message
-            // again on each retry, so it can pile up.
+            // From the third failure on, each retry sends the first message with the limiter text.
             if (limited)
             {
-                history.messageList[0].content += "Limit your response to a few sentences";
+                firstMessage.content = firstContent + " Limit your response to a few sentences";
             }
 
             List<MireVio.Messages> messages = new();
@@ -123,12 +127,12 @@ public class ChatHandler : MonoBehaviour
 
             // The buffered body grows while the request runs and is read about every 0.3 s real
             // time, and once more when a successful request is done. Only the part that is new
-            // since the last poll gets split.
+            // since the last poll gets split. The body of an error status is not a reply.
             bool lastRead = false;
             while (!lastRead)
             {
                 lastRead = asyncGetResponseOp.isDone;
-                string _text = lastRead && request.result != UnityWebRequest.Result.Success ? "" : request.downloadHandler.text;
+                string _text = (lastRead && request.result != UnityWebRequest.Result.Success) || request.responseCode >= 400 ? "" : request.downloadHandler.text;
 
                 if (!string.IsNullOrEmpty(_text))
                 {
@@ -212,6 +216,7 @@ public class ChatHandler : MonoBehaviour
             break;
         }
 
+        firstMessage.content = firstContent;
         history.CleanLastMessage(fullPrompt);
     }
 
