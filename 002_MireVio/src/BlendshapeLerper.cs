@@ -91,6 +91,8 @@ public class BlendshapeLerper
             foreach (var kvp in targets)
             {
                 int index = mr.sharedMesh.GetBlendShapeIndex(kvp.Key);
+                // A renderer without the shape is skipped; Lerp reports it.
+                if (index == -1) continue;
                 mr.SetBlendShapeWeight(index, defaults[kvp.Key]);
             }
         }

@@ -109,8 +109,8 @@ public class FishManager : MonoBehaviour
         // Update the final smoothed amplitude
         Amplitude = currentAmplitude;
 
-        // The running peak never decays, so one loud spike lowers the later mouth blend; at 0 the
-        // division gives NaN.
+        // The running peak never decays, so one loud spike lowers the later mouth blend; while it
+        // is still 0 the mouth stays shut.
         if(Amplitude > maxAmp) maxAmp = Amplitude;
 
         // minWiggle keeps a small slerp step even in silence; a product of 1 or more snaps
@@ -121,7 +121,7 @@ public class FishManager : MonoBehaviour
         // Blend shape 11 opens in proportion to amplitude over the peak, 0 to 100, only while
         // singing.
         if(singing)
-        fish.SetBlendShapeWeight(11, 100 * (Amplitude/maxAmp));
+        fish.SetBlendShapeWeight(11, maxAmp > 0 ? 100 * (Amplitude/maxAmp) : 0);
         else
         fish.SetBlendShapeWeight(11, 0);
     }

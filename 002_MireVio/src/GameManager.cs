@@ -109,6 +109,7 @@ public class GameManager : MonoBehaviour
         // begins.
         Task task = characterBehavior.speechSynthesis.Initialize();
         yield return new WaitUntil(() => task.IsCompleted);
+        if (task.IsFaulted) Debug.LogException(task.Exception);
         
         characterBehavior.InitializeAnimancer();
 
