@@ -53,6 +53,14 @@ namespace Tests
             Run("say Are you still there?");
             Engine.RunFor(2);
             Assert.Equal(5, mic.history.Count);
+
+            // The history keeps the system message and the last conversationLength messages.
+            mic.conversationLength = 2;
+            Run("key Space");
+            Engine.RunFor(0.1);
+            Run("say One more thing.");
+            Assert.True(Until(() => mic.history[^1].role == "assistant" && mic.history[^1].content.Contains("One more thing")));
+            Assert.Equal(new[] { "system", "assistant", "user", "assistant" }, mic.history.ConvertAll(m => m.role));
         }
 
         [Fact]
@@ -66,6 +74,13 @@ namespace Tests
             Assert.True(Sounds(dalle.src));
             Engine.RunFor(0.6);
             Assert.Contains("[image 512x512 at scale 1]", Run("show Image Generator"));
+
+            // An image that cannot be downloaded lets the next prompt go.
+            string hosts = Settings.HostMap;
+            Settings.HostMap += ",127.0.0.1=127.0.0.1:1";
+            Run("type " + Panel + "Image Prompt a turnip castle");
+            Assert.True(Until(() => dalle.canGenerate, 5));
+            Settings.HostMap = hosts;
 
             // An empty prompt is refused: the sound plays backwards and the next prompt may go.
             Run("type " + Panel + "Image Prompt ");

@@ -52,10 +52,11 @@ namespace Tests
             Assert.Contains("purple elephants", first);
             Assert.EndsWith("?", first.Trim());
             Assert.True(mouthMoved);
-            string second = Turn(chat, "Where do green turtles sleep?");
+            string second = Turn(chat, "Where do green turtles sleep if 2 < 3?");
             Assert.Contains("green turtles sleep", second);
             Assert.Contains("You said: Tell me about purple elephants", subtitles);
             Assert.Contains("You said: Where do green turtles sleep", subtitles);
+            Assert.Contains("2< 3", subtitles);
             var contents = chat.history.messageList.Select(m => m.content).ToList();
             Assert.True(contents.IndexOf(first) < contents.FindIndex(c => c.Contains("Where do green turtles sleep")));
             Assert.True(Store.AccountFor(Email).SecondsRemaining < seconds);
@@ -86,8 +87,13 @@ namespace Tests
             Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 1f);
             Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/PopUps").Contains("Are you still there?"), 5));
             Run("click DMA Canvas/PopUps/StillTalking/Yes");
-            Build.Set(Object.FindObjectOfType<SpeechRecognition>(), "maxListeningTimeOutSec", 60f);
-            Assert.Contains("Still here", Turn(chat, "Still here."));
+            // Speech past the listening limit is sent once, from a partial result.
+            var recognition = Object.FindObjectOfType<SpeechRecognition>();
+            int sent = 0;
+            recognition.OnReceivedUserMessage += _ => sent++;
+            Build.Set(recognition, "maxListeningTimeOutSec", 2f);
+            Assert.Contains("Still here", Turn(chat, "Still here, and I can talk for a long while."));
+            Assert.Equal(1, sent);
         }
 
         [Fact]
