@@ -22,7 +22,8 @@ namespace Tests
         [Fact]
         public void CharacterListShowsThePresetsCappedCustomCharactersAndPreview()
         {
-            StartWith(() => { for (int i = 1; i <= 4; i++) Character("Custom " + i); });
+            // Custom 1's avatar model is gone: its button takes the default preview and the list goes on.
+            StartWith(() => { for (int i = 1; i <= 4; i++) Character("Custom " + i, avatar: i == 1 ? "999" : "null"); });
             string list = Run("show DMA Canvas/Select Page/Character List");
             Assert.True(Engine.RunUntil(() => (list = Run("show DMA Canvas/Select Page/Character List")).Contains("Custom 3")), list);
             foreach (var name in new[] { "Uncle Rabbit", "Little Inu", "Android Andi", "Custom 1", "Custom 2" }) Assert.Contains(name, list);

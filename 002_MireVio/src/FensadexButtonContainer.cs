@@ -175,8 +175,8 @@ public class FensadexButtonContainer : MonoBehaviour
                 var taskRead = RentadexUser.ModelsRead((int)avatarIDValue);
                 yield return new WaitUntil(() => taskRead.IsCompleted);
                 // RPM avatars get a rendered image from the avatar URL and skip the addressable
-                // lookup.
-                if (taskRead.Result.Model_type == RentadexModelsReadResponseModel_type.RPM)
+                // lookup; a failed read (e.g. a deleted model) falls through to the default preview.
+                if (taskRead.IsCompletedSuccessfully && taskRead.Result?.Model_type == RentadexModelsReadResponseModel_type.RPM)
                 {
                     var button = Instantiate(rpmButtonPrefab, transform);
                     var loader = new AvatarRenderLoader();
