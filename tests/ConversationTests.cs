@@ -38,14 +38,15 @@ namespace Tests
         {
             var chat = StartAndi();
             var lipSync = Object.FindObjectOfType<LipSync>();
-            double seconds = Store.AccountFor(Email).SecondsRemaining;
+            double seconds = Store.AccountFor(Email).SecondsRemaining, total = Store.AccountFor(Email).TotalSeconds;
             string subtitles = "";
-            bool mouthMoved = false;
+            bool mouthMoved = false, totalKept = true;
             Engine.Post(Watch);
             void Watch()
             {
                 subtitles += Object.FindObjectOfType<ResponseSubtitles>()?.textUI.text + "|";
                 mouthMoved |= lipSync.blendshapeLerper.targets.Values.Any(v => v > 0);
+                totalKept &= MireVio.Blocks.RentadexUser.RentadexUsage.TotalSeconds == total;
                 if (!Engine.HasQuit) Engine.Post(Watch);
             }
 
@@ -60,6 +61,7 @@ namespace Tests
             var contents = chat.history.messageList.Select(m => m.content).ToList();
             Assert.True(contents.IndexOf(first) < contents.FindIndex(c => c.Contains("Where do green turtles sleep")));
             Assert.True(Store.AccountFor(Email).SecondsRemaining < seconds);
+            Assert.True(totalKept);
         }
 
         [Fact]

@@ -557,7 +557,7 @@ namespace MireVio.Blocks
             sttUsageSeconds++;
             RentadexUsage = new RentadexUsage()
             {
-                TotalSeconds = RentadexUsage.TotalSecondsRemaining + 1,
+                TotalSeconds = RentadexUsage.TotalSeconds,
                 TotalSecondsRemaining = RentadexUsage.TotalSecondsRemaining - 1
             };
         }
