@@ -1204,6 +1204,8 @@ namespace MireVio.Rentadex.Customization
                         }
                     }
                    );
+                // The saved document is now the original, so closing the page keeps it.
+                originDocId = docId;
                 ToastManager.ShowToastEvent.Invoke(ToastManager.ToastType.RentadexSaved);
                 RentadexDMAIPC.instance.IpcSendMessage(IpcMessage.CharacterUpdateSuccess, null);
             }
@@ -1384,7 +1386,7 @@ namespace MireVio.Rentadex.Customization
                     async () =>
                     {
                         await RentadexUser.RentadexDocumentDeleteDocumentAsync(this.docId);
-                        await RentadexUser.UpdateCharacterDocument(this.originDocId, -1);
+                        await RentadexUser.UpdateCharacterDocument(this.characterId, this.originDocId);
                         return 1;
                     }
                 );
