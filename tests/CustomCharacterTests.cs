@@ -103,6 +103,8 @@ namespace Tests
             OpenPage("click DMA Canvas/Select Page/Side Buttons/Custom");
             Run("type " + Page + "Character/Name Zara");
             Run("type " + Page + "Character/Description a cheerful pirate");
+            Run("click " + Page + "Character/Revert");
+            Assert.Contains("[input \"a cheerful pirate\"]", Run("show " + Page + "Character/Description"));
             Run("click " + Page + "Character/Enhance");
             Assert.True(Engine.RunUntil(() => Run("show " + Page + "Character/Description").Contains("You said: a cheerful pirate.")));
             Run("click " + Page + "Character/Revert");

@@ -101,7 +101,8 @@ namespace MireVio.Rentadex.Customization
                 ph.color = Color.red;
                 ph.text = "!Please add the Rentadex’ description text to enable a revert.";
             }
-            else
+            // Before any enhance there is nothing to revert to, and the typed text stays.
+            else if (originalInput != "")
                 m_DescInputField.text = originalInput;
         }
 
