@@ -194,6 +194,14 @@ namespace Tests
             Until(Creator, "Save [button]");
             Confirm("click " + Creator + "Cancel");
             Assert.True(Engine.RunUntil(() => Commands.Find(Creator.TrimEnd('/')) == null && Shown()?.name == Rpm));
+
+            // A save that the server refuses leaves later saves possible.
+            Api("DELETE", "rentadex/models/" + robo, "");
+            Name("Robo", "Save");
+            Until("DMA Canvas/PopUps", "No such model.");
+            Confirm("click " + Studio + "Cancel");
+            Run("click " + Page + "Character/Avatar/Duplicate Avatar");
+            Until(Model, "Label \"Robo (Copy)\"");
         }
 
         [Fact]

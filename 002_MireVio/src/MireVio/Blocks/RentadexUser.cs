@@ -1369,7 +1369,7 @@ namespace MireVio.Blocks
         /// <param name="rpmId"></param>
         /// <param name="customName"></param>
         /// <param name="avatarSettings"></param>
-        /// <returns>model id on success, 0 on falure</returns>
+        /// <returns>model id on success, -1 on falure</returns>
         public static async Task<double> CreateOrUpdateRPM(string rpmId, string customName,
             AvatarSettings avatarSettings, int avatarId = -1)
         {
@@ -1387,9 +1387,8 @@ namespace MireVio.Blocks
                     RootHeight = avatarSettings.RootHeight,
                     Animations = GetDic(avatarSettings.Animations)
                 }, avatarId);
-                // A failed update returns null here, so accessing Id throws a
-                // NullReferenceException in the caller.
-                return response.Id;
+                // A failed update returns null here, which is answered with -1.
+                return response?.Id ?? -1;
             }
 
             //Post a new avatar
@@ -1403,7 +1402,7 @@ namespace MireVio.Blocks
                 RootHeight = avatarSettings.RootHeight,
                 Animations = GetDic(avatarSettings.Animations)
             });
-            return response1.Id;
+            return response1?.Id ?? -1;
         }
 
         #region RPM

@@ -393,8 +393,8 @@ namespace MireVio.Rentadex.Customization
         /// </summary>
         public async Task<bool> CreateOrUpdateRPMAvatar(string name, string rpmID,double avatarId) {
             // Guards against a second concurrent create while the first await is pending; the flag
-            // is reset only on the normal path, so an exception in the call leaves further RPM
-            // saves refused.
+            // is reset in the finally below, so an exception in the call does not leave further
+            // RPM saves refused.
             if (isCreatingRPMAvatar) {
                 Debug.LogWarning("a rpm avatar is already creating");
                 return false;
@@ -405,7 +405,9 @@ namespace MireVio.Rentadex.Customization
             string displayKeyword = AvatarProperties.modelID <= -1 ? "Create" : "Update";
             // "Create".TrimEnd('e') gives "Creat" and "Update" gives "Updat", so the message reads
             // "Creating avatar" or "Updating avatar".
-            double result = await AsyncWithProgressWindow(displayKeyword.TrimEnd('e') + "ing avatar", async () => { return await RentadexUser.CreateOrUpdateRPM(rpmID, name, AvatarProperties.AvatarSettings, (int)avatarId); });
+            double result;
+            try { result = await AsyncWithProgressWindow(displayKeyword.TrimEnd('e') + "ing avatar", async () => { return await RentadexUser.CreateOrUpdateRPM(rpmID, name, AvatarProperties.AvatarSettings, (int)avatarId); }); }
+            finally { isCreatingRPMAvatar = false; }
             // The service answers -1 for failure, which is also what AsyncWithProgressWindow
             // yields as default only if TResult were -1; a default of 0 would pass this check, so
             // cancellation here is not cancellable anyway.
@@ -414,7 +416,6 @@ namespace MireVio.Rentadex.Customization
                 Debug.Log("CreateRPMAvatarAsync w avatar id " + result.ToString());
                 avatarID = AvatarProperties.modelID= result;//update avatar id
             }
-            isCreatingRPMAvatar = false;
             return result > -1;
         }
         /// <summary>
