@@ -107,14 +107,19 @@ namespace Tests
 
             Store.Grant(Email, "CHARGEBEE", "RENTADEX_PRO");
             Restart();
-            string big = Path.Combine(Folder, "big.vrm"), small = Path.Combine(Folder, "vee.vrm");
+            string big = Path.Combine(Folder, "big.vrm"), small = Path.Combine(Folder, "vee.vrm"), broken = Path.Combine(Folder, "broken.vrm");
             using (var f = File.Create(big)) f.SetLength(27L << 20);
             File.WriteAllBytes(small, Vrm("Vee Model"));
+            File.WriteAllText(broken, "not a model");
             OpenPage();
             Run("click " + Page + "Character/Avatar/Create Avatar");
             Run("click " + Page + "Create Avatar Page/Upload VRM");
             Run("pick " + big);
             Until("DMA Canvas/PopUps", "less than 26 MB");
+            Run("click " + Page + "Create Avatar Page/Upload VRM");
+            Run("pick " + broken);
+            Until("DMA Canvas/PopUps", "Failed to load VRM file");
+            Assert.False(Commands.Find(Studio.TrimEnd('/')).activeSelf);
             Run("click " + Page + "Create Avatar Page/Upload VRM");
             Run("pick " + small);
             Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType<VRMRuntimeLoader>().Any(l => l.LoadFinish)));
@@ -165,8 +170,8 @@ namespace Tests
         public void DuplicateDeleteAndCancelEdits()
         {
             Store.Grant(Email, "CHARGEBEE", "RENTADEX_PRO");
-            long zara = 0;
-            StartWith(() => Api("POST", "rentadex/documents", "{\"body\":\"Zara sails.\",\"fensadexIDs\":[" + (zara = Character("Zara", avatar: RpmModel().ToString())) + "]}"));
+            long zara = 0, robo = 0;
+            StartWith(() => Api("POST", "rentadex/documents", "{\"body\":\"Zara sails.\",\"fensadexIDs\":[" + (zara = Character("Zara", avatar: (robo = RpmModel()).ToString())) + "]}"));
             OpenPage(edit: true);
             Run("click " + Page + "Character/Avatar/Duplicate Avatar");
             Until(Model, "Label \"Robo (Copy)\"");

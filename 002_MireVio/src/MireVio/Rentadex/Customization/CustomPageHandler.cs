@@ -514,17 +514,23 @@ namespace MireVio.Rentadex.Customization
         }
         /// <summary>
         /// Loads a VRM from disk as an unsaved test model, records the path in url and marks
-        /// UsingCustomVRM so later cancel or save can clean it up.
+        /// UsingCustomVRM so later cancel or save can clean it up. The returned task faults when
+        /// the file does not load.
         /// </summary>
-        void LoadVRMFile(string path)
+        Task LoadVRMFile(string path)
         {
             modelSwitcher.DisableAllModels();
-            AsyncWithProgressWindow<bool>("Loading VRM avatar", async () =>
+            return AsyncWithProgressWindow<bool>("Loading VRM avatar", async () =>
             {
-                AvatarProperties.url = path;
                 var instance = VRMInstantiator.instance.InstantiateVRM("", path, AvatarProperties.AvatarSettings);
                 await StartAndAwaitCoroutine(instance.LoadVRM(path));
                 currentVRMTestGameObject = instance.gameObject;
+                // LoadVRM logs a failed load and leaves LoadFinish false; the caller shows it.
+                if (!instance.LoadFinish)
+                {
+                    throw new InvalidDataException("The file could not be loaded as a VRM model.");
+                }
+                AvatarProperties.url = path;
                 // Set after the object exists, because the setter warns when url or the test
                 // object is missing.
                 UsingCustomVRM = true;
@@ -536,7 +542,7 @@ namespace MireVio.Rentadex.Customization
         /// call gets exactly one callback even if the dialog is reopened. An empty path means the
         /// user cancelled.
         /// </summary>
-        void ValidateVRMFile(bool selected, string singleFile, string[] files)
+        async void ValidateVRMFile(bool selected, string singleFile, string[] files)
         {
             FileBrowser.Instance.OnOpenFilesComplete -= ValidateVRMFile;
             if (string.IsNullOrEmpty(singleFile)) {
@@ -564,9 +570,9 @@ namespace MireVio.Rentadex.Customization
                 {
                     Destroy(currentVRMTestGameObject);
                 }
-                // LoadVRMFile is fire-and-forget, so the try/catch only sees errors thrown before
-                // its first await; load failures inside the progress window are not caught here.
-                LoadVRMFile(path);
+                // Awaited, so a file that fails to load ends in the catch below instead of opening
+                // the studio without a model.
+                await LoadVRMFile(path);
                 AvatarProperties.isCustom = true;
                 LaunchAvatarStudio();
             }
@@ -579,7 +585,7 @@ namespace MireVio.Rentadex.Customization
 
         /// <summary>
         /// Bridges a Unity coroutine into a Task so async methods can await it; the task completes
-        /// when the coroutine finishes and never faults, so coroutine errors are not propagated.
+        /// when the coroutine finishes and faults with the exception the coroutine throws.
         /// </summary>
         private Task StartAndAwaitCoroutine(IEnumerator coroutine)
         {
@@ -592,7 +598,21 @@ namespace MireVio.Rentadex.Customization
 
         private IEnumerator CoroutineRunner(IEnumerator coroutine, TaskCompletionSource<bool> tcs)
         {
-            yield return StartCoroutine(coroutine);
+            // Stepped here rather than as a nested coroutine, so an exception ends the task instead
+            // of leaving its awaiting caller and progress window waiting forever.
+            while (true)
+            {
+                try
+                {
+                    if (!coroutine.MoveNext()) break;
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                    yield break;
+                }
+                yield return coroutine.Current;
+            }
             tcs.SetResult(true);
         }
         #endregion
