@@ -346,12 +346,12 @@ namespace MireVio.Rentadex.Customization
         }
         /// <summary>
         /// Points the temporary model at the saved id, then rebuilds the dropdown selecting that
-        /// id; customAvatar false picks its first match in the list.
+        /// id; customAvatar true picks the uploaded avatar over a remote model with the same id.
         /// </summary>
         private async Task<double> ReLoadAvatarAsync() {
             Debug.Log("update avatar id of temp using avatarID " + avatarID.ToString());
             modelSwitcher.UpdateTempAvatarID((int)avatarID);            
-            await UpdateModelDropDown(avatarID.ToString(), false);
+            await UpdateModelDropDown(avatarID.ToString(), true);
             return avatarID;
         }
         /// <summary>
