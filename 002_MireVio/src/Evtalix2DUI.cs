@@ -810,10 +810,11 @@ public class Evtalix2DUI : RentadexDMAIPC
         if (handle.Status == AsyncOperationStatus.Succeeded)
         {
             AsyncOperationHandle<GameObject> prefabHandle = Addressables.InstantiateAsync(key, selectPage.transform, false);
+            yield return prefabHandle;
 
-            // The instance is stored only if instantiation finished at once; otherwise customPage
-            // stays null and LoadPage tries again.
-            if (prefabHandle.IsDone)
+            // The instance is stored once instantiation has finished; only a failed one leaves
+            // customPage null for LoadPage to try again.
+            if (prefabHandle.Status == AsyncOperationStatus.Succeeded)
             {
                 customPage = prefabHandle.Result;
             }

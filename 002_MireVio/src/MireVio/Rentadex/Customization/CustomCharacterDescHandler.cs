@@ -37,6 +37,7 @@ namespace MireVio.Rentadex.Customization
         string originalInput = "";
         string validatedInput = "";
         bool isProcessing;
+        Coroutine verifyCoroutine;
         ChatHandler chatHandler;
 
         public string CharacterDesc { get => m_DescInputField.text; }
@@ -110,9 +111,9 @@ namespace MireVio.Rentadex.Customization
         {
             if (!isProcessing)
             {
-                // Stops coroutines on this component only, cancelling a stale request before a new
-                // one.
-                StopAllCoroutines();
+                // Stops only the previous request, cancelling a stale one before a new one; the
+                // Start coroutine still applies the remote instruction.
+                if (verifyCoroutine != null) StopCoroutine(verifyCoroutine);
                 // Captured even when validation fails, so revert can bring back what the user
                 // typed.
                 originalInput = input;
@@ -124,7 +125,7 @@ namespace MireVio.Rentadex.Customization
                     return;
                 }
 
-                StartCoroutine(VerifyInputByChatGPT(input));
+                verifyCoroutine = StartCoroutine(VerifyInputByChatGPT(input));
             }
         }
 
