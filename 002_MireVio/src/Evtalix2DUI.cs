@@ -841,7 +841,8 @@ public class Evtalix2DUI : RentadexDMAIPC
             yield return null;
         }
 
-        progressBar.SetActive(false);
+        // The page, and its bar with it, is gone when it was closed mid-load.
+        if (progressBar != null) progressBar.SetActive(false);
 
         if (loadOp.Status == AsyncOperationStatus.Succeeded)
         {

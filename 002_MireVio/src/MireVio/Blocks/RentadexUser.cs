@@ -293,7 +293,6 @@ namespace MireVio.Blocks
                     // back.
                     ReLogInImmediate(response.access_token, UserId, Username, DisplayName, response.expires_in, false,
                         RefreshToken);
-                    responseCallback?.Invoke(response);
 
                     isRefreshing = false;
 
@@ -570,10 +569,11 @@ namespace MireVio.Blocks
         {
             // Zero accumulated seconds means there is nothing to send and no request is made.
             if (sttUsageSeconds == 0) return null;
-            var usage = await RentadexUser.UpdateRentadexSTTUsage(sttUsageSeconds);
-            // The counter is reset even when the update failed and returned null, so the unsent
-            // seconds are dropped.
+            double seconds = sttUsageSeconds;
+            // The counter is reset before the request, so seconds counted while it runs are kept
+            // for the next flush; a failed update still drops the seconds it carried.
             sttUsageSeconds = 0;
+            var usage = await RentadexUser.UpdateRentadexSTTUsage(seconds);
             return usage;
         }
 
