@@ -22,7 +22,8 @@ namespace Tests
         [Fact]
         public void CharacterListShowsThePresetsCappedCustomCharactersAndPreview()
         {
-            StartWith(() => { for (int i = 1; i <= 4; i++) Character("Custom " + i); });
+            // Custom 1's avatar model is gone: its button takes the default preview and the list goes on.
+            StartWith(() => { for (int i = 1; i <= 4; i++) Character("Custom " + i, avatar: i == 1 ? "999" : "null"); });
             string list = Run("show DMA Canvas/Select Page/Character List");
             Assert.True(Engine.RunUntil(() => (list = Run("show DMA Canvas/Select Page/Character List")).Contains("Custom 3")), list);
             foreach (var name in new[] { "Uncle Rabbit", "Little Inu", "Android Andi", "Custom 1", "Custom 2" }) Assert.Contains(name, list);
@@ -37,14 +38,15 @@ namespace Tests
         {
             var chat = StartAndi();
             var lipSync = Object.FindObjectOfType<LipSync>();
-            double seconds = Store.AccountFor(Email).SecondsRemaining;
+            double seconds = Store.AccountFor(Email).SecondsRemaining, total = Store.AccountFor(Email).TotalSeconds;
             string subtitles = "";
-            bool mouthMoved = false;
+            bool mouthMoved = false, totalKept = true;
             Engine.Post(Watch);
             void Watch()
             {
                 subtitles += Object.FindObjectOfType<ResponseSubtitles>()?.textUI.text + "|";
                 mouthMoved |= lipSync.blendshapeLerper.targets.Values.Any(v => v > 0);
+                totalKept &= MireVio.Blocks.RentadexUser.RentadexUsage.TotalSeconds == total;
                 if (!Engine.HasQuit) Engine.Post(Watch);
             }
 
@@ -60,6 +62,7 @@ namespace Tests
             var contents = chat.history.messageList.Select(m => m.content).ToList();
             Assert.True(contents.IndexOf(first) < contents.FindIndex(c => c.Contains("Where do green turtles sleep")));
             Assert.True(Store.AccountFor(Email).SecondsRemaining < seconds);
+            Assert.True(totalKept);
         }
 
         [Fact]

@@ -293,7 +293,6 @@ namespace MireVio.Blocks
                     // back.
                     ReLogInImmediate(response.access_token, UserId, Username, DisplayName, response.expires_in, false,
                         RefreshToken);
-                    responseCallback?.Invoke(response);
 
                     isRefreshing = false;
 
@@ -557,7 +556,7 @@ namespace MireVio.Blocks
             sttUsageSeconds++;
             RentadexUsage = new RentadexUsage()
             {
-                TotalSeconds = RentadexUsage.TotalSecondsRemaining + 1,
+                TotalSeconds = RentadexUsage.TotalSeconds,
                 TotalSecondsRemaining = RentadexUsage.TotalSecondsRemaining - 1
             };
         }
@@ -570,10 +569,11 @@ namespace MireVio.Blocks
         {
             // Zero accumulated seconds means there is nothing to send and no request is made.
             if (sttUsageSeconds == 0) return null;
-            var usage = await RentadexUser.UpdateRentadexSTTUsage(sttUsageSeconds);
-            // The counter is reset even when the update failed and returned null, so the unsent
-            // seconds are dropped.
+            double seconds = sttUsageSeconds;
+            // The counter is reset before the request, so seconds counted while it runs are kept
+            // for the next flush; a failed update still drops the seconds it carried.
             sttUsageSeconds = 0;
+            var usage = await RentadexUser.UpdateRentadexSTTUsage(seconds);
             return usage;
         }
 
@@ -1369,7 +1369,7 @@ namespace MireVio.Blocks
         /// <param name="rpmId"></param>
         /// <param name="customName"></param>
         /// <param name="avatarSettings"></param>
-        /// <returns>model id on success, 0 on falure</returns>
+        /// <returns>model id on success, -1 on falure</returns>
         public static async Task<double> CreateOrUpdateRPM(string rpmId, string customName,
             AvatarSettings avatarSettings, int avatarId = -1)
         {
@@ -1387,9 +1387,8 @@ namespace MireVio.Blocks
                     RootHeight = avatarSettings.RootHeight,
                     Animations = GetDic(avatarSettings.Animations)
                 }, avatarId);
-                // A failed update returns null here, so accessing Id throws a
-                // NullReferenceException in the caller.
-                return response.Id;
+                // A failed update returns null here, which is answered with -1.
+                return response?.Id ?? -1;
             }
 
             //Post a new avatar
@@ -1403,7 +1402,7 @@ namespace MireVio.Blocks
                 RootHeight = avatarSettings.RootHeight,
                 Animations = GetDic(avatarSettings.Animations)
             });
-            return response1.Id;
+            return response1?.Id ?? -1;
         }
 
         #region RPM

@@ -37,6 +37,7 @@ namespace MireVio.Rentadex.Customization
         string originalInput = "";
         string validatedInput = "";
         bool isProcessing;
+        Coroutine verifyCoroutine;
         ChatHandler chatHandler;
 
         public string CharacterDesc { get => m_DescInputField.text; }
@@ -101,7 +102,8 @@ namespace MireVio.Rentadex.Customization
                 ph.color = Color.red;
                 ph.text = "!Please add the Rentadex’ description text to enable a revert.";
             }
-            else
+            // Before any enhance there is nothing to revert to, and the typed text stays.
+            else if (originalInput != "")
                 m_DescInputField.text = originalInput;
         }
 
@@ -109,9 +111,9 @@ namespace MireVio.Rentadex.Customization
         {
             if (!isProcessing)
             {
-                // Stops coroutines on this component only, cancelling a stale request before a new
-                // one.
-                StopAllCoroutines();
+                // Stops only the previous request, cancelling a stale one before a new one; the
+                // Start coroutine still applies the remote instruction.
+                if (verifyCoroutine != null) StopCoroutine(verifyCoroutine);
                 // Captured even when validation fails, so revert can bring back what the user
                 // typed.
                 originalInput = input;
@@ -123,7 +125,7 @@ namespace MireVio.Rentadex.Customization
                     return;
                 }
 
-                StartCoroutine(VerifyInputByChatGPT(input));
+                verifyCoroutine = StartCoroutine(VerifyInputByChatGPT(input));
             }
         }
 

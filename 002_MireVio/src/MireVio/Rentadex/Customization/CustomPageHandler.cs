@@ -346,12 +346,12 @@ namespace MireVio.Rentadex.Customization
         }
         /// <summary>
         /// Points the temporary model at the saved id, then rebuilds the dropdown selecting that
-        /// id; customAvatar false picks its first match in the list.
+        /// id; customAvatar true picks the uploaded avatar over a remote model with the same id.
         /// </summary>
         private async Task<double> ReLoadAvatarAsync() {
             Debug.Log("update avatar id of temp using avatarID " + avatarID.ToString());
             modelSwitcher.UpdateTempAvatarID((int)avatarID);            
-            await UpdateModelDropDown(avatarID.ToString(), false);
+            await UpdateModelDropDown(avatarID.ToString(), true);
             return avatarID;
         }
         /// <summary>
@@ -393,8 +393,8 @@ namespace MireVio.Rentadex.Customization
         /// </summary>
         public async Task<bool> CreateOrUpdateRPMAvatar(string name, string rpmID,double avatarId) {
             // Guards against a second concurrent create while the first await is pending; the flag
-            // is reset only on the normal path, so an exception in the call leaves further RPM
-            // saves refused.
+            // is reset in the finally below, so an exception in the call does not leave further
+            // RPM saves refused.
             if (isCreatingRPMAvatar) {
                 Debug.LogWarning("a rpm avatar is already creating");
                 return false;
@@ -405,7 +405,9 @@ namespace MireVio.Rentadex.Customization
             string displayKeyword = AvatarProperties.modelID <= -1 ? "Create" : "Update";
             // "Create".TrimEnd('e') gives "Creat" and "Update" gives "Updat", so the message reads
             // "Creating avatar" or "Updating avatar".
-            double result = await AsyncWithProgressWindow(displayKeyword.TrimEnd('e') + "ing avatar", async () => { return await RentadexUser.CreateOrUpdateRPM(rpmID, name, AvatarProperties.AvatarSettings, (int)avatarId); });
+            double result;
+            try { result = await AsyncWithProgressWindow(displayKeyword.TrimEnd('e') + "ing avatar", async () => { return await RentadexUser.CreateOrUpdateRPM(rpmID, name, AvatarProperties.AvatarSettings, (int)avatarId); }); }
+            finally { isCreatingRPMAvatar = false; }
             // The service answers -1 for failure, which is also what AsyncWithProgressWindow
             // yields as default only if TResult were -1; a default of 0 would pass this check, so
             // cancellation here is not cancellable anyway.
@@ -414,7 +416,6 @@ namespace MireVio.Rentadex.Customization
                 Debug.Log("CreateRPMAvatarAsync w avatar id " + result.ToString());
                 avatarID = AvatarProperties.modelID= result;//update avatar id
             }
-            isCreatingRPMAvatar = false;
             return result > -1;
         }
         /// <summary>
@@ -513,17 +514,23 @@ namespace MireVio.Rentadex.Customization
         }
         /// <summary>
         /// Loads a VRM from disk as an unsaved test model, records the path in url and marks
-        /// UsingCustomVRM so later cancel or save can clean it up.
+        /// UsingCustomVRM so later cancel or save can clean it up. The returned task faults when
+        /// the file does not load.
         /// </summary>
-        void LoadVRMFile(string path)
+        Task LoadVRMFile(string path)
         {
             modelSwitcher.DisableAllModels();
-            AsyncWithProgressWindow<bool>("Loading VRM avatar", async () =>
+            return AsyncWithProgressWindow<bool>("Loading VRM avatar", async () =>
             {
-                AvatarProperties.url = path;
                 var instance = VRMInstantiator.instance.InstantiateVRM("", path, AvatarProperties.AvatarSettings);
                 await StartAndAwaitCoroutine(instance.LoadVRM(path));
                 currentVRMTestGameObject = instance.gameObject;
+                // LoadVRM logs a failed load and leaves LoadFinish false; the caller shows it.
+                if (!instance.LoadFinish)
+                {
+                    throw new InvalidDataException("The file could not be loaded as a VRM model.");
+                }
+                AvatarProperties.url = path;
                 // Set after the object exists, because the setter warns when url or the test
                 // object is missing.
                 UsingCustomVRM = true;
@@ -535,7 +542,7 @@ namespace MireVio.Rentadex.Customization
         /// call gets exactly one callback even if the dialog is reopened. An empty path means the
         /// user cancelled.
         /// </summary>
-        void ValidateVRMFile(bool selected, string singleFile, string[] files)
+        async void ValidateVRMFile(bool selected, string singleFile, string[] files)
         {
             FileBrowser.Instance.OnOpenFilesComplete -= ValidateVRMFile;
             if (string.IsNullOrEmpty(singleFile)) {
@@ -563,9 +570,9 @@ namespace MireVio.Rentadex.Customization
                 {
                     Destroy(currentVRMTestGameObject);
                 }
-                // LoadVRMFile is fire-and-forget, so the try/catch only sees errors thrown before
-                // its first await; load failures inside the progress window are not caught here.
-                LoadVRMFile(path);
+                // Awaited, so a file that fails to load ends in the catch below instead of opening
+                // the studio without a model.
+                await LoadVRMFile(path);
                 AvatarProperties.isCustom = true;
                 LaunchAvatarStudio();
             }
@@ -578,7 +585,7 @@ namespace MireVio.Rentadex.Customization
 
         /// <summary>
         /// Bridges a Unity coroutine into a Task so async methods can await it; the task completes
-        /// when the coroutine finishes and never faults, so coroutine errors are not propagated.
+        /// when the coroutine finishes and faults with the exception the coroutine throws.
         /// </summary>
         private Task StartAndAwaitCoroutine(IEnumerator coroutine)
         {
@@ -591,7 +598,21 @@ namespace MireVio.Rentadex.Customization
 
         private IEnumerator CoroutineRunner(IEnumerator coroutine, TaskCompletionSource<bool> tcs)
         {
-            yield return StartCoroutine(coroutine);
+            // Stepped here rather than as a nested coroutine, so an exception ends the task instead
+            // of leaving its awaiting caller and progress window waiting forever.
+            while (true)
+            {
+                try
+                {
+                    if (!coroutine.MoveNext()) break;
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                    yield break;
+                }
+                yield return coroutine.Current;
+            }
             tcs.SetResult(true);
         }
         #endregion
@@ -1204,6 +1225,8 @@ namespace MireVio.Rentadex.Customization
                         }
                     }
                    );
+                // The saved document is now the original, so closing the page keeps it.
+                originDocId = docId;
                 ToastManager.ShowToastEvent.Invoke(ToastManager.ToastType.RentadexSaved);
                 RentadexDMAIPC.instance.IpcSendMessage(IpcMessage.CharacterUpdateSuccess, null);
             }
@@ -1384,7 +1407,7 @@ namespace MireVio.Rentadex.Customization
                     async () =>
                     {
                         await RentadexUser.RentadexDocumentDeleteDocumentAsync(this.docId);
-                        await RentadexUser.UpdateCharacterDocument(this.originDocId, -1);
+                        await RentadexUser.UpdateCharacterDocument(this.characterId, this.originDocId);
                         return 1;
                     }
                 );
