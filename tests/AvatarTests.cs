@@ -141,8 +141,9 @@ namespace Tests
                 Run("select " + Studio + "Spacing/" + slider + " " + value);
             var avatar = Shown();
             var anim = avatar.GetComponent<CustomAnimationController>();
-            var applied = new double[] { avatar.transform.localScale.x, anim.armSpace, anim.legSpace, avatar.GetComponentInChildren<Animator>().transform.localPosition.y };
-            Assert.Equal(new[] { 0.858, 0.4, 0.1844, 0.1 }, applied.Select(v => System.Math.Round(v, 4)));
+            var hip = avatar.GetComponentInChildren<Animator>().transform.localPosition;
+            var applied = new double[] { avatar.transform.localScale.x, anim.armSpace, anim.legSpace, hip.y, hip.z };
+            Assert.Equal(new[] { 0.858, 0.4, 0.1844, 0.1, 0 }, applied.Select(v => System.Math.Round(v, 4)));
             string idle2 = Studio + "Animations/Animation Set(Clone)#1/Clips/Clip(Clone)#2/";
             Run("select " + idle2 + "Frequency 5");
             Run("select " + idle2 + "Intensity 0.8");

@@ -98,9 +98,8 @@ public class CustomAvatarConfiger : MonoBehaviour
 
         if(hipTrans)
         {
-            // Keeps x and z from this object's own local position and sets only y to the given
-            // value.
-            hipTrans.localPosition = new Vector3(transform.localPosition.x , value, transform.localPosition.z);
+            // Keeps the hip's own local x and z and sets only y to the given value.
+            hipTrans.localPosition = new Vector3(hipTrans.localPosition.x , value, hipTrans.localPosition.z);
         }
         
     }
