@@ -35,13 +35,15 @@ namespace MireVio.Rentadex
         }
 
         /// <summary>
-        /// Unity calls Awake when the asset instance is created or loaded, so any values held in
-        /// CustomAvatarProperties are replaced by empty defaults here.
+        /// Unity calls Awake when the asset instance is created or loaded; only missing
+        /// CustomAvatarProperties and avatarSettings get empty defaults, saved values are kept.
         /// </summary>
         public void Awake()
         {
-            CustomAvatarProperties = new CustomAvatarPropterties();
-            CustomAvatarProperties.avatarSettings = new AnimationsData();
+            if (CustomAvatarProperties == null)
+                CustomAvatarProperties = new CustomAvatarPropterties();
+            if (CustomAvatarProperties.avatarSettings == null)
+                CustomAvatarProperties.avatarSettings = new AnimationsData();
         }
     }
 
