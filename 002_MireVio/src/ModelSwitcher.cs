@@ -680,7 +680,8 @@ public class ModelSwitcher : MonoBehaviour
                     true // trackHandle
                     );
 
-            // The instance is recorded only if the instantiate handle has finished by this check.
+            // Waits for the instance, so it is recorded once the instantiate handle has finished.
+            await instantiateOp.Task;
             if (instantiateOp.IsDone)
             {
                 if (instantiateOp.Result)
