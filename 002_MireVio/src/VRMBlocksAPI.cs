@@ -259,7 +259,7 @@ public class VRMBlocksAPI : MonoBehaviour
 
     /// <summary>
     /// Creates a new avatar that reuses an existing file's url, upload hash and size without
-    /// uploading the file again. Returns the server record id, or -1.
+    /// uploading the file again. Returns the new local id or the server record id, or -1.
     /// </summary>
     public async Task<double> DuplicateVRM(string customName, string url, string uploadhash, double file_size,
         AvatarSettings avatarSettings)
@@ -278,6 +278,9 @@ public class VRMBlocksAPI : MonoBehaviour
             // Locally, url is a file path that gets copied to the new id.
             File.Copy(url, newFilePath);
             localVRMData.avatarIdNameDict.Add(avatarId, customName);
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "VRM", "localVRMPaths.json"),
+                JsonConvert.SerializeObject(localVRMData));
+            return avatarId;
         }
         else
         {
