@@ -161,7 +161,7 @@ public static class AvatarSettingAPI
     {
         AvatarSettings rtn = new AvatarSettings();
 
-        int index = Array.FindIndex(localAvatars.avatars.ToArray(), element => element.Id == Id);
+        int index = localAvatars == null ? -1 : Array.FindIndex(localAvatars.avatars.ToArray(), element => element.Id == Id);
         if (index < 0 && _localAvatars!=null && _localAvatars.avatars.Count > 0)
         {
             index = 0;
