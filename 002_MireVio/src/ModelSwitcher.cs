@@ -125,6 +125,13 @@ public class ModelSwitcher : MonoBehaviour
         // The coroutine cannot await a Task, so it polls the task every frame.
         yield return new WaitUntil(() => getUploadedAvatars.IsCompleted);
 
+        // A failed fetch ends this run and clears the flag, so a later refresh can start.
+        if (getUploadedAvatars.IsFaulted)
+        {
+            isLoadingAvatars = false;
+            yield break;
+        }
+
         Debug.Log("updating custom avatar count " + getUploadedAvatars.Result.Count);
 
         //make sure all custom avatars are deleted before insantiating new custom avatars
@@ -155,7 +162,8 @@ public class ModelSwitcher : MonoBehaviour
         var loadVRMTask = VRMBlocksAPI.instance.AvatarRead(avatar_id);
 
         yield return new WaitUntil(() => loadVRMTask.IsCompleted);
-        var result = loadVRMTask.Result;
+        // A read that throws counts as a failed read.
+        var result = loadVRMTask.IsFaulted ? default : loadVRMTask.Result;
 
         var success = result.Item1;
         var avatarName = result.Item2;
