@@ -188,7 +188,8 @@ public static class AvatarSettingAPI
                 Animations = JsonConvert.DeserializeObject<Dictionary<string, List<AnimationSetting>>>(JsonConvert.SerializeObject(DefaultAvatarData.Animations)),
                 ArmSpacing = DefaultAvatarData.ArmSpacing,
                 LegSpacing = DefaultAvatarData.LegSpacing,
-                RootHeight = DefaultAvatarData.RootHeight
+                RootHeight = DefaultAvatarData.RootHeight,
+                Scale = DefaultAvatarData.Scale
             };
         }
     }

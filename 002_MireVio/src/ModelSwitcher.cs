@@ -529,7 +529,8 @@ public class ModelSwitcher : MonoBehaviour
 
         if (modelType == RentadexModelsReadResponseModel_type.VRM)
         {
-            if (!loader)
+            // A failed read leaves no entry to look in.
+            if (!loader && dictionary.ContainsKey(modelID) && dictionary[modelID])
                 loader = dictionary[modelID].GetComponent<VRMRuntimeLoader>();
 
             if (loader && !loader.LoadFinish)
@@ -566,8 +567,9 @@ public class ModelSwitcher : MonoBehaviour
             }
         }
 
-        // If loading failed and the key is missing, nothing is shown and lastID stays unchanged.
-        if (dictionary.ContainsKey(modelID))
+        // If loading failed and the key is missing or its model is gone, nothing is shown and
+        // lastID stays unchanged.
+        if (dictionary.ContainsKey(modelID) && dictionary[modelID])
         {
             lastID = modelID;
             GameObject model = dictionary[modelID];
