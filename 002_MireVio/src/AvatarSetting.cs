@@ -161,7 +161,7 @@ public static class AvatarSettingAPI
     {
         AvatarSettings rtn = new AvatarSettings();
 
-        int index = Array.FindIndex(localAvatars.avatars.ToArray(), element => element.Id == Id);
+        int index = localAvatars == null ? -1 : Array.FindIndex(localAvatars.avatars.ToArray(), element => element.Id == Id);
         if (index < 0 && _localAvatars!=null && _localAvatars.avatars.Count > 0)
         {
             index = 0;
@@ -188,7 +188,8 @@ public static class AvatarSettingAPI
                 Animations = JsonConvert.DeserializeObject<Dictionary<string, List<AnimationSetting>>>(JsonConvert.SerializeObject(DefaultAvatarData.Animations)),
                 ArmSpacing = DefaultAvatarData.ArmSpacing,
                 LegSpacing = DefaultAvatarData.LegSpacing,
-                RootHeight = DefaultAvatarData.RootHeight
+                RootHeight = DefaultAvatarData.RootHeight,
+                Scale = DefaultAvatarData.Scale
             };
         }
     }

@@ -125,6 +125,13 @@ public class ModelSwitcher : MonoBehaviour
         // The coroutine cannot await a Task, so it polls the task every frame.
         yield return new WaitUntil(() => getUploadedAvatars.IsCompleted);
 
+        // A failed fetch ends this run and clears the flag, so a later refresh can start.
+        if (getUploadedAvatars.IsFaulted)
+        {
+            isLoadingAvatars = false;
+            yield break;
+        }
+
         Debug.Log("updating custom avatar count " + getUploadedAvatars.Result.Count);
 
         //make sure all custom avatars are deleted before insantiating new custom avatars
@@ -155,7 +162,8 @@ public class ModelSwitcher : MonoBehaviour
         var loadVRMTask = VRMBlocksAPI.instance.AvatarRead(avatar_id);
 
         yield return new WaitUntil(() => loadVRMTask.IsCompleted);
-        var result = loadVRMTask.Result;
+        // A read that throws counts as a failed read.
+        var result = loadVRMTask.IsFaulted ? default : loadVRMTask.Result;
 
         var success = result.Item1;
         var avatarName = result.Item2;
@@ -521,7 +529,8 @@ public class ModelSwitcher : MonoBehaviour
 
         if (modelType == RentadexModelsReadResponseModel_type.VRM)
         {
-            if (!loader)
+            // A failed read leaves no entry to look in.
+            if (!loader && dictionary.ContainsKey(modelID) && dictionary[modelID])
                 loader = dictionary[modelID].GetComponent<VRMRuntimeLoader>();
 
             if (loader && !loader.LoadFinish)
@@ -558,8 +567,9 @@ public class ModelSwitcher : MonoBehaviour
             }
         }
 
-        // If loading failed and the key is missing, nothing is shown and lastID stays unchanged.
-        if (dictionary.ContainsKey(modelID))
+        // If loading failed and the key is missing or its model is gone, nothing is shown and
+        // lastID stays unchanged.
+        if (dictionary.ContainsKey(modelID) && dictionary[modelID])
         {
             lastID = modelID;
             GameObject model = dictionary[modelID];
@@ -680,7 +690,8 @@ public class ModelSwitcher : MonoBehaviour
                     true // trackHandle
                     );
 
-            // The instance is recorded only if the instantiate handle has finished by this check.
+            // Waits for the instance, so it is recorded once the instantiate handle has finished.
+            await instantiateOp.Task;
             if (instantiateOp.IsDone)
             {
                 if (instantiateOp.Result)
