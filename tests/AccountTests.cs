@@ -68,8 +68,14 @@ namespace Tests
             Assert.False(MireVioUser.IsLoggedIn);
 
             LogIn();
+            string token = MireVioUser.AccessToken;
+            var logs = new System.Collections.Generic.List<string>();
+            UnityEngine.Application.LogCallback log = (message, _, _) => logs.Add(message);
+            UnityEngine.Application.logMessageReceived += log;
             Store.Unauthorized = true;
             Start();
+            UnityEngine.Application.logMessageReceived -= log;
+            Assert.DoesNotContain(logs, l => l.Contains(token));
             Assert.True(Engine.RunUntil(() => Screen().Contains("No access")));
             Assert.False(MireVioUser.IsLoggedIn);
         }

@@ -270,7 +270,7 @@ namespace MireVio.Rentadex.UI
         // Already logged in means no device code is needed; the success check starts instead.
         if (MireVioUser.IsLoggedIn)
         {
-          Debug.Log("access token " + MireVioUser.AccessToken);
+          Debug.Log("access token present");
           StartCoroutine(WaitForSuccess());
         }
         else
