@@ -100,9 +100,8 @@ public class BackDropLoader : MonoBehaviour
 
         foreach (var item in backdropKeys)
         {
-            // Substring match: id 1 also matches a key that holds "12", and the first match in the
-            // list wins.
-            if (item.Contains(id.ToString()))
+            // Whole-number match: id 1 matches "Backdrop1" but not a key that holds "12".
+            if (System.Text.RegularExpressions.Regex.IsMatch(item, $@"(?<!\d){id}(?!\d)"))
             {
                 key = item;  // make sure the id number string exist in the key 
                 Debug.Log($"going to load with key {key} of back drop {id}");
@@ -123,9 +122,9 @@ public class BackDropLoader : MonoBehaviour
 
         if (loadOp.Status == AsyncOperationStatus.Succeeded)
         {
-            // Instantiation is asynchronous and is not awaited, so the result is used only when it
-            // finished right away.
+            // Instantiation is asynchronous, so it is awaited before the result is used.
             var op = Addressables.InstantiateAsync(key, this.transform, false);
+            yield return op;
 
             if (op.IsDone)
             {
