@@ -148,6 +148,10 @@ namespace Tests
 
             double sun = DateTime.Now.TimeOfDay.TotalSeconds / 86400 * 360;
             Assert.InRange(Commands.Find("Sky/Sun Pivot").transform.localRotation.eulerAngles.z, sun - 0.5, sun + 0.5);
+            var cycle = Commands.Find("Sky").GetComponent<DayNightCycle>();
+            cycle.SetTime(0.5f);
+            Engine.Frame();
+            Assert.Equal(cycle.middayColor, cycle.skyRenderer.material.color);
         }
 
         [Fact]

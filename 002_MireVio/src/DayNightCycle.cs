@@ -83,7 +83,7 @@ public class DayNightCycle : MonoBehaviour
         }
         else if (timeOfDay < 0.75f)
         {
-            float t = (timeOfDay - 0.25f) / 0.75f;
+            float t = (timeOfDay - 0.5f) / 0.25f;
             skyColor = Color.Lerp(middayColor, eveningColor, t);
         }
         else
