@@ -108,6 +108,15 @@ namespace Tests
             AnalyticsLog.Clear();
             Start();
             Assert.True(Engine.RunUntil(() => AnalyticsLog.Events.Any(e => e.name == "loginSuccess"), 10));
+
+            Run("click " + Page + "Side Buttons/Log Out");
+            Run("click DMA Canvas/PopUps/LogOut/Yes");
+            Assert.True(Engine.RunUntil(() => Screen().Contains("Log in to your account")));
+            Store.Options.SignInEmail = "other@example.com";
+            LogIn();
+            Engine.Frame();
+            Run("click DMA Canvas/PopUps/Analytics/No");
+            Assert.False(AnalyticsLog.Collecting);
         }
 
         [Fact]

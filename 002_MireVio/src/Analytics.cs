@@ -54,6 +54,7 @@ public class Analytics : MonoBehaviour
         else
         {
             Debug.Log("[Analytics] Opt out");
+            AnalyticsService.Instance.StopDataCollection();
         }
     }
 
@@ -64,6 +65,7 @@ public class Analytics : MonoBehaviour
         {
             Debug.Log("[Analytics] Internal auto-opted out");
             analyticsOptedOut = true;
+            AnalyticsService.Instance.StopDataCollection();
             return;
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for Unity Gaming Services' Core, Authentication and Analytics packages (not their code):
 // initialization and anonymous sign-in finish on the main thread a frame after they are asked for;
-// Analytics keeps the events recorded after StartDataCollection in memory (StandIn.AnalyticsLog)
-// and logs each.
+// Analytics keeps the events recorded after StartDataCollection (until StopDataCollection) in memory
+// (StandIn.AnalyticsLog) and logs each.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -70,6 +70,7 @@ namespace Unity.Services.Analytics
         public static AnalyticsService Instance { get; } = new AnalyticsService();
 
         public void StartDataCollection() => AnalyticsLog.Collecting = true;
+        public void StopDataCollection() => AnalyticsLog.Collecting = false;
 
         public void CustomData(string eventName, IDictionary<string, object> eventParams)
         {
