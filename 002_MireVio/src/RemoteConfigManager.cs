@@ -134,7 +134,8 @@ public partial class RemoteConfigManager : MonoBehaviour
             }
         }
         await FetchConfigs();
-        if (RentadexDMAIPC.instance != null)
+        // A component destroyed during the await already ran OnDestroy, so it does not subscribe.
+        if (this != null && RentadexDMAIPC.instance != null)
         {
             RentadexDMAIPC.instance.OnMessageEvent += MessageEvent;
         }
@@ -271,7 +272,8 @@ public partial class RemoteConfigManager : MonoBehaviour
         }
         else
         {
-            yield return new WaitUntil(() => currentFetch.IsCompleted);
+            // The fetch's finally clears the field, which also ends the wait.
+            yield return new WaitUntil(() => currentFetch == null || currentFetch.IsCompleted);
         }
         
     }
