@@ -121,6 +121,7 @@ public class CameraSwitcher : MonoBehaviour
         if (renderTexture != null)
         {
             renderTexture.Release();
+            Destroy(renderTexture);
         }
         renderTexture = new RenderTexture(width, height, depth:0, format:RenderTextureFormat.ARGB32);
         rtCamera.targetTexture = renderTexture;

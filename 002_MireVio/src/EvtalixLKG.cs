@@ -29,9 +29,9 @@ public class EvtalixLKG : RentadexDMAIPC
         OnMessageReceived += MessageReceived;
         IpcSendMessage(IpcMessage.OnLkgReady);
 
-        MireVio.Blocks.RentadexUser.OnRentadexUsageExceeded += () => IpcSendMessage(IpcMessage.OnUsageExceeded);
+        MireVio.Blocks.RentadexUser.OnRentadexUsageExceeded += OnUsageExceeded;
 
-        MireVio.Blocks.RentadexUser.OnUnauthorizedAccess += () => IpcSendMessage(IpcMessage.OnRentadexAuthError);
+        MireVio.Blocks.RentadexUser.OnUnauthorizedAccess += OnRentadexAuthError;
 
         // request mic access on mac
         if (!RequestMicAccessSynchronous())
@@ -41,6 +41,10 @@ public class EvtalixLKG : RentadexDMAIPC
 
   
     }
+
+    void OnUsageExceeded() => IpcSendMessage(IpcMessage.OnUsageExceeded);
+
+    void OnRentadexAuthError() => IpcSendMessage(IpcMessage.OnRentadexAuthError);
 
     private void OnLoadFinish()
     {
@@ -129,6 +133,8 @@ public class EvtalixLKG : RentadexDMAIPC
         base.OnDestroy();
         OnMessageReceived -= MessageReceived;
         ModelSwitcher.LoadFinish -= OnLoadFinish;
+        MireVio.Blocks.RentadexUser.OnRentadexUsageExceeded -= OnUsageExceeded;
+        MireVio.Blocks.RentadexUser.OnUnauthorizedAccess -= OnRentadexAuthError;
     }
 
     string preCharacter = "";

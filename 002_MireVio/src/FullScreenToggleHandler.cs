@@ -13,6 +13,7 @@ public class FullScreenToggleHandler : MonoBehaviour
         if (toggle == null)
         {
             Debug.LogError("No toggle found for ");
+            return;
         }
         toggle.isOn = isOn;
         toggle.onValueChanged.AddListener(SaveChange);

@@ -106,9 +106,7 @@ public class PopUpHandler : MonoBehaviour
     public void NotificationPopUp(string title, string subtitle, string buttonYes, string buttonNo, UnityAction yesCallback, UnityAction noCallBack)
     {
         CurrentType = PopUpType.Notification;
-        // The buttonYes and buttonNo arguments are not passed on; the labels are always "Yes" and
-        // "No".
-        UpdatePopUpUIWithCallback(title, subtitle, "Yes", "No", yesCallback, noCallBack);
+        UpdatePopUpUIWithCallback(title, subtitle, buttonYes, buttonNo, yesCallback, noCallBack);
     }
     private void ReachMaxPopUp(string itemName)
     {

@@ -66,9 +66,9 @@ public class ScrollOnInputField : MonoBehaviour, IScrollHandler
 
         // Calculate the new scroll position.
         Vector2 newScrollPosition = scrollRect.normalizedPosition;
-        // Scales by frame time, so one wheel notch moves further when the frame rate is low, e.g.
-        // 1 * 10 * 0.02 = 0.2 of the range.
-        newScrollPosition.y += scrollDelta * scrollSpeed * Time.deltaTime;
+        // One wheel notch moves scrollSpeed pixels, as a share of the content's scrollable height,
+        // e.g. 1 * 10 / 800 = 0.0125 of the range.
+        newScrollPosition.y += scrollDelta * scrollSpeed / (scrollRect.content.rect.height - scrollRect.viewport.rect.height);
 
         // Ensure the scroll position remains within the valid range.
         newScrollPosition.y = Mathf.Clamp01(newScrollPosition.y);

@@ -54,8 +54,8 @@ public class WebViewHandler : MonoBehaviour
 
         if (closeCallback != null)
         {
-            // Added on top of OnCloseWebViewClicked; OnLoginSucceeded clears it so it does not
-            // fire on later closes.
+            // Added on top of OnCloseWebViewClicked; a close or OnLoginSucceeded clears it so it
+            // does not fire on later closes.
             btnClose.onClick.AddListener(closeCallback);
         }
     }
@@ -115,6 +115,9 @@ public class WebViewHandler : MonoBehaviour
     {
         webView.WebView.UrlChanged -= OnUrlChanged;
         webView.gameObject.SetActive(false);
+        // Drops this open's close callback, so the next open does not add a second one.
+        btnClose.onClick.RemoveAllListeners();
+        btnClose.onClick.AddListener(OnCloseWebViewClicked);
         stage = Stage.None;
     }
 
