@@ -24,7 +24,8 @@ namespace Tests
         [Fact]
         public void CreatePageChecksTheNameCreatesUpToTheTierLimit()
         {
-            StartWith(() => { Character("Ann"); Character("Bob"); });
+            // Ann has a Ready Player Me avatar, whose button shows its render.
+            StartWith(() => { Character("Ann", avatar: JObject.Parse(Api("POST", "rentadex/models", "{\"name\":\"Robo\",\"url\":\"0123456789abcdef01234567\"}"))["id"].ToString()); Character("Bob"); });
             OpenPage("click DMA Canvas/Select Page/Side Buttons/Custom");
             Assert.Contains("Label \"Robot\"", Run("show " + Page + "Character/Model"));
             Assert.NotNull(Commands.Find("Models/Robot(Clone)"));

@@ -1,7 +1,7 @@
 // Stand-in for Ready Player Me's Core package (not its code): settings values, a logger, and loaders
 // that let the scripts run. The avatar loader builds a plain avatar object (root with an Animator and
 // an armature) for the URL's avatar id, without fetching the model; the render loader is a plain
-// stand-in for the render service: it hands back a blank texture without a request.
+// stand-in for the render service: it hands back a blank white texture without a request.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -69,7 +69,12 @@ namespace ReadyPlayerMe.Core
     {
         public Action<Texture2D> OnCompleted;
 
-        public void LoadRender(string url, AvatarRenderSettings renderSettings) => OnCompleted?.Invoke(new Texture2D(2, 2));
+        public void LoadRender(string url, AvatarRenderSettings renderSettings)
+        {
+            var render = new Texture2D(2, 2);
+            for (int i = 0; i < 4; i++) render.SetPixel(i % 2, i / 2, Color.white);
+            OnCompleted?.Invoke(render);
+        }
     }
 }
 
