@@ -69,6 +69,16 @@ namespace Tests
             Run("click DMA Canvas/Update Window/Update Button");
             Assert.True(Engine.RunUntil(() => Engine.HasQuit, 10));
             Assert.Equal("installer", File.ReadAllText(Path.Combine(folder, "1.2.0", "Rentadex.pkg")));
+
+            // A download that fails is shown as failed, and the program does not quit.
+            Engine.Reset();
+            File.WriteAllText(Path.Combine(Folder, "version-registry.json"),
+                "{\"defaultValues\": {\"main\": \"Rentadex\"}, \"versions\": {\"1.2.0\": {\"osx\": \"file:///${currentDirectory}/missing.zip\"}}}");
+            Start();
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Update Window").Length > 0));
+            Run("click DMA Canvas/Update Window/Update Button");
+            Assert.True(Engine.RunUntil(() => Run("show DMA Canvas/Update Progress").Contains("Download Failed"), 10));
+            Assert.False(Engine.HasQuit);
         }
     }
 }

@@ -206,6 +206,11 @@ namespace MireVio.DownloadableUpdates {
                 }
 
                 var files = await DownloadGameVersion(available.url, versionString, platform);
+                if (files.mainProgram == null) {
+                    progressDisplayTitle = "Download Failed";
+                    progress = 0f;
+                    return false;
+                }
 
                 progressDisplayTitle = "Launching Installer";
                 progress = 1f;
