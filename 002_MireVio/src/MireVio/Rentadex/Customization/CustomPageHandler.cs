@@ -79,8 +79,8 @@ namespace MireVio.Rentadex.Customization
                 // trackHandle lets DestroyRPMCreator release the instance through
                 // Addressables.Release with only the GameObject.
                 AsyncOperationHandle<GameObject> instaitateOp = Addressables.InstantiateAsync(rpmKey, transform, trackHandle: true);
-                // The instantiate is only used when it completes synchronously; this relies on the
-                // asset already being loaded by the previous step.
+                // The instantiate is awaited before the instance is used.
+                yield return instaitateOp;
                 if (instaitateOp.IsDone)
                 {
                     rpmCreator = instaitateOp.Result;
