@@ -24,7 +24,7 @@ public class TwoDViewHandler : MonoBehaviour
     {
         //init for ESC from iframe
         loadCameraRT = GetComponent<LoadCameraRT>();
-        viewSwitchButton = GetComponentInChildren<Button>();
+        viewSwitchButton = GetComponentInChildren<Button>(true);
 
         RentadexDMAIPC.instance.OnMessageEvent +=
             OnMessageEvent;

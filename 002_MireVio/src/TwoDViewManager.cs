@@ -15,8 +15,8 @@ public class TwoDViewManager : MonoBehaviour
 	void Start()
     {
         RentadexDMAIPC.instance.OnMessageEvent += OnMessageEvent;
-		// Both views are initialised while still active and only then hidden, so InitView runs on
-		// live objects.
+		// Both views are initialised and only then hidden here; OnEnable has already hidden the side
+		// view, so InitView finds its button among inactive objects too.
 		twoDFullScreenView.GetComponent<TwoDViewHandler>().InitView();
 		twoDSideView.GetComponent<TwoDViewHandler>().InitView();
         twoDSideView.SetActive(false);
