@@ -27,6 +27,15 @@ namespace Tests
             Engine.RunFor(0.5);
         }
 
+        protected static int FreePort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return p;
+        }
+
         protected static string Run(string command) => Commands.Execute(command);
 
         protected static bool Until(Func<bool> condition, double seconds = 10) => Engine.RunUntil(condition, seconds);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using StandIn;
 using Xunit;
 
@@ -54,10 +53,7 @@ namespace Tests
             // A download link with a query after the file name (as a signed link has) is still a zip.
             Engine.Reset();
             Directory.Delete(folder, true);
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             using var web = new HttpListener();
             web.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.Start();
